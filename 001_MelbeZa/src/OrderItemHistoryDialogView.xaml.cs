@@ -1,0 +1,14 @@
+namespace MelbeZa {
+    
+    
+    public partial class OrdereItemHistoryDialogView : System.Windows.Controls.UserControl {
+        
+        /// <summary>
+        /// InitializeComponent builds the XAML tree and sets TransLogControl; call it before
+        /// touching that field.
+        /// </summary>
+        public OrdereItemHistoryDialogView() {
+            InitializeComponent();
+        }
+    }
+}
