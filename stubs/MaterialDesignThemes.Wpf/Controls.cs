@@ -1,7 +1,8 @@
-// Stand-in for MaterialDesignThemes' DrawerHost, ColorZone and DialogHost (MaterialDesignThemes.Wpf), which no
+// Stand-in for MaterialDesignThemes' DrawerHost, ColorZone, DialogHost and PasswordBoxAssist (MaterialDesignThemes.Wpf), which no
 // registry serves: plain WPF content controls whose templates are in Themes/Generic.xaml.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace MaterialDesignThemes.Wpf {
     // Shows its content with a drawer over its left side while IsLeftDrawerOpen; a click beside the drawer closes it.
@@ -43,8 +44,15 @@ namespace MaterialDesignThemes.Wpf {
         public static readonly DependencyProperty CloseOnClickAwayProperty =
             DependencyProperty.Register(nameof(CloseOnClickAway), typeof(bool), typeof(DialogHost));
 
+        // A button inside the dialog closes it with this command.
+        public static readonly RoutedCommand CloseDialogCommand = new RoutedCommand();
+
         static DialogHost() {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(DialogHost), new FrameworkPropertyMetadata(typeof(DialogHost)));
+        }
+
+        public DialogHost() {
+            CommandBindings.Add(new CommandBinding(CloseDialogCommand, (sender, e) => IsOpen = false));
         }
 
         public object DialogContent {
@@ -85,6 +93,33 @@ namespace MaterialDesignThemes.Wpf {
         public ColorZoneMode Mode {
             get => (ColorZoneMode)GetValue(ModeProperty);
             set => SetValue(ModeProperty, value);
+        }
+    }
+}
+
+namespace MaterialDesignThemes.Wpf {
+    // Makes a PasswordBox's password bindable: PasswordBoxAssist.Password follows what is typed, and clearing the
+    // bound value clears the box.
+    public static class PasswordBoxAssist {
+        public static readonly DependencyProperty PasswordProperty =
+            DependencyProperty.RegisterAttached("Password", typeof(string), typeof(PasswordBoxAssist),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnPasswordChanged));
+
+        static PasswordBoxAssist() {
+            EventManager.RegisterClassHandler(typeof(PasswordBox), PasswordBox.PasswordChangedEvent, new RoutedEventHandler(PasswordBoxChanged));
+        }
+
+        public static string GetPassword(DependencyObject element) => (string)element.GetValue(PasswordProperty);
+
+        public static void SetPassword(DependencyObject element, string value) => element.SetValue(PasswordProperty, value);
+
+        private static void OnPasswordChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            if (d is PasswordBox box && box.Password != ((string)e.NewValue ?? "")) box.Password = (string)e.NewValue ?? "";
+        }
+
+        private static void PasswordBoxChanged(object sender, RoutedEventArgs e) {
+            var box = (PasswordBox)sender;
+            SetPassword(box, box.Password);
         }
     }
 }

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace MelbeZa
+{
+    /// <summary>
+    /// Interaction logic for AlertDialogView.xaml
+    /// </summary>
+    public partial class AlertDialogView : UserControl
+    {
+        public AlertDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}
