@@ -504,7 +504,7 @@ namespace PrinterSpool
                 lineArr.Add(new LineStr("", HorizontalAlignment.Left, null));
 
                 // summaryTax is computed here but not used by the rows below.
-                bool summaryTax = !salesOrder.IsDepositTransaction && (salesOrder.TaxAmount != 0 || (salesOrder.ExtraDeserialize != null && salesOrder.ExtraDeserialize.SummaryTax));
+                bool summaryTax = !salesOrder.IsDepositTransaction && (salesOrder.TaxAmount != 0 || (salesOrder.ExtraDeserialize != null && salesOrder.ExtraDeserialize.SummaryTax != null));
 
                 if (salesOrder.Notes != null && salesOrder.Notes.Length > 0)
                 {

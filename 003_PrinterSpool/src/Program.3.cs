@@ -466,12 +466,12 @@ namespace PrinterSpool
                         {
                             // Label output calls ClosePrint after printing, while receipt output
                             // calls EndPrint without cutting the paper.
-                            winPrinter.Print(PrintLabelData(salesOrder, isReceiptHideEmptyRows: false));
+                            winPrinter.Print(PrintLabelData(salesOrder, isOPOS: false));
                             winPrinter.ClosePrint();
                         }
                         else
                         {
-                            winPrinter.Print(PrintReceiptGroupData(salesOrder, isAdditional: false, isCancelled: false, isReprint: isReprint, isReceiptHideEmptyRows: false, isReceiptDisplayNoTable: false, salesOrder.NormalFont));
+                            winPrinter.Print(PrintReceiptGroupData(salesOrder, isAdditional: false, isCancelled: false, isReprint: isReprint, isOPOS: false, isNoFormat: false, salesOrder.NormalFont));
                             winPrinter.EndPrint(isCutPaper: false);
                         }
                     }
@@ -585,7 +585,7 @@ namespace PrinterSpool
                         if (winPrinter.Open("Eldeza - Kitchen/Bar Additional Receipt -> " + salesOrder.PrinterDestination))
                         {
                             winPrinter.StartPrint();
-                            winPrinter.Print(PrintReceiptGroupData(salesOrder, isAdditional: true, isCancelled: false, isReprint: false, isReceiptHideEmptyRows: false, isReceiptDisplayNoTable: false, normalFont: salesOrder.NormalFont));
+                            winPrinter.Print(PrintReceiptGroupData(salesOrder, isAdditional: true, isCancelled: false, isReprint: false, isOPOS: false, isNoFormat: false, isPrintKitchenNormalFont: salesOrder.NormalFont));
                             winPrinter.EndPrint(isCutPaper: false);
                         }
                         else
@@ -599,7 +599,7 @@ namespace PrinterSpool
                         if (winPrinter.Open("Eldeza - Kitchen/Bar Cancelled Receipt -> " + salesOrder.PrinterDestination))
                         {
                             winPrinter.StartPrint();
-                            winPrinter.Print(PrintReceiptGroupData(salesOrder, isAdditional: false, isCancelled: true, isReprint: false, isReceiptHideEmptyRows: false, isReceiptDisplayNoTable: false, normalFont: salesOrder.NormalFont));
+                            winPrinter.Print(PrintReceiptGroupData(salesOrder, isAdditional: false, isCancelled: true, isReprint: false, isOPOS: false, isNoFormat: false, isPrintKitchenNormalFont: salesOrder.NormalFont));
                             winPrinter.EndPrint(isCutPaper: false);
                         }
                         else

@@ -639,7 +639,7 @@ namespace PrinterSpool
 		/// applied on top. Each item starts with "\n" and ends with a newline, either after its
 		/// notes or as a lone one.
 		/// </summary>
-		private static void PopulateOrderItemReceiptGroupTextData(SalesOrder salesOrder, SalesOrderItem orderItem, StringBuilder printString, SalesOrder.CourseLine courseLine, List<CourseLineOrderItem> courseLineOrderItems)
+		private static void PopulateOrderItemReceiptGroupTextData(SalesOrder salesOrder, SalesOrderItem orderItem, StringBuilder printString, SalesOrder.CourseLine courseLine = null, List<CourseLineOrderItem> courseLineOrderItems = null)
 		{
 			if (orderItem.ProductComboId > 0)
 			{

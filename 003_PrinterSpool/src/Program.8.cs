@@ -425,8 +425,8 @@ namespace PrinterSpool
 
         /// <summary>
         /// Converts an image file to ESC/POS raster commands, or returns null when the file does
-        /// not exist. The bytes are mapped to a string through Encoding.Default, so values above
-        /// 0x7F depend on the system code page.
+        /// not exist. The bytes are mapped to a string through Latin-1, one char a byte, as
+        /// WinPrinter.Print maps them back.
         /// </summary>
         private static string GetLogo(String fileName)
         {
@@ -503,7 +503,7 @@ namespace PrinterSpool
             byte[] bytes = imageStream.ToArray();
 
 
-            returnString = returnString + Encoding.Default.GetString(bytes);
+            returnString = returnString + Encoding.GetEncoding(28591).GetString(bytes);
 
             return returnString;
         }

@@ -62,7 +62,8 @@ namespace PrinterSpool
                 }
             }
 
-            String strIpAddress = ipv4Address != null ? ipv4Address.ToString() : Properties.Resources.ipv4_address_not_found;
+            string bindAddress = System.Configuration.ConfigurationManager.AppSettings["BindAddress"];
+            String strIpAddress = !string.IsNullOrEmpty(bindAddress) ? bindAddress : ipv4Address != null ? ipv4Address.ToString() : Properties.Resources.ipv4_address_not_found;
             string port = System.Configuration.ConfigurationManager.AppSettings["Port"];
             string cultureCode = System.Configuration.ConfigurationManager.AppSettings["CultureCode"];
 

@@ -37,6 +37,7 @@ namespace Microsoft.PointOfService {
         public PosDevice CreateInstance(DeviceInfo device) {
             switch (device.Type) {
                 case DeviceType.CashDrawer: return new CashDrawer(device);
+                case DeviceType.PosPrinter: return new PosPrinter(device);
                 default: throw new PosManagementException("No service object for " + device.Type);
             }
         }
