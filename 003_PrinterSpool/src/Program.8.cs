@@ -70,9 +70,9 @@ namespace PrinterSpool
                 {
                     // Raw printer reset sequence sent before the title, and sent again after it to
                     // undo the enlarged title font.
-                    printString.Append("\x1B!\0\r\x1Bc6\x01\x1BR3\r\n");
+                    printString.Append("\x1B!\0\r\u001Bc6\x01\x1BR3\r\n");
 
-                    printString.Append("\x1Ba1");
+                    printString.Append("\u001Ba1");
                 }
 
                 if (isOPOS)
@@ -100,9 +100,9 @@ namespace PrinterSpool
                 }
                 else
                 {
-                    printString.Append("\x1B!\0\r\x1Bc6\x01\x1BR3\r\n");
+                    printString.Append("\x1B!\0\r\u001Bc6\x01\x1BR3\r\n");
 
-                    printString.Append("\x1Ba1");
+                    printString.Append("\u001Ba1");
                 }
 
                 printString.Append("\n\n");
@@ -119,7 +119,7 @@ namespace PrinterSpool
                 }
                 else
                 {
-                    printString.Append("\x1Ba0");
+                    printString.Append("\u001Ba0");
                 }
 
                 // The header uses a two-column layout: the label is padded to the left width and
@@ -224,7 +224,7 @@ namespace PrinterSpool
                     }
                     else
                     {
-                        printString.Append("\x1Ba1");
+                        printString.Append("\u001Ba1");
                     }
 
                     if (salesOrder.TableNo != null && salesOrder.TableNo.Length > 0)
@@ -263,7 +263,7 @@ namespace PrinterSpool
                     }
                     else
                     {
-                        printString.Append("\x1Ba0");
+                        printString.Append("\u001Ba0");
                     }
 
                     printString.Append("\n");
@@ -320,9 +320,9 @@ namespace PrinterSpool
                 }
                 else
                 {
-                    printString.Append("\x1B!\0\r\x1Bc6\x01\x1BR3\r\n");
+                    printString.Append("\x1B!\0\r\u001Bc6\x01\x1BR3\r\n");
 
-                    printString.Append("\x1Ba1");
+                    printString.Append("\u001Ba1");
                 }
 
                 printString.Append(salesOrder.StoreName);
@@ -339,7 +339,7 @@ namespace PrinterSpool
                 }
                 else
                 {
-                    printString.Append("\x1Ba0");
+                    printString.Append("\u001Ba0");
                 }
 
 
