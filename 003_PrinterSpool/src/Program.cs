@@ -503,7 +503,11 @@ namespace PrinterSpool
                     {
                         if (i > 1)
                         {
+                            // A fresh copy of the order, keeping the printer name and hidden order number set above.
+                            var firstCopy = salesOrder;
                             salesOrder = JsonConvert.DeserializeObject<SalesOrder>(strJsonSalesOrder);
+                            salesOrder.PrinterName = firstCopy.PrinterName;
+                            salesOrder.HideOrderNo = firstCopy.HideOrderNo;
                         }
                         strData += PrintReceiptData(salesOrder, true, isNoFormat);
                     }
@@ -895,7 +899,11 @@ namespace PrinterSpool
 
                             if (copy > 1)
                             {
+                                // A fresh copy of the order, keeping the printer name and hidden order number set above.
+                                var firstCopy = salesOrder;
                                 salesOrder = JsonConvert.DeserializeObject<SalesOrder>(strJsonSalesOrder);
+                                salesOrder.PrinterName = firstCopy.PrinterName;
+                                salesOrder.HideOrderNo = firstCopy.HideOrderNo;
                             }
 
                             String strData = PrintReceiptData(salesOrder, false, false);
