@@ -1,3 +1,6 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -89,13 +92,19 @@ namespace PrinterSpool.Tests {
         }
 
         [Fact]
-        public void TestPageWithoutOrderItemsIsPrintedAndCut() {
-            var order = SpoolServer.Order("Test");
+        public void TestPageWithoutOrderItemsIsPrintedAfterTheLogoAndCut() {
+            using (var logo = new Bitmap(570, 24)) {
+                using (var graphics = Graphics.FromImage(logo)) graphics.Clear(Color.Black);
+                logo.Save(Path.Combine(server.Folder, "receipt_logo.bmp"), ImageFormat.Bmp);
+            }
+            var order = With(SpoolServer.Order("Test"), new { with_logo = true });
             order.Remove("order_items");
 
             server.Post(order);
 
             string printed = server.Printed("Test");
+            // One band of 570 black columns, 3 bytes of 0xFF each, reaches the printer unchanged.
+            Assert.StartsWith("\x1B" + "a1\x1B@\x1B" + "3\x18\x1B*!\x3A\x02" + new string('\xFF', 570 * 3) + "\n\x1B" + "3\x1E\x1B" + "a0", printed);
             Assert.Contains("TEST PRINT", printed);
             Assert.Contains("Item                      Amount", printed);
             Assert.EndsWith("\x1DVA\0", printed);
