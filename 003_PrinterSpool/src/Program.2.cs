@@ -208,8 +208,7 @@ namespace PrinterSpool
                     TextAlignHeader = HorizontalAlignment.Left;
 
                     String kitchenName = "";
-                    // Loops over OrderItems, even though the guard above checks ActiveOrderItems.
-                    foreach (SalesOrderItem item in salesOrder.OrderItems)
+                    foreach (SalesOrderItem item in salesOrder.ActiveOrderItems)
                     {
                         font_print_size = new System.Drawing.Font("Consolas", 8, FontStyle.Regular);
                         if (item.ItemVariantName != null && item.ItemVariantName.Length > 0)
