@@ -208,8 +208,7 @@ namespace PrinterSpool
                     TextAlignHeader = HorizontalAlignment.Left;
 
                     String kitchenName = "";
-                    // Loops over OrderItems, even though the guard above checks ActiveOrderItems.
-                    foreach (SalesOrderItem item in salesOrder.OrderItems)
+                    foreach (SalesOrderItem item in salesOrder.ActiveOrderItems)
                     {
                         font_print_size = new System.Drawing.Font("Consolas", 8, FontStyle.Regular);
                         if (item.ItemVariantName != null && item.ItemVariantName.Length > 0)
@@ -504,7 +503,7 @@ namespace PrinterSpool
                 lineArr.Add(new LineStr("", HorizontalAlignment.Left, null));
 
                 // summaryTax is computed here but not used by the rows below.
-                bool summaryTax = !salesOrder.IsDepositTransaction && (salesOrder.TaxAmount != 0 || (salesOrder.ExtraDeserialize != null && salesOrder.ExtraDeserialize.SummaryTax));
+                bool summaryTax = !salesOrder.IsDepositTransaction && (salesOrder.TaxAmount != 0 || (salesOrder.ExtraDeserialize != null && salesOrder.ExtraDeserialize.SummaryTax != null));
 
                 if (salesOrder.Notes != null && salesOrder.Notes.Length > 0)
                 {

@@ -62,7 +62,8 @@ namespace PrinterSpool
                 }
             }
 
-            String strIpAddress = ipv4Address != null ? ipv4Address.ToString() : Properties.Resources.ipv4_address_not_found;
+            string bindAddress = System.Configuration.ConfigurationManager.AppSettings["BindAddress"];
+            String strIpAddress = !string.IsNullOrEmpty(bindAddress) ? bindAddress : ipv4Address != null ? ipv4Address.ToString() : Properties.Resources.ipv4_address_not_found;
             string port = System.Configuration.ConfigurationManager.AppSettings["Port"];
             string cultureCode = System.Configuration.ConfigurationManager.AppSettings["CultureCode"];
 
@@ -502,7 +503,11 @@ namespace PrinterSpool
                     {
                         if (i > 1)
                         {
+                            // A fresh copy of the order, keeping the printer name and hidden order number set above.
+                            var firstCopy = salesOrder;
                             salesOrder = JsonConvert.DeserializeObject<SalesOrder>(strJsonSalesOrder);
+                            salesOrder.PrinterName = firstCopy.PrinterName;
+                            salesOrder.HideOrderNo = firstCopy.HideOrderNo;
                         }
                         strData += PrintReceiptData(salesOrder, true, isNoFormat);
                     }
@@ -894,7 +899,11 @@ namespace PrinterSpool
 
                             if (copy > 1)
                             {
+                                // A fresh copy of the order, keeping the printer name and hidden order number set above.
+                                var firstCopy = salesOrder;
                                 salesOrder = JsonConvert.DeserializeObject<SalesOrder>(strJsonSalesOrder);
+                                salesOrder.PrinterName = firstCopy.PrinterName;
+                                salesOrder.HideOrderNo = firstCopy.HideOrderNo;
                             }
 
                             String strData = PrintReceiptData(salesOrder, false, false);
