@@ -9,26 +9,9 @@ using Dapper;
 using RestSharp;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
-using MelbeZa.Model.ws.category;
-using MelbeZa.Model.ws.sale;
-using MelbeZa.Model.ws.product;
-using MelbeZa.Model.ws.product.model;
-using MelbeZa.Model.ws.pos;
-using MelbeZa.ViewModels;
-using MelbeZa.Util;
-using MelbeZa.Model.ws.customer;
-using Bugsnag;
-using MelbeZa.Model.ws.sale.model;
-using MessagingToolkit.QRCode.Codec;
 using System.Drawing.Imaging;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
-using MelbeZa.Model.db.migrations;
-using MelbeZa.Model.ws.bank;
-using MelbeZa.Model.ws.employee;
 using System.Xml.Serialization;
 using System.Diagnostics.Eventing.Reader;
-using MelbeZa.UI.ReportControl;
 using Microsoft.Win32;
 
 namespace MelbeZa.Data

@@ -1,33 +1,18 @@
 using System;
 using System.Windows;
-using MelbeZa.Enums;
-using MelbeZa.POSAPI.DataRequest;
-using MelbeZa.POSAPI.DataResponse;
 using MelbeZa.Helper;
-using SocketIOClient;
 using System.Linq;
 using Newtonsoft.Json;
-using PrintDataClassLibrary;
 using System.Windows.Threading;
 using System.Media;
-using CachedImage;
 using System.Printing;
 using System.Drawing.Printing;
-using MelbeZa.Printer;
 using System.Net.Sockets;
-using MelbeZa.Controls;
-using MelbeZa.Windows.Admin;
 using MelbeZa.Model;
 using MelbeZa.Data;
-using MessagingToolkit.QRCode.Codec;
 using System.Data.SQLite;
-using MelbeZa.Service;
 using MelbeZa.Model.db;
-using MelbeZa.POSAPI.DataRequests;
 using Dapper;
-using MelbeZa.Utility;
-using PaymentMethod = MelbeZa.POSAPI.DataResponse.PaymentMethod;
-using Extra = MelbeZa.Model.db.Extra;
 
 namespace MelbeZa.Data
 {

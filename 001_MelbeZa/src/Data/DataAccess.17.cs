@@ -468,7 +468,7 @@ namespace MelbeZa.Data
                     {
                         Id = Guid.NewGuid().ToString(),
                         StoreId = Store.Id,
-                        ObjectType = (int)TransLogTypes.SalesOrder,
+                        ObjectType = (int)TransLogObjectType.SALES_ORDER,
                         ObjectId = salesOrder.Id,
                         ObjectRef = salesOrder.OrderNo,
 

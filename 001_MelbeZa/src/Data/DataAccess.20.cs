@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.Linq;
 using MelbeZa.Model;
+using MelbeZa.Model.db;
 
 namespace MelbeZa.Data
 {
@@ -62,7 +63,7 @@ namespace MelbeZa.Data
                     {
                         Id = Guid.NewGuid().ToString(),
                         StoreId = Store.Id,
-                        ObjectType = Helper.TransLogType.SALES_ORDER.GetHashCode(),
+                        ObjectType = (int)TransLogObjectType.SALES_ORDER,
                         ObjectId = salesOrder.Id,
                         ObjectRef = salesOrder.OrderNo,
                         ActionById = user.Id,
@@ -106,7 +107,7 @@ namespace MelbeZa.Data
                     {
                         Id = Guid.NewGuid().ToString(),
                         StoreId = Store.Id,
-                        ObjectType = Helper.TransLogType.SALES_ORDER.GetHashCode(),
+                        ObjectType = (int)TransLogObjectType.SALES_ORDER,
                         ObjectId = salesOrder.Id,
                         ObjectRef = salesOrder.OrderNo,
                         ActionById = user.Id,
@@ -155,7 +156,7 @@ namespace MelbeZa.Data
                     {
                         Id = Guid.NewGuid().ToString(),
                         StoreId = Store.Id,
-                        ObjectType = Helper.TransLogType.SALES_ORDER.GetHashCode(),
+                        ObjectType = (int)TransLogObjectType.SALES_ORDER,
                         ObjectId = salesOrder.Id,
                         ObjectRef = salesOrder.OrderNo,
                         ActionById = user.Id,
@@ -194,7 +195,7 @@ namespace MelbeZa.Data
                     {
                         Id = Guid.NewGuid().ToString(),
                         StoreId = Store.Id,
-                        ObjectType = Helper.TransLogType.SALES_ORDER.GetHashCode(),
+                        ObjectType = (int)TransLogObjectType.SALES_ORDER,
                         ObjectId = salesOrder.Id,
                         ObjectRef = salesOrder.OrderNo,
                         ActionById = user.Id,

@@ -40,7 +40,7 @@ namespace MelbeZa.Data
                         var transLog = new TransLog() {
                             Id = Guid.NewGuid().ToString(),
                             StoreId = Store.Id,
-                            ObjectType = (int)TransLog.ObjectTypes.SALES_ORDER,
+                            ObjectType = (int)TransLogObjectType.SALES_ORDER,
                             ObjectId = oldSalesOrder.Id,
                             ObjectRef = oldSalesOrder.OrderNo,
                             ActionById = user.Id,

@@ -5,12 +5,10 @@ using RestSharp;
 using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
-using MelbeZa.Printer;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Windows;
 using System.Runtime.CompilerServices;
-using MelbeZa.Model.Setting;
 using System.Data;
 using System.Data.SQLite;
 

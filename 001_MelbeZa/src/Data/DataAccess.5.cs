@@ -292,7 +292,7 @@ namespace MelbeZa.Data
             return dataObject;
         }
         
-        public SalesOrder GetSalesOrderById(string id, bool withOrderItems, bool withCreditPayments)
+        public SalesOrder GetSalesOrderById(string id, bool withOrderItems = true, bool withCreditPayments = false)
 		{
             return GetSalesOrderById(id, withOrderItems, withCreditPayments, false);
 

@@ -13,5 +13,6 @@ namespace MelbeZa.Model
         UNBLOCK,
         PAY,
         CHANGE_TABLE,
+        OPEN,
     }
 }

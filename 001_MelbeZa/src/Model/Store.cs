@@ -1,4 +1,3 @@
-using Gma.QrCodeNet.Encoding.DataBits;
 using Newtonsoft.Json;
 using RestSharp.Extensions;
 using System;
@@ -7,16 +6,11 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
-using MelbeZa.Models;
 using MelbeZa.Helper;
-using MelbeZa.Service;
-using MelbeZa.Window;
 using MelbeZa.Properties;
 using System.Globalization;
-using MelbeZa.Const;
 using System.Data.Common;
 using System.Data;
-using MelbeZa.UserControls.Order;
 
 namespace MelbeZa.Model
 {

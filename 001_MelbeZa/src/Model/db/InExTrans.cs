@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using MelbeZa.Data;
 using MelbeZa.Helper;
-using MelbeZa.Model.api;
-using MelbeZa.Model.api.returnDTO;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using MelbeZa.Model.addition;
-using MelbeZa.Model.default_payment;
 using MelbeZa.Model.posting;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Dapper;
 using Newtonsoft.Json;
@@ -5,6 +6,7 @@ using System.Data.SQLite;
 using System.Runtime.Serialization;
 
 using MelbeZa.Data;
+using MelbeZa.Helper;
 
 
 
@@ -34,6 +36,151 @@ namespace MelbeZa.Model.db
 
         }
     }
+    /// <summary>
+    /// A component line of a combo order item. Its additional price and unit of measure live in
+    /// the Extra JSON (SalesOrderItemProductExtra).
+    /// </summary>
+    public class SalesOrderItemProduct
+    {
+        [DataMember(Name = "id")]
+        [JsonProperty("id")]
+        public string Id { get; set; }
+
+        [DataMember(Name = "db_id")]
+        [JsonProperty("db_id")]
+        public long DbId { get; set; }
+
+        [DataMember(Name = "store_id")]
+        [JsonProperty("store_id")]
+        public long StoreId { get; set; }
+
+        [DataMember(Name = "sales_order_item_id")]
+        [JsonProperty("sales_order_item_id")]
+        public string SalesOrderItemId { get; set; }
+
+        [DataMember(Name = "product_id")]
+        [JsonProperty("product_id")]
+        public long ProductId { get; set; }
+
+        [DataMember(Name = "product_variant_id")]
+        [JsonProperty("product_variant_id")]
+        public long ProductVariantId { get; set; }
+
+        [DataMember(Name = "product_group_id")]
+        [JsonProperty("product_group_id")]
+        public long ProductGroupId { get; set; }
+
+        [DataMember(Name = "item_name")]
+        [JsonProperty("item_name")]
+        public string ItemName { get; set; } = "";
+
+        [DataMember(Name = "item_variant_name")]
+        [JsonProperty("item_variant_name")]
+        public string ItemVariantName { get; set; } = "";
+
+        [DataMember(Name = "item_photo_url")]
+        [JsonProperty("item_photo_url")]
+        public string ItemPhotoUrl { get; set; } = "";
+
+        [DataMember(Name = "serial_no")]
+        [JsonProperty("serial_no")]
+        public string SerialNo { get; set; } = "";
+
+        [DataMember(Name = "qty")]
+        [JsonProperty("qty")]
+        public decimal Qty { get; set; }
+
+        [DataMember(Name = "extra")]
+        [JsonProperty("extra")]
+        public string Extra { get; set; } = "";
+
+        [DataMember(Name = "deleted")]
+        [JsonProperty("deleted")]
+        public bool Deleted { get; set; }
+
+        [DataMember(Name = "created_at")]
+        [JsonProperty("created_at")]
+        public DateTime CreatedAt { get; set; } = DateTime.Now;
+
+        [DataMember(Name = "updated_at")]
+        [JsonProperty("updated_at")]
+        public DateTime UpdatedAt { get; set; }
+
+        /// <summary>
+        /// A fresh copy of Extra, or an empty one when Extra is empty.
+        /// </summary>
+        [JsonIgnore]
+        public SalesOrderItemProductExtra ExtraDeserialize
+        {
+            get
+            {
+                if (!Utility.ValidString(Extra))
+                    return new SalesOrderItemProductExtra();
+                return JsonConvert.DeserializeObject<SalesOrderItemProductExtra>(Extra);
+            }
+        }
+
+        [JsonIgnore]
+        public decimal AdditionalPrice { get { return ExtraDeserialize.AdditionalPrice; } }
+
+        /// <summary>
+        /// The component's unit, read from and written back into Extra; the other Extra fields
+        /// are kept.
+        /// </summary>
+        [JsonIgnore]
+        public UomExtraCombo Uom
+        {
+            get { return ExtraDeserialize.Uom; }
+            set
+            {
+                var extra = ExtraDeserialize;
+                extra.Uom = value;
+                Extra = JsonConvert.SerializeObject(extra);
+            }
+        }
+
+        [JsonIgnore]
+        public string UomId
+        {
+            get { return Uom?.UomID; }
+            set
+            {
+                var uom = Uom;
+                if (uom == null)
+                    return;
+                uom.UomID = value;
+                Uom = uom;
+            }
+        }
+
+        /// <summary>
+        /// Base units per unit of this line: the unit's converter, or 1 without a unit.
+        /// </summary>
+        [JsonIgnore]
+        public decimal Converter
+        {
+            get
+            {
+                var uom = Uom;
+                return uom == null || uom.Converter == 0 ? 1m : uom.Converter;
+            }
+        }
+
+        /// <summary>
+        /// " (unit)" to append to a printed line, or null without a unit.
+        /// </summary>
+        [JsonIgnore]
+        public string Unit
+        {
+            get
+            {
+                var uom = Uom;
+                if (uom?.UomID == null) return null;
+                return $" ({uom.UomID})";
+            }
+        }
+    }
+
     public static class SalesOrderItemProductExtensions
     {
         /// <summary>

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using MelbeZa.Helper;
-using MelbeZa.Lib;
 using MelbeZa.Properties;
 using System;
 using System.Collections.Generic;

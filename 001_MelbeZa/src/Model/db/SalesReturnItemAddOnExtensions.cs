@@ -2,7 +2,6 @@ using Dapper;
 using Newtonsoft.Json;
 using MelbeZa.Data;
 using MelbeZa.Helper;
-using MelbeZa.Lib;
 using System.Data.SQLite;
 using System.Linq;
 
