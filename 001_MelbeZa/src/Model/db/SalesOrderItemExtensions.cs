@@ -40,7 +40,7 @@ namespace MelbeZa.Model.db {
             connection.ExecuteNonQuery(@"
                 UPDATE SalesOrderItem
                 SET DbId = @DbId, StoreId =  @StoreId, SalesOrderId = @SalesOrderId, ProductGroupId = @ProductGroupId, ProductId = @ProductId, ProductVariantId = @ProductVariantId, ProductComboId = @ProductComboId, ItemName = @ItemName, ItemVariantName = @ItemVariantName, ItemPhotoUrl = @ItemPhotoUrl, 
-                SerialNo = @SerialNo, OriginalPrice = @OriginalPrice, Price = @Price, AddOnPrice = @AddOnPrice, Weight = @Weight, Qty = @Qty, DiscountRate = @DiscountRate, DiscountAmount = @DiscountAmount, Amount = @Amount, TotalWeight = @TotalWeight, LoyaltyPoints = @LoyaltyPoints, TotalLoyaltyPoints = @TotalLoyaltyPoints, 
+                SerialNo = @SerialNo, OriginalPrice = @OriginalPrice, Price = @Price, AddOnPrice = @AddonPrice, Weight = @Weight, Qty = @Qty, DiscountRate = @DiscountRate, DiscountAmount = @DiscountAmount, Amount = @Amount, TotalWeight = @TotalWeight, LoyaltyPoints = @LoyaltyPoints, TotalLoyaltyPoints = @TotalLoyaltyPoints, 
                 RefundedQty = @RefundedQty, Note =  @Note, Extra = @Extra, Deleted = @Deleted, UpdatedAt = @UpdatedAt
                 WHERE Id = @Id", SalesOrderItem);
         }

@@ -20,7 +20,7 @@ namespace MelbeZa.Model.db
                 INSERT INTO SalesReturnItem (Id, DbId, StoreId, SalesReturnId, OrderItemId, ProductGroupId, ProductId, ProductVariantId, ProductComboId, ItemName, ItemVariantName, ItemPhotoUrl, 
                 SerialNo, Price, AddOnPrice, Qty, MaxQty, DiscountRate, DiscountAmount, Amount, LoyaltyPoints, TotalLoyaltyPoints, Reason, Note, Extra, Deleted, CreatedAt, UpdatedAt)
                 VALUES (@Id, @DbId, @StoreId, @SalesReturnId, @OrderItemId, @ProductGroupId, @ProductId, @ProductVariantId, @ProductComboId, @ItemName, @ItemVariantName, @ItemPhotoUrl, 
-                @SerialNo, @Price, @AddOnPrice, @Qty, @MaxQty, @DiscountRate, @DiscountAmount, @Amount, @LoyaltyPoints, @TotalLoyaltyPoints, @Reason, @Note, @Extra, @Deleted, @CreatedAt, @UpdatedAt)", SalesReturnItem);
+                @SerialNo, @Price, @AddonPrice, @Qty, @MaxQty, @DiscountRate, @DiscountAmount, @Amount, @LoyaltyPoints, @TotalLoyaltyPoints, @Reason, @Note, @Extra, @Deleted, @CreatedAt, @UpdatedAt)", SalesReturnItem);
 
             // Yields the SQLite rowid, not the item's string Id.
             return connection.LastInsertRowId;
@@ -51,7 +51,7 @@ namespace MelbeZa.Model.db
             connection.ExecuteNonQuery(@"
                 UPDATE SalesReturnItem
                 SET DbId = @DbId, StoreId = @StoreId, SalesReturnId = @SalesReturnId, OrderItemId = @OrderItemId, ProductGroupId = @ProductGroupId, ProductId = @ProductId, ProductVariantId =  @ProductVariantId, ProductComboId = @ProductComboId, ItemName = @ItemName, ItemVariantName = @ItemVariantName, ItemPhotoUrl = @ItemPhotoUrl, 
-                SerialNo = @SerialNo, Price = @Price, AddOnPrice = @AddOnPrice, Qty = @Qty, MaxQty = @MaxQty, DiscountRate = @DiscountRate, DiscountAmount = @DiscountAmount, Amount =  @Amount, LoyaltyPoints = @LoyaltyPoints, TotalLoyaltyPoints =  @TotalLoyaltyPoints, Reason = @Reason, Note = @Note, Extra = @Extra, Deleted = @Deleted, UpdatedAt = @UpdatedAt
+                SerialNo = @SerialNo, Price = @Price, AddOnPrice = @AddonPrice, Qty = @Qty, MaxQty = @MaxQty, DiscountRate = @DiscountRate, DiscountAmount = @DiscountAmount, Amount =  @Amount, LoyaltyPoints = @LoyaltyPoints, TotalLoyaltyPoints =  @TotalLoyaltyPoints, Reason = @Reason, Note = @Note, Extra = @Extra, Deleted = @Deleted, UpdatedAt = @UpdatedAt
                 WHERE Id = @Id", SalesReturnItem);
         }
 
