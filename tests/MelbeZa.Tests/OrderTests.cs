@@ -51,5 +51,35 @@ namespace MelbeZa.Tests
                 Assert.True(order.ServiceChargeAmount > 0 && order.TaxAmount > 0);
             }
         }
+
+        [Fact]
+        public void HeldOrdersAreRecalledSplitAndCombinedByTable()
+        {
+            using (var till = new Till(s => s.RestoMode = true))
+            {
+                var db = till.Db;
+                var first = till.Order(till.Coffee, till.Coffee, till.Tea);
+                var second = till.Order(till.Tea);
+                Assert.Equal(new[] { first.Id, second.Id }, db.GetHeldOrders(till.Store.Id, null).Select(o => o.Id));
+
+                var recalled = db.GetSalesOrderById(db.GetHeldOrders(till.Store.Id, second.Id).Single().Id);
+                Assert.Equal(3, recalled.ActiveOrderItems.Sum(i => i.Qty));
+
+                var coffee = recalled.ActiveOrderItems.Single(i => i.ProductId == 10);
+                first = db.SplitOrderItems(till.Store, till.User, Till.DeviceId, recalled,
+                    new List<Model.SplitOrderItemDTO> { new Model.SplitOrderItemDTO { SalesOrderItem = coffee, Qty = 1 } });
+                Assert.Equal(35000, first.TotalAmount);
+                var split = db.GetHeldOrders(till.Store.Id, null).Single(o => o.Id != first.Id && o.Id != second.Id);
+                Assert.Equal(20000, split.TotalAmount);
+
+                db.SetTableNo(till.Store, till.User, Till.DeviceId, first, "T1", 2);
+                db.SetTableNo(till.Store, till.User, Till.DeviceId, second, "T1", 1);
+                var atTable = db.GetHeldOrdersByTable(till.Store.Id, "T1").Select(o => db.GetSalesOrderById(o.Id)).ToList();
+                Assert.Equal(2, atTable.Count);
+                var combined = db.CombineOrders(till.Store, till.User, Till.DeviceId, atTable, "one bill");
+                Assert.Equal(50000, combined.TotalAmount);
+                Assert.Equal(new[] { split.Id, combined.Id }, db.GetHeldOrders(till.Store.Id, null).Select(o => o.Id).OrderBy(id => id == split.Id ? 0 : 1));
+            }
+        }
     }
 }
