@@ -69,5 +69,57 @@ namespace MelbeZa.Tests
                 Assert.Equal(6, order.EarnedPoints);
             }
         }
+    
+        [Fact]
+        public void SupervisorRoles()
+        {
+            using (var till = new Till())
+            {
+                foreach (var role in new[] { "OW", "SP", "AS", "PS", "CS", "ow" })
+                {
+                    till.Store.RoleId = role;
+                    Assert.Equal(role == "OW" || role == "SP" || role == "AS", till.Db.IsSupervisor());
+                    Assert.Equal(role == "OW" || role == "SP" || role == "AS" || role == "PS", till.Db.IsSupervisorOrSeniorStaff());
+                }
+            }
+        }
+
+        [Fact]
+        public void StockMovesInBaseUnitsAndPayLaterHoldsIt()
+        {
+            using (var till = new Till(s => s.UomEnabled = "1"))
+            {
+                var db = till.Db;
+                new PaymentMode { Id = 3, StoreId = 1, PaymentTypeId = "CD", Name = "Pay later", Active = true }.Save(till.Conn);
+                var water = till.AddProduct(20, "Water", 3000, 100);
+                water.Extra = "{\"uoms\":[{\"id\":1,\"uom_id\":\"BOX\",\"converter\":\"12\"},{\"id\":2,\"uom_id\":\"PCS\",\"converter\":\"1\",\"default\":1}]}";
+                water.Update(till.Conn);
+                water = db.GetProductById(20);
+                Assert.Equal("PCS", water.DefUom.UomID);
+
+                var order = till.Order(water);
+                var line = order.ActiveOrderItems.Single();
+                line.ExtraUom = water.Uoms.Single(u => u.UomID == "BOX");
+                order = db.UpdateOrderItem(till.Store, till.User, Till.DeviceId, order, line, 36000, 2, 0, 0, "", "", false);
+                Assert.Equal(12, order.ActiveOrderItems.Single().Converter);
+                var paid = till.PayCash(order);
+                Assert.Equal(76, till.Stock(20));
+
+                SalesOrder teaOrder = null;
+                db.AddOrderItemByProduct(till.Store, till.User, Till.DeviceId, ref teaOrder, till.Tea, till.LargeTea, 1, null);
+                till.PayCash(db.GetSalesOrderById(teaOrder.Id));
+                Assert.Equal(4, db.GetProductVariantById(12).StockQty);
+                Assert.Equal(10, till.Stock(11));
+
+                db.UpdatePayment(till.Store, till.User, Till.DeviceId, till.Order(water), 3, "Pay later", 0, 0, 3000, "", "");
+                water = db.GetProductById(20);
+                Assert.Equal(76, water.StockQty);
+                Assert.Equal(1, water.HoldQty);
+                Assert.Equal(75, water.StockReady);
+
+                db.UpdateStockBySalesReturn(paid);
+                Assert.Equal(100, till.Stock(20));
+            }
+        }
     }
 }
