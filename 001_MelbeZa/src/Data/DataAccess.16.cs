@@ -388,7 +388,7 @@ namespace MelbeZa.Data
         /// through ref. After the commit, the ref order is replaced by a fresh reload from the
         /// database.
         /// </summary>
-        public SalesOrderItem AddOrderItemByProduct(Store store, User user, string deviceId, ref SalesOrder salesOrder, Product product, ProductVariant productVariant, decimal qty, string serialNo)
+        public SalesOrderItem AddOrderItemByProduct(Store store, User user, string deviceId, ref SalesOrder salesOrder, Product product, ProductVariant productVariant, decimal qty, string serialNo = null)
         {
             using (var tx = _dbConn.BeginTransaction())
             {
