@@ -99,10 +99,10 @@ namespace MelbeZa.Model.db
         public bool IsRestoMode { get; set; }
 
         /// <summary>
-        /// True for a label printer, named with the "[LBL]" tag.
+        /// True for a label printer, whose name carries a "[LBL" tag, as PrinterSpool reads it.
         /// </summary>
         [JsonIgnore]
-        public bool IsLabelPrinter { get { return Name != null && Name.Contains("[LBL]"); } }
+        public bool IsLabelPrinter { get { return Name != null && Name.Contains("[LBL"); } }
 
         [JsonIgnore]
         public PrinterSettingExtra ExtraDeserialize
