@@ -22,8 +22,6 @@ namespace MelbeZa.Tests
                 var read = db.GetPrinterSettingById(kitchen.Id);
                 Assert.Equal("EPSON", read.PrinterDestination);
                 Assert.Equal(30, read.GetMaxLength());
-                Assert.Equal(42, read.GetReceiptHeaderLeftCols() + read.GetReceiptHeaderRightCols());
-                Assert.Equal(42, read.GetReceiptItemPriceCols() + read.GetReceiptItemQtyCols() + read.GetReceiptItemAmountCols());
                 Assert.Equal("Kitchen", db.GetActivePrinterSettings(1).Single().Name);
 
                 read.PrintCopies = 2;

@@ -10,7 +10,6 @@ using RestSharp;
 using MelbeZa.Helper;
 using MelbeZa.View;
 using MelbeZa.View.POS;
-using MelbeZa.Cashier;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Data;
@@ -28,7 +27,6 @@ using Gma.QrCodeNet.Encoding.Windows.Render;
 using Gma.QrCodeNet.Encoding;
 using System.Windows.Media.Converters;
 using System.Windows.Forms;
-using MelbeZa.Settings;
 using static MelbeZa.Optimistic.OptimisticReceiptViewModel;
 using PrinterLibrary;
 
