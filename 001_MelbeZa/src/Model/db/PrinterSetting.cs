@@ -104,8 +104,7 @@ namespace MelbeZa.Model.db
         [JsonIgnore]
         public bool IsLabelPrinter { get { return Name != null && Name.Contains("[LBL"); } }
 
-        [JsonIgnore]
-        public PrinterSettingExtra ExtraDeserialize
+        private PrinterSettingExtra ExtraDeserialize
         {
             get
             {
