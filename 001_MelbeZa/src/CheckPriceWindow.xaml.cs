@@ -1,5 +1,4 @@
 using MelbeZa.Model;
-using MelbeZa.View;
 using MelbeZa.ViewModel;
 using System.Windows;
 using System.Windows.Controls;

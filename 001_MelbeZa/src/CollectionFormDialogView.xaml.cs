@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using MelbeZa.Model;
 using MelbeZa.Helper;
 using MelbeZa.ViewModel;
-using static MelbeZa.ViewModel.CollectionScreenViewModel;
 
 namespace MelbeZa
 {

@@ -2,7 +2,6 @@ using CrystalDecisions.CrystalReports.Engine;
 using Newtonsoft.Json;
 using MelbeZa.Data;
 using MelbeZa.Model.db;
-using MelbeZa.Model.pos;
 using MelbeZa.Model.report;
 using MelbeZa.ViewModel;
 using SAPBusinessObjects.WPF.Viewer;

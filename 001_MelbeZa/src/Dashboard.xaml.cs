@@ -1,6 +1,5 @@
 using De.TorstenMandelkow.MetroChart;
 using MelbeZa.Model.db;
-using MelbeZa.Util;
 using MelbeZa.ViewModel;
 using System;
 using System.Windows;

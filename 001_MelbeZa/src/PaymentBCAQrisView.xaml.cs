@@ -1,4 +1,3 @@
-using MelbeZa.Helper.ViewModelHelper;
 using MelbeZa.Model;
 using MelbeZa.Properties;
 using MelbeZa.ViewModel;

@@ -1,4 +1,3 @@
-using MelbeZa.Util;
 using MelbeZa.ViewModel;
 using System;
 using System.Drawing.Printing;

@@ -5,16 +5,13 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using MelbeZa.Helper;
 using PrinterLibrary;
-using PrinterLibrary.Printer.PDF;
 using MelbeZa.ViewModel;
 using Microsoft.PointOfService;
-using Microsoft.Shell;
 using Newtonsoft.Json;
 using RestSharp;
 using System.Printing;
 using System.Security.Policy;
 using MelbeZa.Model;
-using MelbeZa.Service;
 using System.Windows.Controls.Primitives;
 
 namespace MelbeZa

@@ -3,7 +3,6 @@ using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
-using MelbeZa.View;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -205,6 +205,32 @@ namespace MelbeZa.ViewModel
             set { this.MutateVerbose(ref _isExpiring, value, RaisePropertyChanged()); }
         }
 
+        private bool _mainMenuEnable;
+        public bool MainMenuEnable
+        {
+            get { return _mainMenuEnable; }
+            set { this.MutateVerbose(ref _mainMenuEnable, value, RaisePropertyChanged()); }
+        }
+
+        private string _lockPINHint;
+        public string LockPINHint
+        {
+            get { return _lockPINHint; }
+            set { this.MutateVerbose(ref _lockPINHint, value, RaisePropertyChanged()); }
+        }
+
+        private string _lockPINBackground;
+        public string LockPINBackground
+        {
+            get { return _lockPINBackground; }
+            set { this.MutateVerbose(ref _lockPINBackground, value, RaisePropertyChanged()); }
+        }
+
+        /// <summary>
+        /// The first entry of a new lock PIN, kept until the second entry confirms it.
+        /// </summary>
+        public string LockPINTemp { get; set; }
+
         private Cashier _selOperator;
         public Cashier SelOperator
         {

@@ -1,26 +1,15 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using MelbeZa.Controls;
-using MelbeZa.Controls.Receipt;
-using MelbeZa.Controls.Report;
 using MelbeZa.Data;
-using MelbeZa.Device;
 using MelbeZa.Helper;
-using MelbeZa.Interface;
-using MelbeZa.LocalLib;
-using MelbeZa.LocalServer;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
-using MelbeZa.Model.Misc;
-using MelbeZa.Printing;
-using MelbeZa.View;
 using PrinterLibrary;
 using RestSharp;
 using Microsoft.PointOfService;
 using MaterialDesignThemes.Wpf;
 using System.Text;
-using MelbeZa.RestData;
 using MelbeZa.RestResult;
 using System.Windows;
 using System.Windows.Controls;
@@ -28,14 +17,11 @@ using System.Data;
 using System.Threading;
 using System.Windows.Threading;
 using MessagingToolkit.QRCode.Codec;
-using MelbeZa.Model.Jsonable;
 using Microsoft.Win32;
 using System.Printing;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
 using MelbeZa.Properties;
-using MelbeZa.LocalServer.LocalModel;
-using MelbeZa.Controls.Chart;
 
 namespace MelbeZa.ViewModel
 {

@@ -5,7 +5,6 @@ using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.RestResult;
-using MelbeZa.View;
 using RestSharp;
 using MelbeZa.Properties;
 

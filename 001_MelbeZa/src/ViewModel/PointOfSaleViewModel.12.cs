@@ -14,8 +14,6 @@ namespace MelbeZa.ViewModel
     public partial class PointOfSaleViewModel : ViewModelBase, EDCDelegate
     {
         public UOM UomComboxSelected { get; set; }
-        public ObservableCollection<SalesOrderItemProduct> OrderItemProducts { get; set; }
-        public ObservableCollection<HeldOrderDTO> HeldOrders { get; set; }
         public SalesOrder SalesOrder { get; set; }
         public SalesOrderItem SalesOrderItem { get; set; }
         public SalesOrderItemProduct SalesOrderItemProduct { get; set; }

@@ -1,11 +1,9 @@
 using Microsoft.PointOfService;
 using MelbeZa.Data;
-using MelbeZa.Dialog;
 using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
-using MelbeZa.ViewModel.Customers;
 using RestSharp;
 using System;
 using System.ComponentModel;

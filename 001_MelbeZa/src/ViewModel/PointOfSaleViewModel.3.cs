@@ -18,7 +18,6 @@ using MelbeZa.Data;
 using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
-using MelbeZa.Model.Printing;
 using MelbeZa.Properties;
 using MelbeZa.RestResult;
 using RestSharp;

@@ -11,7 +11,6 @@ using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
-using MelbeZa.View;
 using RestSharp;
 namespace MelbeZa.ViewModel
 {

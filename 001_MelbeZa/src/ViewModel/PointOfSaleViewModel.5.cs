@@ -3,9 +3,6 @@ using MelbeZa.Data;
 using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
-using MelbeZa.Model.msdata;
-using MelbeZa.View;
-using MelbeZa.ViewModel.DialogVM;
 using System;
 using System.IO;
 using System.Linq;
@@ -16,8 +13,6 @@ using MelbeZa.Properties;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using RestSharp;
-using MelbeZa.Model.msdata.AdaptivePaymentValidation.Validation;
-using MelbeZa.BU;
 using System.Windows.Controls;
 
 namespace MelbeZa.ViewModel

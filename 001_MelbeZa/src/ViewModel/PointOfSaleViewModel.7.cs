@@ -13,7 +13,6 @@ using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Helper;
 using MelbeZa.Data;
-using MelbeZa.View;
 
 using RestSharp;
 using Newtonsoft.Json;
@@ -53,8 +52,6 @@ namespace MelbeZa.ViewModel
         public string NewPaymentQRCodeUrl { get; set; }
         public string PaymentQRString { get; set; }
         public string PaymentQRUrl { get; set; }
-        public SalesOrder SalesOrder { get; set; }
-        public SalesOrderItem SalesOrderItem { get; set; }
         public PaymentMode ConfirmedPaymentMode { get; set; }
         public CustomerDetail SelCustomerDetail { get; set; }
         private static int QRIS_WIDTH = 98;
@@ -64,8 +61,6 @@ namespace MelbeZa.ViewModel
         public string PaymentModeShopeepayPayReady { get; set; }
 
         public string StrNMID { get; set; }
-
-        private DateTime StartTime { get; set; }
 
         /// <summary>
         /// Tells the backend that a QR payment for the current order completed and, if the backend

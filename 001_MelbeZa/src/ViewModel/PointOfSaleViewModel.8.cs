@@ -8,26 +8,20 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using RestSharp;
 using MelbeZa.Helper;
-using MelbeZa.View;
-using MelbeZa.View.POS;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Data;
-using MelbeZa.Device;
 using MelbeZa.Properties;
 using System.Windows;
 using System.Printing.Interop;
 using System.Net.Http;
-using MelbeZa.Print;
 using System.Windows.Controls;
 using Quobject.SocketIoClientDotNet.Client;
 using Quobject.SocketIoClientDotNet.Modules;
-using MelbeZa.Widget;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using Gma.QrCodeNet.Encoding;
 using System.Windows.Media.Converters;
 using System.Windows.Forms;
-using static MelbeZa.Optimistic.OptimisticReceiptViewModel;
 using PrinterLibrary;
 
 namespace MelbeZa.ViewModel

@@ -10,7 +10,6 @@ using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.RestResult;
-using MelbeZa.Views;
 using Gma.QrCodeNet.Encoding;
 using System;
 using System.Collections.Generic;

@@ -14,8 +14,6 @@ using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
-using MelbeZa.View.Dialog;
-using MelbeZa.View.SettingsViewFragment;
 
 namespace MelbeZa.ViewModel
 {

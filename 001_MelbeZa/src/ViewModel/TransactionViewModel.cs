@@ -6,7 +6,6 @@ using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
-using MelbeZa.View.Common;
 using Quobject.SocketIoClientDotNet.Client;
 
 using RestSharp;
@@ -21,7 +20,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Documents;
 
-using MelbeZa.Model.Data_Objects;
 using Microsoft.PointOfService;
 using System.Net.WebSockets;
 using System.Timers;

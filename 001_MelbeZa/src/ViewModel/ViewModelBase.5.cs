@@ -3,7 +3,6 @@ using Microsoft.PointOfService;
 using Newtonsoft.Json;
 using MelbeZa.Data;
 using MelbeZa.Helper;
-using MelbeZa.Irc;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using PrinterLibrary;

@@ -136,8 +136,8 @@ namespace MelbeZa.Model.db
         // A receipt line of NumberCols characters, split in columns that add up to it.
         public int GetReceiptHeaderLeftCols() { return NumberCols / 2; }
         public int GetReceiptHeaderRightCols() { return NumberCols - GetReceiptHeaderLeftCols(); }
-        public int GetReceiptSummaryAmountCols() { return NumberCols * 3 / 8; }
-        public int GetReceiptSummaryLabelCols() { return NumberCols - GetReceiptSummaryAmountCols(); }
+        public int GetReceiptSummaryLabelCols() { return NumberCols / 2 + 2; }
+        public int GetReceiptSummaryAmountCols() { return NumberCols - GetReceiptSummaryLabelCols(); }
         public int GetReceiptItemPriceCols() { return NumberCols * 3 / 8; }
         public int GetReceiptItemQtyCols() { return NumberCols / 4; }
         public int GetReceiptItemAmountCols() { return NumberCols - GetReceiptItemPriceCols() - GetReceiptItemQtyCols(); }

@@ -1,0 +1,196 @@
+using MaterialDesignThemes.Wpf;
+using MelbeZa.Data;
+using MelbeZa.Helper;
+using MelbeZa.Model;
+using MelbeZa.Model.db;
+using RestSharp;
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace MelbeZa.ViewModel
+{
+    /// <summary>
+    /// The shared core of every view model: change notification, the signed-in session, the
+    /// dialogs shown through the main window's dialog host, and the PIN pad.
+    /// </summary>
+    public abstract partial class ViewModelBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The raise action that MutateVerbose calls with the changed property's name.
+        /// </summary>
+        protected Action<PropertyChangedEventArgs> RaisePropertyChanged()
+        {
+            return args => PropertyChanged?.Invoke(this, args);
+        }
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public Store Store => DataAccess.Instance.Store;
+
+        public User User => DataAccess.Instance.User;
+
+        public StoreInfo StoreInfo => DataAccess.Instance.GetStoreInfo(Store.Id);
+
+        public MainWindowViewModel MainViewModel { get; set; }
+
+        public SnackbarMessageQueue MessageQueue { get; set; }
+
+        public bool HasPrinterUpdate { get; set; }
+
+        /// <summary>
+        /// Item names wrap at this length; each print sets it from its printer setting.
+        /// </summary>
+        protected int maxItemNameLength;
+
+        private string _loadingText;
+        public string LoadingText
+        {
+            get { return _loadingText; }
+            set { this.MutateVerbose(ref _loadingText, value, RaisePropertyChanged()); }
+        }
+
+        private string _dialogTitle;
+        public string DialogTitle
+        {
+            get { return _dialogTitle; }
+            set { this.MutateVerbose(ref _dialogTitle, value, RaisePropertyChanged()); }
+        }
+
+        private string _alertTitle;
+        public string AlertTitle
+        {
+            get { return _alertTitle; }
+            set { this.MutateVerbose(ref _alertTitle, value, RaisePropertyChanged()); }
+        }
+
+        private string _alertMessage;
+        public string AlertMessage
+        {
+            get { return _alertMessage; }
+            set { this.MutateVerbose(ref _alertMessage, value, RaisePropertyChanged()); }
+        }
+
+        private string _confirmTitle;
+        public string ConfirmTitle
+        {
+            get { return _confirmTitle; }
+            set { this.MutateVerbose(ref _confirmTitle, value, RaisePropertyChanged()); }
+        }
+
+        private string _confirmMessage;
+        public string ConfirmMessage
+        {
+            get { return _confirmMessage; }
+            set { this.MutateVerbose(ref _confirmMessage, value, RaisePropertyChanged()); }
+        }
+
+        /// <summary>
+        /// Which action the open confirmation dialog resumes when it is accepted.
+        /// </summary>
+        public int ConfirmTag { get; set; }
+
+        /// <summary>
+        /// Which action the supervisor PIN dialog resumes once ValidatePassKey accepts the PIN.
+        /// </summary>
+        public int SupervisorPINTag { get; set; }
+
+        private string _passKeyPadText;
+        public string PassKeyPadText
+        {
+            get { return _passKeyPadText; }
+            set { this.MutateVerbose(ref _passKeyPadText, value, RaisePropertyChanged()); }
+        }
+
+        public RelayCommand PressPassKeyPadCommand { get; set; }
+
+        /// <summary>
+        /// A key of the PIN pad: "Clear" empties the PIN, an empty key (the pad's enter, or Return
+        /// in the PIN box) submits it to ValidatePassKey, and any other key is appended.
+        /// </summary>
+        public void PressPassKeyPad(object parameter)
+        {
+            if ("Clear".Equals(parameter))
+            {
+                PassKeyPadText = null;
+                return;
+            }
+            if (parameter == null || "".Equals(parameter))
+            {
+                if (PassKeyPadText != null) ValidatePassKey();
+                return;
+            }
+            PassKeyPadText += parameter;
+        }
+
+        /// <summary>
+        /// Checks PassKeyPadText for the action saved in SupervisorPINTag.
+        /// </summary>
+        internal virtual void ValidatePassKey() { }
+
+        public void showError(string message)
+        {
+            ShowSnackbar(message, "#D32F2F");
+        }
+
+        public void showError(Exception ex)
+        {
+            showError(ex.Message);
+        }
+
+        public void showInfo(string message)
+        {
+            ShowSnackbar(message, "#388E3C");
+        }
+
+        private void ShowSnackbar(string message, string background)
+        {
+            if (MainViewModel != null)
+            {
+                MainViewModel.SnackbarBackground = background;
+                MainViewModel.SnackbarForeground = "#FFFFFF";
+            }
+            MessageQueue?.Enqueue(message);
+        }
+
+        /// <summary>
+        /// Closes the window whose DataContext is this view model. It runs once the dispatcher is
+        /// idle, so a view model may ask for it from its constructor, before the window holds it.
+        /// </summary>
+        protected void CloseWindow(bool isClose)
+        {
+            if (!isClose || Application.Current == null) return;
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
+            {
+                Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.DataContext == this)?.Close();
+            }));
+        }
+
+        /// <summary>
+        /// The backend's clock, from the Date header of its answer; null when it can't be reached.
+        /// </summary>
+        protected async Task<DateTime?> GetServerTime()
+        {
+            try
+            {
+                var client = new RestClient(GlobalVars.GetApiUrlV4(Store.UrlId));
+                var response = await client.ExecuteTaskAsync(new RestRequest(Method.GET));
+                var date = response.Headers.FirstOrDefault(h => "Date".Equals(h.Name, StringComparison.OrdinalIgnoreCase));
+                if (date != null && DateTime.TryParse(date.Value.ToString(), out DateTime serverTime))
+                {
+                    return serverTime;
+                }
+            }
+            catch (Exception) { }
+            return null;
+        }
+    }
+}
