@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO.Ports;
 using System.Printing;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using Dragablz;
 using Gma.QrCodeNet.Encoding;
@@ -14,6 +15,7 @@ using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
+using PrinterLibrary;
 
 namespace MelbeZa.ViewModel
 {
@@ -1466,6 +1468,140 @@ namespace MelbeZa.ViewModel
 
                     IsPrinting = false;
                 }).Start();
+            }
+            catch (Exception ex)
+            {
+                showError(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Prints a test page on the printer: through POS for .NET when isOPOS, else raw to its
+        /// Windows queue; then, with allowOpenDrawer, opens its cash drawer. It runs on a worker
+        /// thread, so a failure is shown rather than thrown.
+        /// </summary>
+        private void PrintTestReceipt(PosExplorer posExplorer, PrinterSetting printerSetting, bool isOPOS, bool allowOpenDrawer)
+        {
+            try
+            {
+                var data = PrintTestData(printerSetting, isOPOS);
+                if (isOPOS)
+                {
+                    var deviceInfo = posExplorer?.GetDevice(DeviceType.PosPrinter, printerSetting.PrinterDestination);
+                    if (deviceInfo == null)
+                        throw new Exception(string.Format(Resources.error_connect_to_printer_name, printerSetting.PrinterDestination));
+
+                    var printer = (PosPrinter) posExplorer.CreateInstance(deviceInfo);
+                    try
+                    {
+                        printer.Open();
+                        printer.Claim(1000);
+                        printer.DeviceEnabled = true;
+                        printer.AsyncMode = true;
+                        printer.PrintNormal(PrinterStation.Receipt, data);
+                        printer.ClearOutput();
+                        printer.Release();
+                    }
+                    finally
+                    {
+                        if (printer.State != ControlState.Closed) printer.Close();
+                    }
+                }
+                else
+                {
+                    var winPrinter = new WinPrinter(printerSetting.PrinterDestination);
+                    if (!winPrinter.Open("MelbeZa - Test -> " + printerSetting.PrinterDestination))
+                        throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
+                    winPrinter.StartPrint();
+                    winPrinter.Print(data);
+                    winPrinter.EndPrint(true);
+                }
+
+                if (allowOpenDrawer) OpenCashDrawer(printerSetting);
+            }
+            catch (Exception ex)
+            {
+                showError(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The test page: its title, then the item and amount columns between two rules as wide as
+        /// the receipt. OPOS gets its escape sequences unless NoFormat, other printers ESC/POS.
+        /// </summary>
+        private string PrintTestData(PrinterSetting printerSetting, bool isOPOS)
+        {
+            var sb = new StringBuilder();
+            if (isOPOS)
+            {
+                if (!printerSetting.NoFormat) sb.Append("\x1B|N\x1B|cA");
+            }
+            else
+            {
+                sb.Append("\x1B!\x00\x0D\x1B" + "c6\x01\x1BR3\x0D\x0A\x1B" + "a1");
+            }
+
+            sb.Append(Resources.test_print).Append("\n\n");
+            if (isOPOS)
+            {
+                if (!printerSetting.NoFormat) sb.Append("\x1B|N");
+            }
+            else
+            {
+                sb.Append("\x1B" + "a0");
+            }
+
+            var rule = new string('-', printerSetting.NumberCols);
+            sb.Append("\n").Append(rule).Append("\n");
+            sb.Append(Resources.item.PadRight(printerSetting.GetReceiptSummaryLabelCols()));
+            sb.Append(Resources.amount.PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
+            sb.Append("\n").Append(rule).Append("\n\n\n");
+            // "|fP" is OPOS's cut; ESC/POS printers are cut by WinPrinter.EndPrint.
+            if (isOPOS) sb.Append("\x1B|fP");
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Opens the cash drawer of the printer: an OPOS printer's drawer is the POS for .NET
+        /// device named in CashDrawerDestination (none named, nothing to open); a Windows-queue
+        /// printer kicks its drawer through a job of its own. Runs on a worker thread, so a
+        /// failure is shown rather than thrown.
+        /// </summary>
+        private void OpenCashDrawer(PrinterSetting printerSetting)
+        {
+            try
+            {
+                if ("OPOS".Equals(printerSetting.PrinterDriverType))
+                {
+                    if (string.IsNullOrEmpty(printerSetting.CashDrawerDestination)) return;
+
+                    var deviceInfo = POSDeviceExplorer?.GetDevice(DeviceType.CashDrawer, printerSetting.CashDrawerDestination);
+                    if (deviceInfo == null)
+                        throw new Exception(string.Format(Resources.error_connect_to_printer_name, printerSetting.CashDrawerDestination));
+
+                    var cashDrawer = (CashDrawer) POSDeviceExplorer.CreateInstance(deviceInfo);
+                    try
+                    {
+                        cashDrawer.Open();
+                        cashDrawer.Claim(1000);
+                        cashDrawer.DeviceEnabled = true;
+                        cashDrawer.OpenDrawer();
+                        cashDrawer.DeviceEnabled = false;
+                        cashDrawer.Release();
+                    }
+                    finally
+                    {
+                        if (cashDrawer.State != ControlState.Closed) cashDrawer.Close();
+                    }
+                }
+                else
+                {
+                    var winPrinter = new WinPrinter(printerSetting.PrinterDestination);
+                    if (!winPrinter.Open("MelbeZa - Cash Drawer -> " + printerSetting.PrinterDestination))
+                        throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
+                    winPrinter.StartPrint();
+                    winPrinter.EndPrintOpenDrawer();
+                }
             }
             catch (Exception ex)
             {
