@@ -13,8 +13,9 @@ namespace MelbeZa
     /// <summary>
     /// The self-service window of kiosk mode. It sells through the till's PointOfSaleViewModel: the
     /// one that opens it as its DataContext, else the one of the main window's Point of Sale page.
-    /// It wears the kiosk's colour, lists only the kiosk's product groups and takes payment with the
-    /// kiosk's payment mode. Alt+F4 leaves it and brings the till back.
+    /// It wears the kiosk's colour, logo and banner, lists only the kiosk's product groups, puts its
+    /// orders on the kiosk's table and takes payment with the kiosk's payment mode. Alt+F4 leaves
+    /// it and brings the till back.
     /// </summary>
     public partial class KioskWindow : Window
     {
@@ -117,6 +118,9 @@ namespace MelbeZa
         private void PayButton_Click(object sender, RoutedEventArgs e)
         {
             if (POS.SalesOrder == null) return;
+
+            // The kiosk's table, when its settings name one, goes on every order it takes.
+            if (!string.IsNullOrEmpty(Kiosk.TableNo)) DataAccess.Instance.SetTableNo(POS.SalesOrder, Kiosk.TableNo);
 
             // PaymentModeIds holds the one id that SaveKioskSetting writes.
             var paymentModeId = Convert.ToInt64(Kiosk.PaymentModeIds);
