@@ -1390,8 +1390,7 @@ namespace MelbeZa.ViewModel
                 SelPrinterSetting.PrinterDriverType = SelPrinterSetting.PrinterDestinationAndType.Split('|')[1].Trim();
 
                 // Set before the worker thread starts, so a second tap is rejected by the check
-                // above. It is only cleared when PrintTestReceipt returns, so an exception thrown
-                // there would leave it set.
+                // above. It is cleared when PrintTestReceipt returns, which shows its own errors.
                 IsPrinting = true;
                 var allowOpenDrawer = true;
                 if (Store.DisableReprintOpenDrawer) allowOpenDrawer = false;
