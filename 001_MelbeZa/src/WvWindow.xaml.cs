@@ -73,14 +73,17 @@ namespace MelbeZa
 
         private void OnCloseWindow(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            Close();
         }
 
         private void OnMinimizeWindow(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            WindowState = WindowState.Minimized;
         }
 
         private void OnMaximizeWindow(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            WindowState = WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
         }
     }
 }
