@@ -145,7 +145,7 @@ namespace MelbeZa.Model
 
         private static ShiftBalanceListItemDTO Header(string title, string value)
         {
-            return new ShiftBalanceListItemDTO { Title = title, Value = value, IsHeader = true };
+            return new ShiftBalanceListItemDTO { Title = title, Value = value ?? "", IsHeader = true };
         }
 
         private static ShiftBalanceListItemDTO Group(string title)

@@ -137,9 +137,13 @@ namespace MelbeZa.ViewModel
             InExTransAmount = inExTrans.Amount;
             InExTransNotes = inExTrans.Notes;
             Attachments.Clear();
-            foreach (FileUploadDTO attachment in inExTrans.FLsImageSourde)
+            // An entry saved without extra has no attachment.
+            if (!string.IsNullOrEmpty(inExTrans.Extra))
             {
-                Attachments.Add(attachment);
+                foreach (FileUploadDTO attachment in inExTrans.FLsImageSourde)
+                {
+                    Attachments.Add(attachment);
+                }
             }
             OpenInExTransForm(inExTrans.TransTypeType, inExTrans);
         }
