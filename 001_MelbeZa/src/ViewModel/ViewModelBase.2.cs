@@ -403,7 +403,7 @@ namespace MelbeZa.ViewModel
         /// Prints refund receipts for a SalesReturn. The loop draws every copy onto the same page,
         /// one below another, and returns the final y.
         /// </summary>
-        private int PrintDrawingReturn(PrinterSetting printerSetting, SalesReturn salesReturn, bool isCheckOrder, int printCopies, bool isReprint, System.Drawing.Printing.PrintPageEventArgs e)
+        protected int PrintDrawingReturn(PrinterSetting printerSetting, SalesReturn salesReturn, bool isCheckOrder, int printCopies, bool isReprint, System.Drawing.Printing.PrintPageEventArgs e)
         {
             try
             {

@@ -22,7 +22,7 @@ namespace MelbeZa.ViewModel
     /// exception is caught and returns an empty string, so callers must treat "" as nothing to
     /// print.
     /// </summary>
-    private string PrintReturnData(
+    protected string PrintReturnData(
       PrinterSetting printerSetting,
       SalesReturn salesReturn,
       bool isCheckOrder,
