@@ -126,7 +126,7 @@ namespace MelbeZa
             var paymentModeId = Convert.ToInt64(Kiosk.PaymentModeIds);
             if (paymentModeId > 0)
             {
-                POS.ConfirmedPaymentMode = DataAccess.Instance.GetPaymentModeById(paymentModeId);
+                POS.SelectPaymentModeCommand.Execute(DataAccess.Instance.GetPaymentModeById(paymentModeId));
                 POS.ProceedEDCPaymentCommand.Execute(null);
             }
             else

@@ -890,7 +890,7 @@ namespace MelbeZa.ViewModel
                 {
                     lock (SelfOrderTransactionDTOs)
                         foreach (var item in response.Data.Data)
-                            SelfOrderTransactionDTOs.Add(item);
+                            SelfOrderTransactionDTOs.Add(TransactionDTO.FromSelfOrderSalesOrder(Store, item));
 
                     if (refresh && SelfOrderHasTransaction)
                     {

@@ -1,0 +1,146 @@
+using MelbeZa.Helper;
+using MelbeZa.Model.db;
+using MelbeZa.Properties;
+using Microsoft.PointOfService;
+using PrinterLibrary;
+using System;
+using System.Drawing.Printing;
+using System.Linq;
+
+namespace MelbeZa.ViewModel
+{
+    /// <summary>
+    /// The printer drivers of every page: the receipt, kitchen and table-change text and drawing
+    /// that the other pieces build go to an OPOS printer through POS for .NET, to a "[CHN]" Windows
+    /// queue as a drawn page, or to any other Windows queue as raw text through winspool.
+    /// </summary>
+    public abstract partial class ViewModelBase
+    {
+        /// <summary>
+        /// The customer's receipt, or the bill check, with the store logo on a raw queue when the
+        /// setting asks for it.
+        /// </summary>
+        public void PrintReceipt(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isCheckOrder, bool isReprint, bool isOpenDrawer)
+        {
+            PrintJob(posExplorer, printerSetting, "Eldeza - Receipt", isOpenDrawer,
+                isOPOS => (!isOPOS && printerSetting.WithLogo ? Utility.GetLogo(AppDomain.CurrentDomain.BaseDirectory + "receipt_logo.bmp", printerSetting.NumberCols) : null)
+                    + PrintReceiptData(printerSetting, salesOrder, isCheckOrder, isOPOS, isReprint),
+                e => PrintDrawingReceipt(printerSetting, salesOrder, isCheckOrder, Math.Max(printerSetting.PrintCopies, 1), isReprint, e));
+        }
+
+        public void WinPrintReceipt(PrinterSetting printerSetting, SalesOrder salesOrder, bool isCheckOrder, bool isReprint, bool isOpenDrawer)
+        {
+            PrintReceipt(null, printerSetting, salesOrder, isCheckOrder, isReprint, isOpenDrawer);
+        }
+
+        /// <summary>
+        /// The kitchen ticket of the order's items; false when it could not be printed.
+        /// </summary>
+        protected bool PrintReceiptGroup(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isReprint)
+        {
+            return PrintJob(posExplorer, printerSetting, "Eldeza - Kitchen/Bar Receipt", false,
+                isOPOS => string.Join("\n", PrintKitchenDataArr(printerSetting, salesOrder, false, false, isReprint).Select(l => l.Data)) + "\n\n\n" + (isOPOS ? "\x1B|fP" : ""),
+                e => PrintDrawingReceiptGroup(printerSetting, salesOrder, false, false, isReprint, e));
+        }
+
+        protected bool PrintSwitchTableSlip(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, string tableNo)
+        {
+            return PrintJob(posExplorer, printerSetting, "Eldeza - Change Table", false,
+                isOPOS => PrintSwitchTableData(printerSetting, salesOrder, isOPOS, tableNo),
+                e => PrintDrawingSwitchTable(printerSetting, salesOrder, tableNo, e));
+        }
+
+        /// <summary>
+        /// A QR code under its caption: a bar code of the OPOS printer, or ESC/POS's QR code
+        /// (model 2, 6-dot modules) on a raw queue.
+        /// </summary>
+        protected void PrintQRCode(PosExplorer posExplorer, PrinterSetting printerSetting, string qrString, string caption)
+        {
+            int length = qrString.Length + 3;
+            PrintJob(posExplorer, printerSetting, "Eldeza - QR Code", false,
+                isOPOS => isOPOS ? "\x1B|cA" + caption + "\n"
+                    : "\x1B" + "a1" + caption + "\n" + "\x1D(k\x04\0\x31\x41\x32\0" + "\x1D(k\x03\0\x31\x43\x06" + "\x1D(k\x03\0\x31\x45\x30"
+                        + "\x1D(k" + (char)(length % 256) + (char)(length / 256) + "\x31\x50\x30" + qrString + "\x1D(k\x03\0\x31\x51\x30" + "\n\n\n",
+                null, printer => printer.PrintBarCode(PrinterStation.Receipt, qrString, BarCodeSymbology.QRCode, 200, 200, PosPrinter.PrinterBarCodeCenter, BarCodeTextPosition.None));
+        }
+
+        /// <summary>
+        /// Sends one job, PrintCopies times, to the printer of the setting and kicks its cash drawer
+        /// after the first copy when asked. The text is built for OPOS or for a raw queue; a drawn
+        /// page makes its own copies. Returns false, after showing why, when printing failed.
+        /// </summary>
+        private bool PrintJob(PosExplorer posExplorer, PrinterSetting printerSetting, string docName, bool isOpenDrawer,
+            Func<bool, string> data, Func<PrintPageEventArgs, int> draw, Action<PosPrinter> barCode = null)
+        {
+            PosPrinter printer = null;
+            WinPrinter winPrinter = null;
+            int copies = Math.Max(printerSetting.PrintCopies, 1);
+            try
+            {
+                if ("OPOS".Equals(printerSetting.PrinterDriverType))
+                {
+                    DeviceInfo deviceInfo = posExplorer?.GetDevice(DeviceType.PosPrinter, printerSetting.PrinterDestination);
+                    if (deviceInfo == null)
+                        throw new Exception(Resources.error_connect_to_printer_name);
+                    printer = (PosPrinter)posExplorer.CreateInstance(deviceInfo);
+                    printer.Open();
+                    printer.Claim(1000);
+                    printer.DeviceEnabled = true;
+                    printer.PrintNormal(PrinterStation.Receipt, string.Concat(Enumerable.Range(0, copies).Select(i => data(true))));
+                    barCode?.Invoke(printer);
+                    printer.Release();
+                    printer.Close();
+
+                    DeviceInfo drawerInfo = isOpenDrawer ? posExplorer.GetDevice(DeviceType.CashDrawer, printerSetting.CashDrawerDestination) : null;
+                    if (drawerInfo != null)
+                    {
+                        var drawer = (CashDrawer)posExplorer.CreateInstance(drawerInfo);
+                        drawer.Open();
+                        drawer.Claim(1000);
+                        drawer.DeviceEnabled = true;
+                        drawer.OpenDrawer();
+                        drawer.Release();
+                        drawer.Close();
+                    }
+                }
+                else if (draw != null && printerSetting.Name.Contains("[CHN]"))
+                {
+                    var pd = new PrintDocument();
+                    pd.PrinterSettings.PrinterName = printerSetting.PrinterDestination;
+                    pd.PrintPage += (sender, e) =>
+                    {
+                        pd.DefaultPageSettings.PaperSize = new PaperSize("CHN", 80, draw(e));
+                    };
+                    pd.Print();
+                }
+                else
+                {
+                    winPrinter = new WinPrinter(printerSetting.PrinterDestination);
+                    for (int copy = 1; copy <= copies; copy++)
+                    {
+                        if (!winPrinter.Open(docName + " -> " + printerSetting.PrinterDestination))
+                            throw new Exception(Resources.failed_communicate_with_printer);
+                        winPrinter.StartPrint();
+                        winPrinter.Print(data(false));
+                        if (isOpenDrawer && copy == 1)
+                            winPrinter.EndPrintOpenDrawer();
+                        else
+                            winPrinter.EndPrint(false);
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                winPrinter?.ClosePrint();
+                showError(string.Format("{0} : {1}", printerSetting.Name, ex.Message));
+                return false;
+            }
+            finally
+            {
+                if (printer != null && printer.State != ControlState.Closed)
+                    printer.Close();
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Text;
+using MelbeZa.Model.db;
+using MelbeZa.ViewModel;
+using Microsoft.PointOfService;
+using Xunit;
+
+namespace MelbeZa.Tests
+{
+    public class ReceiptPrintTests
+    {
+        /// <summary>
+        /// The printer drivers that every page inherits; they need no page of their own.
+        /// </summary>
+        class Printer : ViewModelBase { }
+
+        [Fact]
+        public void PaidOrdersReceiptGoesToTheWindowsQueueAndTheOposPrinter()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "melbeza-print-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "devices.txt"), "PosPrinter Receipt\nCashDrawer Drawer\n");
+            Environment.SetEnvironmentVariable("WINSPOOL_FOLDER", folder);
+            Environment.SetEnvironmentVariable("POS_DEVICES", folder);
+            using (var till = new Till())
+            {
+                var order = till.PayCash(till.Order(till.Coffee));
+                var printer = new Printer();
+                printer.WinPrintReceipt(new PrinterSetting { Name = "Counter", PrinterDriverType = "WIN", PrinterDestination = "Counter", NumberCols = 32, PrintCopies = 1 }, order, false, false, true);
+                var job = File.ReadAllText(Path.Combine(folder, "Counter.prn"), Encoding.GetEncoding(28591));
+                Assert.Contains("Coffee", job);
+                Assert.Contains(order.OrderNo, job);
+                Assert.EndsWith("\x1Bp\0\x19\xFA", job);
+
+                printer.PrintReceipt(new PosExplorer(), new PrinterSetting { Name = "Opos", PrinterDriverType = "OPOS", PrinterDestination = "Receipt", CashDrawerDestination = "Drawer", NumberCols = 32, PrintCopies = 1 }, order, false, true, true);
+                var log = File.ReadAllText(Path.Combine(folder, "Receipt.log"));
+                Assert.Contains("PrintNormal Receipt", log);
+                Assert.Contains("Coffee", log);
+                Assert.Contains("(REPRINT)", log);
+                Assert.Contains("OpenDrawer", File.ReadAllText(Path.Combine(folder, "Drawer.log")));
+            }
+            Directory.Delete(folder, true);
+        }
+    }
+}
