@@ -38,6 +38,7 @@ namespace Microsoft.PointOfService {
             switch (device.Type) {
                 case DeviceType.CashDrawer: return new CashDrawer(device);
                 case DeviceType.PosPrinter: return new PosPrinter(device);
+                case DeviceType.LineDisplay: return new LineDisplay(device);
                 default: throw new PosManagementException("No service object for " + device.Type);
             }
         }

@@ -15,6 +15,7 @@ using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
 using MelbeZa.RestResult;
+using Microsoft.PointOfService;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Quobject.SocketIoClientDotNet.Client;
@@ -365,11 +366,9 @@ namespace MelbeZa.ViewModel
             PaymentModeJakpreneurReady = PaymentModeEldezaQrisReady = PaymentModeOvoQrisPayReady = "";
             QrisCheckstr = Resources.check_payment;
 
-            if (PaymentCreditTerms.Count == 0)
-            {
-                foreach (int days in new[] { 7, 14, 30, 60 })
-                    PaymentCreditTerms.Add(new PaymentCreditTermDTO { Name = string.Format("{0} {1}", days, Resources.days), Days = days, DueDate = DateTime.Today.AddDays(days) });
-            }
+            PaymentCreditTerms.Clear();
+            foreach (int days in new[] { 7, 14, 30, 60 })
+                PaymentCreditTerms.Add(new PaymentCreditTermDTO { Name = string.Format("{0} {1}", days, Resources.days), Days = days, DueDate = DateTime.Today.AddDays(days) });
             SelPaymentCreditTerm = PaymentCreditTerms[0];
 
             if (paymentMode.Id == 1)
@@ -396,7 +395,6 @@ namespace MelbeZa.ViewModel
             PaymentAmount2 = 0;
             PaymentRef1 = null;
             PaymentRef2 = null;
-            EDCActivated = true;
             PaymentFormView = new PaymentDualView { DataContext = this };
         }
 
@@ -1177,10 +1175,40 @@ namespace MelbeZa.ViewModel
         private string custDisplaySocketUrl;
 
         /// <summary>
-        /// Shows the paid order on the customer display.
+        /// Shows what was paid and the change on the line display of an OPOS cashier printer, and
+        /// the paid order on the customer display.
         /// </summary>
         private void PostingToCustDisplay()
         {
+            var printerSetting = Utility.GetCashierPrinter(ActivePrinters);
+            if (printerSetting != null && "OPOS".Equals(printerSetting.PrinterDriverType) && !string.IsNullOrEmpty(printerSetting.LineDisplayDestination))
+            {
+                LineDisplay lineDisplay = null;
+                try
+                {
+                    var deviceInfo = POSDeviceExplorer?.GetDevice(DeviceType.LineDisplay, printerSetting.LineDisplayDestination);
+                    if (deviceInfo != null)
+                    {
+                        lineDisplay = (LineDisplay)POSDeviceExplorer.CreateInstance(deviceInfo);
+                        lineDisplay.Open();
+                        lineDisplay.Claim(1000);
+                        lineDisplay.DeviceEnabled = true;
+                        lineDisplay.ClearText();
+                        lineDisplay.DisplayTextAt(0, 0, string.Format("{0,-10}{1,10}", PaymentCompletedTotalPaidTitle, PaymentCompletedTotalPaidAmount));
+                        lineDisplay.DisplayTextAt(1, 0, string.Format("{0,-10}{1,10}", PaymentCompletedChangeDueTitle, PaymentCompletedChangeDueAmount));
+                        lineDisplay.Release();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    showError(ex.Message);
+                }
+                finally
+                {
+                    if (lineDisplay != null && lineDisplay.State != ControlState.Closed)
+                        lineDisplay.Close();
+                }
+            }
             PostingToCustomerDisplaySocket();
         }
 
@@ -1547,7 +1575,7 @@ namespace MelbeZa.ViewModel
         private void OpenKioskWindow()
         {
             if (DataAccess.Instance.Kiosk != null && DataAccess.Instance.Kiosk.Activated)
-                new KioskWindow().Show();
+                new KioskWindow { DataContext = this }.Show();
         }
 
         /// <summary>
