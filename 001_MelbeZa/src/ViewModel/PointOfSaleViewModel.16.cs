@@ -305,7 +305,6 @@ namespace MelbeZa.ViewModel
             set { this.MutateVerbose(ref _bcaQrisCheckstr, value, RaisePropertyChanged()); }
         }
 
-        private DateTime _startTime;
         private bool _OnQrisPay, _QREnabled, _QRNotEnabled;
         private Color _CheckBtnBkgr;
 

@@ -290,7 +290,7 @@ namespace MelbeZa.ViewModel
 
             // Printers whose name contains "[AC]" get a timestamp after every item call, including
             // items that drew nothing because their group was filtered out.
-            if (printerSetting.PrinterName.Contains("[AC]"))
+            if (printerSetting.Name.Contains("[AC]"))
             {
                 height += fHeight;
                 e.Graphics.DrawString(DateTime.Now.ToString("dd MMM yyyy HH:mm"), fBold, Brushes.Black, new PointF(0, height));
