@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Text;
+using System.Threading;
 
 namespace MelbeZa.Data
 {
@@ -13,7 +14,7 @@ namespace MelbeZa.Data
     /// NAK when the LRC does not match, and the sender then sends it again. The terminal's answer
     /// comes back as a frame of the same layout and is handed to EDCDelegate; a failure is handed
     /// to EDCDelegate.OnEDCError. The callers run each request on a background thread, so the
-    /// exchange here is synchronous.
+    /// exchange here is synchronous; the answer is handed over on the thread that made the manager.
     /// </summary>
     public class EDCManager
     {
@@ -56,6 +57,7 @@ namespace MelbeZa.Data
         };
 
         private SerialPort serialPort;
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
 
         public string PortName { get; set; }
 
@@ -72,7 +74,7 @@ namespace MelbeZa.Data
             catch (Exception ex)
             {
                 serialPort = null;
-                EDCDelegate?.OnEDCError(ex.Message);
+                Report(d => d.OnEDCError(ex.Message));
             }
         }
 
@@ -132,13 +134,24 @@ namespace MelbeZa.Data
                 }
                 if (response == null)
                     throw new IOException("The EDC terminal's answer on " + PortName + " is garbled");
-                EDCDelegate.OnEDCBCAReceivedResult(Parse(response));
+                var answer = Parse(response);
+                Report(d => d.OnEDCBCAReceivedResult(answer));
             }
             catch (Exception ex)
             {
                 ClosePort();
-                EDCDelegate.OnEDCError(ex is TimeoutException ? "The EDC terminal does not answer on " + PortName : ex.Message);
+                var error = ex is TimeoutException ? "The EDC terminal does not answer on " + PortName : ex.Message;
+                Report(d => d.OnEDCError(error));
             }
+        }
+
+        private void Report(Action<EDCDelegate> callback)
+        {
+            var edcDelegate = EDCDelegate;
+            if (context != null)
+                context.Post(state => callback(edcDelegate), null);
+            else
+                callback(edcDelegate);
         }
 
         private static int ReadByte(Stream stream)
