@@ -69,7 +69,7 @@ namespace MelbeZa.ViewModel
         /// after the first copy when asked. The text is built for OPOS or for a raw queue; a drawn
         /// page makes its own copies. Returns false, after showing why, when printing failed.
         /// </summary>
-        private bool PrintJob(PosExplorer posExplorer, PrinterSetting printerSetting, string docName, bool isOpenDrawer,
+        protected bool PrintJob(PosExplorer posExplorer, PrinterSetting printerSetting, string docName, bool isOpenDrawer,
             Func<bool, string> data, Func<PrintPageEventArgs, int> draw, Action<PosPrinter> barCode = null)
         {
             PosPrinter printer = null;
