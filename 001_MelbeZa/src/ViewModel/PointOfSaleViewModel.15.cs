@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Threading;
 using Microsoft.PointOfService;
 using Newtonsoft.Json;
 using RestSharp;
@@ -71,7 +70,6 @@ namespace MelbeZa.ViewModel
         private int _productPage;
         private int _comboItemIndex;
         private readonly List<CustomItem> _selectedCustomItems = new List<CustomItem>();
-        private DispatcherTimer _selfOrderSyncDispatcherTimer;
 
         private bool _isOpenOrderItemView;
         private bool _isOpenCustomerView;
@@ -547,8 +545,7 @@ namespace MelbeZa.ViewModel
                     SalesOrder = DataAccess.Instance.GetSalesOrderById(SalesOrder.Id);
                 LoadHeldOrders();
                 RefreshOrderView(false);
-                if (Store.WithSelfOrder)
-                    StartSelfOrderSyncTimer();
+                StartSelfOrderSyncTimer();
             }
             catch (Exception ex)
             {
@@ -562,15 +559,11 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// The self-order poll; StartSelfOrderSyncTimer and StopSelfOrderSyncTimer arm and disarm it.
+        /// The page's one timer polls for self-orders; OnPause stops it and OnResume starts it again.
         /// </summary>
         private void InitDispatcherTimers()
         {
-            _selfOrderSyncDispatcherTimer = new DispatcherTimer
-            {
-                Interval = TimeSpan.FromSeconds(Store.SyncSelfOrderSecs > 0 ? Store.SyncSelfOrderSecs : 30)
-            };
-            _selfOrderSyncDispatcherTimer.Tick += (sender, e) => SyncSelfOrderCount();
+            StartSelfOrderSyncTimer();
         }
 
         private void InitializeUnitMeasurement()
@@ -2018,13 +2011,16 @@ namespace MelbeZa.ViewModel
 
         #region Local server
 
+        /// <summary>
+        /// A call on the local server's API, signed as the kitchen display's link is.
+        /// </summary>
         private RestRequest LocalServerRequest(StoreInfo storeInfo, string path)
         {
             var request = new RestRequest(GlobalVars.GetApiUrlPathLocal(storeInfo.LocalServerIP, path), Method.POST);
-            request.AddParameter("sid", Store.Id);
-            request.AddParameter("uid", User.Id);
-            request.AddParameter("token", string.IsNullOrEmpty(storeInfo.LocalServerIP) ? Store.RcToken : Store.RlToken);
-            request.AddParameter("device_id", MacAddress.GetPCUniqueNo());
+            request.AddQueryParameter("sid", Store.Id.ToString());
+            request.AddQueryParameter("uid", User.Id.ToString());
+            request.AddQueryParameter("device_id", MacAddress.GetPCUniqueNo());
+            request.AddQueryParameter("token", string.IsNullOrEmpty(storeInfo.LocalServerIP) ? Store.RcToken : Store.RlToken);
             return request;
         }
 
@@ -2068,13 +2064,13 @@ namespace MelbeZa.ViewModel
 
         private async void PostingBlockTable(RestoLayoutItem restoLayoutItem, bool block)
         {
-            await PostToLocalServer(block ? Resources.blocking_ : Resources.unblocking_, block ? "restolayoutitem/block" : "restolayoutitem/unblock",
+            await PostTableChange(block ? Resources.blocking_ : Resources.unblocking_, block ? "restolayoutitem/block" : "restolayoutitem/unblock",
                 request => request.AddParameter("id", restoLayoutItem.Id));
         }
 
         private async void PostingChangeTable(string salesOrderId, string tableNo)
         {
-            await PostToLocalServer(Resources.loading_, "salesorder/changetable", request =>
+            await PostTableChange(Resources.loading_, "salesorder/changetable", request =>
             {
                 request.AddParameter("id", salesOrderId);
                 request.AddParameter("table_no", tableNo);
@@ -2084,7 +2080,7 @@ namespace MelbeZa.ViewModel
         /// <summary>
         /// A table change on the local server, then the held orders and layout as it now has them.
         /// </summary>
-        private async Task PostToLocalServer(string loadingText, string path, Action<RestRequest> addParameters)
+        private async Task PostTableChange(string loadingText, string path, Action<RestRequest> addParameters)
         {
             try
             {
@@ -2597,9 +2593,16 @@ namespace MelbeZa.ViewModel
 
         #region Self-order
 
+        /// <summary>
+        /// What the selected self-order allows: accepting or rejecting while it waits, taking
+        /// payment while it is confirmed or on its way, and sending a confirmed order to the kitchen.
+        /// </summary>
         private void ConstructSelfSalesOrder()
         {
-            ShowSelfOrderOrderItemsView(SelfOrderSelTransactionDTO);
+            string status = SelfOrderSelTransactionDTO.SalesOrder?.Status;
+            SelfOrderSelOrderIsPending = status == "P";
+            SelfOrderSelOrderIsNotPending = status == "A" || status == "S";
+            SelfOrderSelOrderCanSendToKitchen = status == "A" && Store.RestoMode;
         }
 
         #endregion
