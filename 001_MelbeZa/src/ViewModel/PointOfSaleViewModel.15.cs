@@ -940,7 +940,9 @@ namespace MelbeZa.ViewModel
         /// <summary>
         /// Adds qty of a product or variant after the stock check. A shortage either blocks with
         /// an alert or, where selling without stock is allowed, asks first; the add itself runs
-        /// through ProceedConfirmDialog's TAG_CONFIRM_ADD_ORDERITEM branch in both cases.
+        /// through ProceedConfirmDialog's TAG_CONFIRM_ADD_ORDERITEM branch in both cases. Products
+        /// sold with a serial number reach the order through the line form instead, so serialNo
+        /// is not stored here.
         /// </summary>
         private void ValidateAndAddOrderItemByProduct(Product product, ProductVariant productVariant, decimal qty, string serialNo, bool byBarcode)
         {
@@ -2454,7 +2456,7 @@ namespace MelbeZa.ViewModel
                 return;
             }
             if (Store.IsDiscountPassKeyRequired)
-                ShowSupervisorPINDialog("ITEM".Equals(parameter) ? TAG_SPV_PIN_ORDER_ITEM_REDEEMPOINT : TAG_SPV_PIN_ORDER_REDEEMPOINT);
+                ShowSupervisorPassKeyDialog("ITEM".Equals(parameter) ? TAG_SPV_PIN_ORDER_ITEM_REDEEMPOINT : TAG_SPV_PIN_ORDER_REDEEMPOINT, Resources.redeem_point);
             else
                 ShowRedeemPointView(parameter);
         }
