@@ -44,6 +44,7 @@ namespace MelbeZa
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             ((PointOfSaleViewModel)this.DataContext).ScrollViewerRestoLayout = ScrollViewerRestoLayout;
+            ((PointOfSaleViewModel)this.DataContext).SelfOrderTransactionView = this;
             ((PointOfSaleViewModel)this.DataContext).ShowBannerAlert();
         }
 

@@ -19,8 +19,18 @@ namespace MelbeZa.ViewModel
         public SalesOrderItemProduct SalesOrderItemProduct { get; set; }
         public MasterDeposit SelMasterDeposit { get; set; }
         public decimal CustomerDepositBalance { get; set; }
-        public string CustomItemName { get; set; }
-        public decimal CustomItemPrice { get; set; }
+        private string _customItemName;
+        private decimal _customItemPrice;
+        public string CustomItemName
+        {
+            get { return _customItemName; }
+            set { this.MutateVerbose(ref _customItemName, value, RaisePropertyChanged()); }
+        }
+        public decimal CustomItemPrice
+        {
+            get { return _customItemPrice; }
+            set { this.MutateVerbose(ref _customItemPrice, value, RaisePropertyChanged()); }
+        }
 
         /// <summary>
         /// Final stock check at payment. It returns true when selling without stock is allowed,

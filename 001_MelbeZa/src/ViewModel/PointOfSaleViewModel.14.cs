@@ -897,7 +897,7 @@ namespace MelbeZa.ViewModel
                         Store.Name,
                         so.OrderNo, so.TotalAmount);
 
-                    Process.Start(GlobalVars.WAUrl(ShippingPhone, HttpUtility.UrlEncode(MessageWSO)));
+                    Process.Start(GlobalVars.WAUrl(ShippingPhone, HttpUtility.UrlEncode(mess)));
                 }
                 else
                 {

@@ -1213,16 +1213,12 @@ namespace MelbeZa.ViewModel
 
         /// <summary>
         /// Sends the order on screen, with the QR code of an e-wallet payment under way, to the
-        /// customer display through the socket of the display's host. Each QR payment calls this
-        /// right after making its code, so the screen's own QR bindings are refreshed here too.
+        /// customer display through the socket of the display's host.
         /// </summary>
         private void PostingToCustomerDisplaySocket()
         {
             try
             {
-                foreach (var name in new[] { "PaymentQRCode", "NewPaymentQRCode", "PaymentModeShopeepayPayVisible", "PaymentModeShopeepayQRCodeVisible", "PaymentModeShopeepayPayReady" })
-                    RaisePropertyChanged(name);
-
                 var storeInfo = StoreInfo;
                 if (!storeInfo.CustomerDisplayActivated)
                     return;

@@ -46,9 +46,19 @@ namespace MelbeZa.ViewModel
         private string mSocketUrl;
         private string mSocketOnEvent;
         public bool QrisbcaSocketConnection { get; set; }
-        public WriteableBitmap PaymentQRCode { get; set; }
+        private WriteableBitmap _paymentQRCode;
+        public WriteableBitmap PaymentQRCode
+        {
+            get { return _paymentQRCode; }
+            set { this.MutateVerbose(ref _paymentQRCode, value, RaisePropertyChanged()); }
+        }
         public WriteableBitmap PaymentQRCode2 { get; set; }
-        public ImageSource NewPaymentQRCode { get; set; }
+        private ImageSource _newPaymentQRCode;
+        public ImageSource NewPaymentQRCode
+        {
+            get { return _newPaymentQRCode; }
+            set { this.MutateVerbose(ref _newPaymentQRCode, value, RaisePropertyChanged()); }
+        }
         public string NewPaymentQRCodeUrl { get; set; }
         public string PaymentQRString { get; set; }
         public string PaymentQRUrl { get; set; }
@@ -56,9 +66,23 @@ namespace MelbeZa.ViewModel
         public CustomerDetail SelCustomerDetail { get; set; }
         private static int QRIS_WIDTH = 98;
 
-        public bool PaymentModeShopeepayPayVisible { get; set; }
-        public bool PaymentModeShopeepayQRCodeVisible { get; set; }
-        public string PaymentModeShopeepayPayReady { get; set; }
+        private bool _paymentModeShopeepayPayVisible, _paymentModeShopeepayQRCodeVisible;
+        private string _paymentModeShopeepayPayReady;
+        public bool PaymentModeShopeepayPayVisible
+        {
+            get { return _paymentModeShopeepayPayVisible; }
+            set { this.MutateVerbose(ref _paymentModeShopeepayPayVisible, value, RaisePropertyChanged()); }
+        }
+        public bool PaymentModeShopeepayQRCodeVisible
+        {
+            get { return _paymentModeShopeepayQRCodeVisible; }
+            set { this.MutateVerbose(ref _paymentModeShopeepayQRCodeVisible, value, RaisePropertyChanged()); }
+        }
+        public string PaymentModeShopeepayPayReady
+        {
+            get { return _paymentModeShopeepayPayReady; }
+            set { this.MutateVerbose(ref _paymentModeShopeepayPayReady, value, RaisePropertyChanged()); }
+        }
 
         public string StrNMID { get; set; }
 
