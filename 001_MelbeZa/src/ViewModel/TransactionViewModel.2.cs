@@ -729,6 +729,8 @@ namespace MelbeZa.ViewModel
             {
                 SelSalesReturn.RefundedPoints = DataAccess.Instance.InstantiateSalesReturn(Store, User, MacAddress.GetPCUniqueNo(), SelSalesOrder).RefundedPoints;
                 SelSalesReturn = DataAccess.Instance.RecalculateSalesReturn(SelSalesReturn, SelSalesOrder);
+                // The same return comes back with new totals, so its total is raised by hand.
+                RaisePropertyChanged("SelSalesReturn");
                 MainViewModel.IsDialogOpen = false;
                 ConstructSalesReturn();
             }

@@ -93,10 +93,16 @@ namespace MelbeZa.ViewModel
             set { this.MutateVerbose(ref _confirmMessage, value, RaisePropertyChanged()); }
         }
 
+        private int _confirmTag;
         /// <summary>
-        /// Which action the open confirmation dialog resumes when it is accepted.
+        /// Which action the open confirmation dialog resumes when it is accepted; the dialog
+        /// passes it back, and may be made before it is set.
         /// </summary>
-        public int ConfirmTag { get; set; }
+        public int ConfirmTag
+        {
+            get { return _confirmTag; }
+            set { this.MutateVerbose(ref _confirmTag, value, RaisePropertyChanged()); }
+        }
 
         /// <summary>
         /// Which action the supervisor PIN dialog resumes once ValidatePassKey accepts the PIN.
