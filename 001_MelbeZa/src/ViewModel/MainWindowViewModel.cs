@@ -1621,7 +1621,8 @@ namespace MelbeZa.ViewModel
                 else
                 {
                     // The timer-driven background sync (no dialog, not from the UI) ends here
-                    // without restarting the sync timer.
+                    // and restarts the sync timer for its next round.
+                    if (!callFromUI && !withDialog) StartSyncTimer();
                     if (callFromUI || withDialog)
                     {
                         // When called from the UI, the full sync goes on to the stock sync with
