@@ -808,6 +808,8 @@ namespace MelbeZa.ViewModel
                 
                 DataAccess.Instance.User = syncResult.User;
                 DataAccess.Instance.Store = storex;
+                // The header shows the store's name and performance, which the sync may change.
+                RaisePropertyChanged("Store");
                 RefreshExpiringInfo(storex);
 
                 // Each sync step calls the next one on success: payment modes, in/out types,
