@@ -219,7 +219,9 @@ namespace MelbeZa.ViewModel
                 PrintClosingSales(ClosingSales.FromShift(Store, closed));
 
                 RefreshCurrentShiftBalance();
+                // Setting the day it already shows loads nothing, so the list is loaded again.
                 ShiftHistoryDate = closed.ShiftDate;
+                RefreshHistories();
             }
             catch (Exception ex)
             {
