@@ -808,6 +808,8 @@ namespace MelbeZa.ViewModel
                 
                 DataAccess.Instance.User = syncResult.User;
                 DataAccess.Instance.Store = storex;
+                // The header shows the store's name and performance, which the sync may change.
+                RaisePropertyChanged("Store");
                 RefreshExpiringInfo(storex);
 
                 // Each sync step calls the next one on success: payment modes, in/out types,
@@ -1621,7 +1623,8 @@ namespace MelbeZa.ViewModel
                 else
                 {
                     // The timer-driven background sync (no dialog, not from the UI) ends here
-                    // without restarting the sync timer.
+                    // and restarts the sync timer for its next round.
+                    if (!callFromUI && !withDialog) StartSyncTimer();
                     if (callFromUI || withDialog)
                     {
                         // When called from the UI, the full sync goes on to the stock sync with
