@@ -106,9 +106,17 @@ namespace MelbeZa
             ShowKioskDialog(new KioskInitialFormDialogView());
         }
 
+        // The wallet's payment mode is selected first, as the till does: paying reads its charge rate.
         private void OvoButton_Click(object sender, RoutedEventArgs e)
         {
+            POS.SelectPaymentModeCommand.Execute(DataAccess.Instance.GetPaymentModeById(3));
             ShowKioskDialog(new KioskPaymentOvoFormDialogView());
+        }
+
+        private void TcashButton_Click(object sender, RoutedEventArgs e)
+        {
+            POS.SelectPaymentModeCommand.Execute(DataAccess.Instance.GetPaymentModeById(4));
+            POS.ProceedTCashPaymentCommand.Execute(null);
         }
 
         /// <summary>
