@@ -1578,20 +1578,7 @@ namespace MelbeZa.ViewModel
                     if (deviceInfo == null)
                         throw new Exception(string.Format(Resources.error_connect_to_printer_name, printerSetting.CashDrawerDestination));
 
-                    var cashDrawer = (CashDrawer) POSDeviceExplorer.CreateInstance(deviceInfo);
-                    try
-                    {
-                        cashDrawer.Open();
-                        cashDrawer.Claim(1000);
-                        cashDrawer.DeviceEnabled = true;
-                        cashDrawer.OpenDrawer();
-                        cashDrawer.DeviceEnabled = false;
-                        cashDrawer.Release();
-                    }
-                    finally
-                    {
-                        if (cashDrawer.State != ControlState.Closed) cashDrawer.Close();
-                    }
+                    KickCashDrawer(POSDeviceExplorer, deviceInfo);
                 }
                 else
                 {

@@ -237,72 +237,13 @@ namespace MelbeZa.ViewModel
             List<ShiftBalanceListItemDTO> items = parameter as List<ShiftBalanceListItemDTO> ?? new List<ShiftBalanceListItemDTO>(ShiftHistoryBalanceItems);
             if (items.Count == 0) return;
 
-            // Every active cashier printer prints it, through POS for .NET when it is an OPOS
-            // device and through its Windows queue otherwise.
+            // Every active cashier printer prints it, through the printer driver every page uses.
+            var posExplorer = new PosExplorer();
             foreach (PrinterSetting printerSetting in DataAccess.Instance.GetActivePrinterSettings(Store.Id))
             {
                 if (!printerSetting.ForCashier || printerSetting.IsLabelPrinter) continue;
-                try
-                {
-                    if ("OPOS".Equals(printerSetting.PrinterDriverType))
-                    {
-                        PrintClosingSalesOPOS(printerSetting, items);
-                    }
-                    else
-                    {
-                        WinPrintClosingSales(printerSetting, items);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    showError(ex);
-                }
-            }
-        }
-
-        private void PrintClosingSalesOPOS(PrinterSetting printerSetting, List<ShiftBalanceListItemDTO> items)
-        {
-            PosPrinter printer = null;
-            try
-            {
-                PosExplorer posExplorer = new PosExplorer();
-                DeviceInfo deviceInfo = posExplorer.GetDevice(DeviceType.PosPrinter, printerSetting.PrinterDestination);
-                if (deviceInfo == null)
-                {
-                    throw new Exception(string.Format(Resources.error_connect_to_printer_name, printerSetting.PrinterDestination));
-                }
-
-                printer = (PosPrinter)posExplorer.CreateInstance(deviceInfo);
-                printer.Open();
-                printer.Claim(1000);
-                printer.DeviceEnabled = true;
-                printer.AsyncMode = true;
-                printer.PrintNormal(PrinterStation.Receipt, PrintClosingSalesData(printerSetting, items, true));
-                printer.ClearOutput();
-                printer.Release();
-            }
-            finally
-            {
-                if (printer != null && printer.State != ControlState.Closed)
-                {
-                    printer.Close();
-                }
-            }
-        }
-
-        private void WinPrintClosingSales(PrinterSetting printerSetting, List<ShiftBalanceListItemDTO> items)
-        {
-            PrinterLibrary.WinPrinter winPrinter = new PrinterLibrary.WinPrinter(printerSetting.PrinterDestination);
-            for (int copy = 1; copy <= printerSetting.PrintCopies; copy++)
-            {
-                if (!winPrinter.Open("Eldeza - Closing Sales -> " + printerSetting.PrinterDestination))
-                {
-                    winPrinter.ClosePrint();
-                    throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
-                }
-                winPrinter.StartPrint();
-                winPrinter.Print(PrintClosingSalesData(printerSetting, items, false));
-                winPrinter.EndPrint(false);
+                PrintJob(posExplorer, printerSetting, "Eldeza - Closing Sales", false,
+                    isOPOS => PrintClosingSalesData(printerSetting, items, isOPOS), null);
             }
         }
 

@@ -93,15 +93,7 @@ namespace MelbeZa.ViewModel
 
                     DeviceInfo drawerInfo = isOpenDrawer ? posExplorer.GetDevice(DeviceType.CashDrawer, printerSetting.CashDrawerDestination) : null;
                     if (drawerInfo != null)
-                    {
-                        var drawer = (CashDrawer)posExplorer.CreateInstance(drawerInfo);
-                        drawer.Open();
-                        drawer.Claim(1000);
-                        drawer.DeviceEnabled = true;
-                        drawer.OpenDrawer();
-                        drawer.Release();
-                        drawer.Close();
-                    }
+                        KickCashDrawer(posExplorer, drawerInfo);
                 }
                 else if (draw != null && printerSetting.Name.Contains("[CHN]"))
                 {
@@ -140,6 +132,27 @@ namespace MelbeZa.ViewModel
             {
                 if (printer != null && printer.State != ControlState.Closed)
                     printer.Close();
+            }
+        }
+
+        /// <summary>
+        /// Opens the OPOS cash drawer, and closes it again even when a step fails.
+        /// </summary>
+        protected static void KickCashDrawer(PosExplorer posExplorer, DeviceInfo drawerInfo)
+        {
+            var drawer = (CashDrawer)posExplorer.CreateInstance(drawerInfo);
+            try
+            {
+                drawer.Open();
+                drawer.Claim(1000);
+                drawer.DeviceEnabled = true;
+                drawer.OpenDrawer();
+                drawer.DeviceEnabled = false;
+                drawer.Release();
+            }
+            finally
+            {
+                if (drawer.State != ControlState.Closed) drawer.Close();
             }
         }
     }
