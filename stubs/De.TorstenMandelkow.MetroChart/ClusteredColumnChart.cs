@@ -1,6 +1,6 @@
 // Stand-in for MetroChart's column chart (De.TorstenMandelkow.MetroChart.ClusteredColumnChart), which no registry
 // serves. It draws plain bars: one cluster per label, one bar per series, scaled to the largest value, with the
-// labels below and, while ChartLegendVisibility is Visible, a legend of the series titles above.
+// labels below. It draws no legend (the project always collapses it).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,11 +13,10 @@ namespace De.TorstenMandelkow.MetroChart {
     [ContentProperty(nameof(Series))]
     public class ClusteredColumnChart : FrameworkElement {
         private const double TextHeight = 20;
-        private static readonly Brush[] Palette = { Brushes.SteelBlue, Brushes.DarkOrange, Brushes.SeaGreen, Brushes.IndianRed, Brushes.MediumPurple };
 
         public static readonly DependencyProperty ChartLegendVisibilityProperty =
             DependencyProperty.Register(nameof(ChartLegendVisibility), typeof(Visibility), typeof(ClusteredColumnChart),
-                new FrameworkPropertyMetadata(Visibility.Visible, FrameworkPropertyMetadataOptions.AffectsRender));
+                new PropertyMetadata(Visibility.Visible));
         public static readonly DependencyProperty SeriesProperty =
             DependencyProperty.Register(nameof(Series), typeof(FreezableCollection<ChartSeries>), typeof(ClusteredColumnChart));
 
@@ -38,18 +37,7 @@ namespace De.TorstenMandelkow.MetroChart {
         protected override void OnRender(DrawingContext drawing) {
             List<List<KeyValuePair<string, double>>> points = Series.Select(s => s.Points()).ToList();
             List<string> labels = points.SelectMany(p => p.Select(point => point.Key)).Distinct().ToList();
-            double top = 0;
-            if (ChartLegendVisibility == Visibility.Visible && Series.Count > 0) {
-                double x = 0;
-                for (int s = 0; s < Series.Count; s++) {
-                    drawing.DrawRectangle(Palette[s % Palette.Length], null, new Rect(x, 4, 12, 12));
-                    FormattedText title = Text(Series[s].SeriesTitle);
-                    drawing.DrawText(title, new Point(x + 16, 2));
-                    x += title.Width + 32;
-                }
-                top = TextHeight;
-            }
-            double plotHeight = ActualHeight - top - TextHeight;
+            double plotHeight = ActualHeight - TextHeight;
             if (labels.Count == 0 || plotHeight <= 0 || ActualWidth <= 0) return;
             double max = Math.Max(points.SelectMany(p => p.Select(point => point.Value)).DefaultIfEmpty(0).Max(), 1e-9);
             double clusterWidth = ActualWidth / labels.Count, barWidth = clusterWidth * 0.8 / Series.Count;
@@ -58,12 +46,12 @@ namespace De.TorstenMandelkow.MetroChart {
                 for (int s = 0; s < points.Count; s++) {
                     double value = points[s].Where(point => point.Key == labels[l]).Sum(point => point.Value);
                     double height = Math.Max(value, 0) / max * plotHeight;
-                    drawing.DrawRectangle(Palette[s % Palette.Length], null, new Rect(left + s * barWidth, top + plotHeight - height, barWidth, height));
+                    drawing.DrawRectangle(Brushes.SteelBlue, null, new Rect(left + s * barWidth, plotHeight - height, barWidth, height));
                 }
                 FormattedText label = Text(labels[l]);
                 label.MaxTextWidth = clusterWidth;
                 label.MaxLineCount = 1;
-                drawing.DrawText(label, new Point(l * clusterWidth + Math.Max(0, (clusterWidth - label.Width) / 2), top + plotHeight + 2));
+                drawing.DrawText(label, new Point(l * clusterWidth + Math.Max(0, (clusterWidth - label.Width) / 2), plotHeight + 2));
             }
         }
 

@@ -10,6 +10,7 @@ using System.Drawing.Printing;
 using System.Net.Sockets;
 using MelbeZa.Model;
 using MelbeZa.Data;
+using MessagingToolkit.QRCode.Codec;
 using System.Data.SQLite;
 using MelbeZa.Model.db;
 using Dapper;

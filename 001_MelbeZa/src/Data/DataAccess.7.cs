@@ -6,11 +6,15 @@ using System.Device.Location;
 using System.Drawing.Printing;
 using System.Linq;
 using System.Windows;
+using CrystalDecisions.Shared;
 using Dapper;
 using Microsoft.PointOfService;
 using Newtonsoft.Json;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
+using PrinterLibrary;
+using MessagingToolkit.QRCode.Codec;
+using Gma.QrCodeNet.Encoding;
 
 namespace MelbeZa.Data
 {

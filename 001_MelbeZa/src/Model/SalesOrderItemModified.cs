@@ -490,11 +490,6 @@ namespace MelbeZa.Model.db
         public string UomError { get; set; }
 
         /// <summary>
-        /// Only a positive combo id marks a combo, so 0 means the line is a plain product.
-        /// </summary>
-        public bool IsCombo { get { return ProductComboId > 0; } }
-
-        /// <summary>
         /// Quantity uses the three-place formatter, while the price fields use the default
         /// NumberFormat.ToString.
         /// </summary>
@@ -511,18 +506,6 @@ namespace MelbeZa.Model.db
                 }
                 return NumberFormat.ToString(AddonPrice);
             } }
-
-        /// <summary>
-        /// Unit price plus add-ons, for example 20000 + 8000 gives 28000. Call CalculateAddOnPrice
-        /// first so AddonPrice reflects the current add-ons.
-        /// </summary>
-        public string FPriceAndAddOn { get { return NumberFormat.ToString(Price + AddonPrice); } }
-
-        public string FDiscountPercent { get {
-                // DiscountRate is held as a fraction, so 0.15 is shown as 15.
-                return NumberFormat.ToString((DiscountRate * 100M));
-            }
-        }
 
         public string FDiscountAmount
         {
@@ -601,13 +584,6 @@ namespace MelbeZa.Model.db
         /// mean unsaved.
         /// </summary>
         public bool IsSaved { get { return SalesOrderId != null && SalesOrderId.Length > 0; } }
-
-        /// <summary>
-        /// A null or empty photo url both count as no photo.
-        /// </summary>
-        public bool HasPhoto { get { return ItemPhotoUrl != null && ItemPhotoUrl.Length > 0; } }
-
-        public bool NoPhoto { get { return !HasPhoto; } }
 
         /// <summary>
         /// Returns a new empty object when Extra is not a valid string, otherwise a freshly

@@ -1,3 +1,4 @@
+using Gma.QrCodeNet.Encoding.DataBits;
 using Newtonsoft.Json;
 using RestSharp.Extensions;
 using System;
