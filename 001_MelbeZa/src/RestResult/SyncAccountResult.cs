@@ -23,7 +23,13 @@ namespace MelbeZa.RestResult
     /// </summary>
     public class SyncAccountDebug
     {
+        [JsonProperty("user")]
+        public User User { get; set; }
+
         [JsonProperty("store")]
         public StoreDebug Store { get; set; }
+
+        [JsonProperty("error")]
+        public string Error { get; set; }
     }
 }
