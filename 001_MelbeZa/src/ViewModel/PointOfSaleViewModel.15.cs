@@ -2362,8 +2362,7 @@ namespace MelbeZa.ViewModel
         {
             CustomerTypes.Clear();
             DataAccess.Instance.GetActiveCustomerTypes(Store.Id, Store.ParentStoreId).ForEach(CustomerTypes.Add);
-            if (Countries.Count == 0)
-                DataAccess.Instance.GetActiveCountries().ForEach(Countries.Add);
+            RefreshCountries(syncFS: true);
 
             CustomerName = customer.Name;
             CustomerMemberNo = customer.Code;

@@ -1029,11 +1029,57 @@ namespace MelbeZa.ViewModel
             return codes;
         }
 
+        /// <summary>
+        /// Lists the saved countries; with syncFS, then syncs the location tables.
+        /// </summary>
         private void RefreshCountries(bool syncFS)
         {
             Countries.Clear();
             foreach (var country in DataAccess.Instance.GetActiveCountries())
                 Countries.Add(country);
+            if (syncFS)
+                SyncLocations();
+        }
+
+        /// <summary>
+        /// Fetches the changed countries, states, cities and subdistricts as the other sync steps do
+        /// and saves them. The countries are listed again only when none were, so a pick already
+        /// made in an open form stays.
+        /// </summary>
+        private async void SyncLocations()
+        {
+            try
+            {
+                var db = DataAccess.Instance;
+                await SyncLocation<Country>("country/sync", db.GetCountrySyncTime(Store.Id), db.SaveCountries);
+                await SyncLocation<State>("state/sync", db.GetStateSyncTime(Store.Id), db.SaveStates);
+                await SyncLocation<City>("city/sync", db.GetCitySyncTime(Store.Id), db.SaveCities);
+                await SyncLocation<Subdistrict>("subdistrict/sync", db.GetSubdistrictSyncTime(Store.Id), db.SaveSubdistricts);
+                if (Countries.Count == 0) RefreshCountries(false);
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>
+        /// Every page of one location sync from the sync time lsync, each saved with its own last_sync.
+        /// </summary>
+        private async Task SyncLocation<T>(string path, string lsync, Action<long, List<T>, string> save)
+        {
+            for (int page = 1; ; page++)
+            {
+                var request = new RestRequest(GlobalVars.GetApiUrlPathV4(path), Method.POST);
+                request.AddHeader("authorization", "Bearer " + DataAccess.Instance.Token.AccessToken);
+                request.AddParameter("uid", User.Id);
+                request.AddParameter("page", page);
+                request.AddParameter("lsync", lsync);
+                request.AddParameter("device_id", MacAddress.GetPCUniqueNo());
+                IRestResponse response = await new RestClient(GlobalVars.GetApiUrlV4(Store.UrlId)).ExecuteTaskAsync(request);
+                SyncResult<T> result = JsonConvert.DeserializeObject<SyncResult<T>>(response.Content);
+                if (result?.Data != null)
+                    save(Store.Id, result.Data, result.LastSync);
+                if (result == null || result.CurrentPage >= result.LastPage)
+                    return;
+            }
         }
 
         #endregion
