@@ -22,8 +22,8 @@ namespace MelbeZa
             InitBrowser();
 
             ViewModel.WebViewModel viewmodel = new ViewModel.WebViewModel();
-            // The URL is handed to the view model, which the bindings read once DataContext is
-            // set.
+            // The URL is handed to the view model, which InitBrowser navigates to once the
+            // browser is ready.
             viewmodel.TargetUrl = url;
             this.DataContext = viewmodel;
         }
@@ -63,6 +63,7 @@ namespace MelbeZa
                 // Binds the view to this environment; this has to happen before the control
                 // creates its default environment.
                 await webView.EnsureCoreWebView2Async(environment);
+                webView.CoreWebView2.Navigate(((ViewModel.WebViewModel)DataContext).TargetUrl);
             }
             catch (Exception ex)
             {
