@@ -586,6 +586,8 @@ namespace MelbeZa.ViewModel
             // the one-day format.
             SelStartDate = DateTime.Today;
             SelEndDate = DateTime.Today;
+            SelCalendarStartDate = DateTime.Today;
+            SelCalendarEndDate = DateTime.Today;
 
             HasTransaction = false;
             // This is raised by hand because SelDatesTitle has no setter and does not follow the
