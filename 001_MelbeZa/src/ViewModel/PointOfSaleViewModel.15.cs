@@ -1062,18 +1062,22 @@ namespace MelbeZa.ViewModel
 
         private void AddSelectedCustomItems(object parameter)
         {
-            MainViewModel.IsDialogOpen = false;
-            foreach (CustomItem customItem in _selectedCustomItems.ToList())
+            var customItems = _selectedCustomItems.ToList();
+            CancelCustomItemDialog(null);
+            foreach (CustomItem customItem in customItems)
             {
                 CustomItemName = customItem.Name;
                 CustomItemPrice = customItem.Price;
                 AddOrderItemByCustom(null);
             }
-            CancelCustomItemDialog(null);
         }
 
+        /// <summary>
+        /// Closes the dialog and clears its ticks and filter.
+        /// </summary>
         private void CancelCustomItemDialog(object parameter)
         {
+            MainViewModel.IsDialogOpen = false;
             _selectedCustomItems.Clear();
             SelectedCustomItemsCount = 0;
             FilteredCustomItems.Clear();
