@@ -4,7 +4,7 @@ namespace MelbeZa.RestResult
 {
     /// <summary>
     /// A way to redeem loyalty points, as customer/checkpointwithoptions lists them: so many
-    /// points for Qty of a product. Id 0 stands for "no redeem".
+    /// points for Qty of a product. Id 0 stands for the redeem-points form (points for money).
     /// </summary>
     public class RedeemOption
     {
