@@ -1062,18 +1062,22 @@ namespace MelbeZa.ViewModel
 
         private void AddSelectedCustomItems(object parameter)
         {
-            MainViewModel.IsDialogOpen = false;
-            foreach (CustomItem customItem in _selectedCustomItems.ToList())
+            var customItems = _selectedCustomItems.ToList();
+            CancelCustomItemDialog(null);
+            foreach (CustomItem customItem in customItems)
             {
                 CustomItemName = customItem.Name;
                 CustomItemPrice = customItem.Price;
                 AddOrderItemByCustom(null);
             }
-            CancelCustomItemDialog(null);
         }
 
+        /// <summary>
+        /// Closes the dialog and clears its ticks and filter.
+        /// </summary>
         private void CancelCustomItemDialog(object parameter)
         {
+            MainViewModel.IsDialogOpen = false;
             _selectedCustomItems.Clear();
             SelectedCustomItemsCount = 0;
             FilteredCustomItems.Clear();
@@ -2362,8 +2366,7 @@ namespace MelbeZa.ViewModel
         {
             CustomerTypes.Clear();
             DataAccess.Instance.GetActiveCustomerTypes(Store.Id, Store.ParentStoreId).ForEach(CustomerTypes.Add);
-            if (Countries.Count == 0)
-                DataAccess.Instance.GetActiveCountries().ForEach(Countries.Add);
+            RefreshCountries(syncFS: true);
 
             CustomerName = customer.Name;
             CustomerMemberNo = customer.Code;
