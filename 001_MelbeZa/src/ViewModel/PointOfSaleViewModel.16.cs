@@ -710,7 +710,7 @@ namespace MelbeZa.ViewModel
                         }
                     }
                     SelKitchenPrinters = KitchenPrinters.Where(p => p.IsSelected).ToList();
-                    if (!PrintToKitchen(SalesOrder, SelKitchenPrinters))
+                    if (!PrintToKitchen(SalesOrder, SelKitchenPrinters, SalesOrder.CreatedAt.CompareTo(SalesOrder.PostedAt) < 0))
                         return;
                 }
 
@@ -729,14 +729,16 @@ namespace MelbeZa.ViewModel
         public void RetrySendToKitchen(object parameter)
         {
             if (SalesOrder != null)
-                PrintToKitchen(SalesOrder, FailedKitchenPrinters.ToList());
+                PrintToKitchen(SalesOrder, FailedKitchenPrinters.ToList(), SalesOrder.CreatedAt.CompareTo(SalesOrder.PostedAt) < 0);
         }
 
         /// <summary>
         /// Prints the kitchen ticket on each printer that gets items of the order, on a worker
-        /// thread, and keeps which printers failed for a retry. False when another print runs.
+        /// thread, and keeps which printers failed for a retry; isChanges, for an order sent before
+        /// (posted after it was created), prints only its added and cancelled lines. False when
+        /// another print runs.
         /// </summary>
-        private bool PrintToKitchen(SalesOrder salesOrder, List<PrinterSetting> printers)
+        private bool PrintToKitchen(SalesOrder salesOrder, List<PrinterSetting> printers, bool isChanges = false)
         {
             if (IsPrinting)
             {
@@ -748,8 +750,8 @@ namespace MelbeZa.ViewModel
             new Thread(() =>
             {
                 Thread.CurrentThread.IsBackground = true;
-                var statuses = printers.Where(p => CanPrintReceiptGroup(p, salesOrder))
-                    .Select(p => new PrintingStatusDTO { PrinterSetting = p, IsSuccess = PrintReceiptGroup(POSDeviceExplorer, p, salesOrder, false) }).ToList();
+                var statuses = printers.Where(p => isChanges ? CanPrintAdditionalReceiptGroup(p, salesOrder) || CanPrintCancelledReceiptGroup(p, salesOrder) : CanPrintReceiptGroup(p, salesOrder))
+                    .Select(p => new PrintingStatusDTO { PrinterSetting = p, IsSuccess = PrintReceiptGroup(POSDeviceExplorer, p, salesOrder, false, isChanges) }).ToList();
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     PrintedStatusKitchenPrinters.Clear();

@@ -265,7 +265,12 @@ namespace MelbeZa.ViewModel
                     // Items are wrapped into SalesOrderItemModified so they can be grouped by
                     // ModifiedBy. ReceiptMergeQty decides whether equal items are merged before
                     // printing.
-                    foreach (var sOrderItem in salesOrder.GetReceiptOrderItems(Store.ReceiptMergeQty))
+                    // The additional and cancelled tickets list the lines added or cancelled since
+                    // the order was sent, as PrinterSpool's do. Every ticket keeps to the items of
+                    // the printer's product groups, a combo by its parts, as CanPrintReceiptGroup
+                    // and PopulateOrderItemReceiptGroupTextData read them.
+                    foreach (var sOrderItem in (isAdditional ? salesOrder.AdditionalOrderItems : isCancelled ? salesOrder.CancelledOrderItems : salesOrder.GetReceiptOrderItems(Store.ReceiptMergeQty))
+                        .Where(i => i.ProductComboId > 0 ? i.OrderItemProducts != null && i.OrderItemProducts.Any(p => TakesProductGroup(printerSetting, p.ProductGroupId)) : TakesProductGroup(printerSetting, i.ProductGroupId)))
                     {
                         salesOrderItemModifiedList.Add(new SalesOrderItemModified(sOrderItem));
                     }
@@ -395,7 +400,7 @@ namespace MelbeZa.ViewModel
 
                         if (!Store.ReceiptHideComboItems && orderItem.OrderItemProducts != null && orderItem.OrderItemProducts.Count > 0)
                         {
-                            foreach (var orderItemProduct in orderItem.OrderItemProducts)
+                            foreach (var orderItemProduct in orderItem.OrderItemProducts.Where(p => TakesProductGroup(printerSetting, p.ProductGroupId)))
                             {
                                 string printItemName = "";
 

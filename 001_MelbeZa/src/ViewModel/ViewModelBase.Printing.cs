@@ -34,13 +34,33 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// The kitchen ticket of the order's items; false when it could not be printed.
+        /// The order's kitchen ticket on one printer, as PrinterSpool prints it: the items of its
+        /// product groups; with isChanges instead the ADDITIONALS and CANCELLED tickets of the
+        /// lines added or cancelled since the order was sent, each where the printer gets any of
+        /// them. False when a print failed.
         /// </summary>
-        protected bool PrintReceiptGroup(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isReprint)
+        protected bool PrintReceiptGroup(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isReprint, bool isChanges = false)
+        {
+            if (isChanges)
+                return (!CanPrintAdditionalReceiptGroup(printerSetting, salesOrder) || PrintKitchenTicket(posExplorer, printerSetting, salesOrder, true, false, false))
+                    & (!CanPrintCancelledReceiptGroup(printerSetting, salesOrder) || PrintKitchenTicket(posExplorer, printerSetting, salesOrder, false, true, false));
+            return PrintKitchenTicket(posExplorer, printerSetting, salesOrder, false, false, isReprint);
+        }
+
+        private bool PrintKitchenTicket(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isAdditional, bool isCancelled, bool isReprint)
         {
             return PrintJob(posExplorer, printerSetting, "Eldeza - Kitchen/Bar Receipt", false,
-                isOPOS => string.Join("\n", PrintKitchenDataArr(printerSetting, salesOrder, false, false, isReprint).Select(l => l.Data)) + "\n\n\n" + (isOPOS ? "\x1B|fP" : ""),
-                e => PrintDrawingReceiptGroup(printerSetting, salesOrder, false, false, isReprint, e));
+                isOPOS => string.Join("\n", PrintKitchenDataArr(printerSetting, salesOrder, isAdditional, isCancelled, isReprint).Select(l => l.Data)) + "\n\n\n" + (isOPOS ? "\x1B|fP" : ""),
+                e => PrintDrawingReceiptGroup(printerSetting, salesOrder, isAdditional, isCancelled, isReprint, e));
+        }
+
+        /// <summary>
+        /// Whether the printer gets items of the product group: it lists the group in its
+        /// ValidProductGroupIds, or lists none.
+        /// </summary>
+        private static bool TakesProductGroup(PrinterSetting printerSetting, long productGroupId)
+        {
+            return string.IsNullOrEmpty(printerSetting.ValidProductGroupIds) || printerSetting.ValidProductGroupIds.Split(',').Any(id => Convert.ToInt64(id) == productGroupId);
         }
 
         protected bool PrintSwitchTableSlip(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, string tableNo)
