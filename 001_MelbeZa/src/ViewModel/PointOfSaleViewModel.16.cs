@@ -662,11 +662,12 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// Prints the table-change slip on every kitchen printer that gets items of the order.
+        /// Prints the table-change slip on every kitchen printer, but the label printers, that gets
+        /// items of the order.
         /// </summary>
         private Task PrintSwitchTable(SalesOrder salesOrder, string tableNo)
         {
-            var printers = GetKitchenPrinters().Where(p => salesOrder.OrderItems == null || CanPrintReceiptGroup(p, salesOrder)).ToList();
+            var printers = GetKitchenPrinters().Where(p => !p.IsLabelPrinter && (salesOrder.OrderItems == null || CanPrintReceiptGroup(p, salesOrder))).ToList();
             return Task.Run(() =>
             {
                 foreach (var printerSetting in printers)
@@ -675,11 +676,11 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// The active printers other than the cashier's and label printers: the kitchen and bar.
+        /// The active printers other than the cashier's: the kitchen, the bar and the label printers.
         /// </summary>
         private List<PrinterSetting> GetKitchenPrinters()
         {
-            return ActivePrinters.Where(p => !p.ForCashier && !p.IsLabelPrinter).ToList();
+            return ActivePrinters.Where(p => !p.ForCashier).ToList();
         }
 
         /// <summary>

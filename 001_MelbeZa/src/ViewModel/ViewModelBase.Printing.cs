@@ -1,4 +1,5 @@
 using MelbeZa.Helper;
+using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
 using Microsoft.PointOfService;
@@ -34,17 +35,17 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// The order's kitchen ticket on one printer, as PrinterSpool prints it: the items of its
-        /// product groups; with isChanges instead the ADDITIONALS and CANCELLED tickets of the
-        /// lines added or cancelled since the order was sent, each where the printer gets any of
-        /// them. False when a print failed.
+        /// The order's kitchen job on one printer, as PrinterSpool prints it: the ticket of the
+        /// items of its product groups, or one label a unit on a label printer; with isChanges
+        /// instead the ADDITIONALS and CANCELLED tickets of the lines added or cancelled since the
+        /// order was sent, each where the printer gets any of them. False when a print failed.
         /// </summary>
         protected bool PrintReceiptGroup(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isReprint, bool isChanges = false)
         {
             if (isChanges)
                 return (!CanPrintAdditionalReceiptGroup(printerSetting, salesOrder) || PrintKitchenTicket(posExplorer, printerSetting, salesOrder, true, false, false))
                     & (!CanPrintCancelledReceiptGroup(printerSetting, salesOrder) || PrintKitchenTicket(posExplorer, printerSetting, salesOrder, false, true, false));
-            return PrintKitchenTicket(posExplorer, printerSetting, salesOrder, false, false, isReprint);
+            return printerSetting.IsLabelPrinter ? PrintLabels(posExplorer, printerSetting, salesOrder) : PrintKitchenTicket(posExplorer, printerSetting, salesOrder, false, false, isReprint);
         }
 
         private bool PrintKitchenTicket(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isAdditional, bool isCancelled, bool isReprint)
@@ -52,6 +53,19 @@ namespace MelbeZa.ViewModel
             return PrintJob(posExplorer, printerSetting, "Eldeza - Kitchen/Bar Receipt", false,
                 isOPOS => string.Join("\n", PrintKitchenDataArr(printerSetting, salesOrder, isAdditional, isCancelled, isReprint).Select(l => l.Data)) + "\n\n\n" + (isOPOS ? "\x1B|fP" : ""),
                 e => PrintDrawingReceiptGroup(printerSetting, salesOrder, isAdditional, isCancelled, isReprint, e));
+        }
+
+        /// <summary>
+        /// One label a unit of every combo and every item of the printer's product groups,
+        /// numbered n/total over the order and each cut on its own, as PrinterSpool's label job.
+        /// </summary>
+        private bool PrintLabels(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder)
+        {
+            var units = salesOrder.ActiveOrderItems.Where(i => i.ProductComboId > 0 || TakesProductGroup(printerSetting, i.ProductGroupId))
+                .SelectMany(i => Enumerable.Repeat(i, (int)Math.Ceiling(i.Qty))).ToList();
+            return PrintJob(posExplorer, printerSetting, "Eldeza - Kitchen/Bar Receipt", false,
+                isOPOS => string.Concat(units.Select((item, n) => string.Join("\n", PrintLabelDataArr(printerSetting, salesOrder.CustomerName, new SalesOrderItemModified(item), n + 1, units.Count).Select(l => l.Data))
+                    + (isOPOS ? "\x1B|fP" : "\n\n\n\n\x1Bi\r\n"))), null);
         }
 
         /// <summary>
