@@ -763,7 +763,9 @@ namespace MelbeZa.ViewModel
                         if (!status.IsSuccess)
                             FailedKitchenPrinters.Add(status.PrinterSetting);
                     }
-                    if (FailedKitchenPrinters.Count == 0)
+                    if (statuses.Count == 0)
+                        showError(string.Format(Resources.field_required, Resources.printer));
+                    else if (FailedKitchenPrinters.Count == 0)
                         showInfo(Resources.order_has_been_sent_to_kitchen);
                 });
                 IsPrinting = false;
