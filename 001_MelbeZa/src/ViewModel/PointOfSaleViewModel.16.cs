@@ -663,11 +663,13 @@ namespace MelbeZa.ViewModel
 
         /// <summary>
         /// Prints the table-change slip on every kitchen printer, but the label printers, that gets
-        /// items of the order.
+        /// items of the order as it is stored: a held order of the table list carries only its
+        /// lines' names and quantities, not their product groups.
         /// </summary>
         private Task PrintSwitchTable(SalesOrder salesOrder, string tableNo)
         {
-            var printers = GetKitchenPrinters().Where(p => !p.IsLabelPrinter && (salesOrder.OrderItems == null || CanPrintReceiptGroup(p, salesOrder))).ToList();
+            var storedOrder = DataAccess.Instance.GetSalesOrderById(salesOrder.Id) ?? salesOrder;
+            var printers = GetKitchenPrinters().Where(p => !p.IsLabelPrinter && (storedOrder.OrderItems == null || CanPrintReceiptGroup(p, storedOrder))).ToList();
             return Task.Run(() =>
             {
                 foreach (var printerSetting in printers)
