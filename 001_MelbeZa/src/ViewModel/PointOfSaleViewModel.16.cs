@@ -650,14 +650,20 @@ namespace MelbeZa.ViewModel
                 showError(Resources.no_active_printer_for_cashier);
                 return;
             }
-            if (string.IsNullOrEmpty(PaymentQRString) || SalesOrder == null)
+            if ((string.IsNullOrEmpty(PaymentQRString) && string.IsNullOrEmpty(NewPaymentQRCodeUrl)) || SalesOrder == null)
                 return;
             var salesOrder = SalesOrder;
             var qrString = PaymentQRString;
+            var qrImage = NewPaymentQRCodeUrl;
             new Thread(() =>
             {
                 Thread.CurrentThread.IsBackground = true;
-                PrintQRCode(POSDeviceExplorer, printerSetting, qrString, string.Format("{0}\n#{1}\n{2}", Store.Name, salesOrder.OrderNo, salesOrder.FCurrencyTotalAmount));
+                var caption = string.Format("{0}\n#{1}\n{2}", Store.Name, salesOrder.OrderNo, salesOrder.FCurrencyTotalAmount);
+                // BCA's QRIS comes only as an image.
+                if (string.IsNullOrEmpty(qrString))
+                    PrintQRCodeImage(POSDeviceExplorer, printerSetting, qrImage, caption);
+                else
+                    PrintQRCode(POSDeviceExplorer, printerSetting, qrString, caption);
             }).Start();
         }
 

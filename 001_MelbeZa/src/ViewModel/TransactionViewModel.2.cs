@@ -1411,19 +1411,15 @@ namespace MelbeZa.ViewModel
                 showError(Resources.no_active_printer_for_cashier);
                 return;
             }
-            var path = Utility.GetQRCodeBitmapUrl(_paymentQRString, 300, "qris_transaction.bmp");
-            if (path == null)
+            if (string.IsNullOrEmpty(_paymentQRString))
                 return;
-            var text = string.Format("{0}\n{1}\n", EldezaQrisPaymentInfo, FTotalAmountWithExtraCharge);
-            PrintJob(POSDeviceExplorer, printerSetting, "Eldeza - QRIS", false,
-                isOPOS => text + Utility.GetLogo(path, printerSetting.NumberCols) + "\n\n\n",
-                e =>
-                {
-                    e.Graphics.DrawString(text, new System.Drawing.Font("Consolas", 9), System.Drawing.Brushes.Black, 0, 0);
-                    using (var image = System.Drawing.Image.FromFile(path))
-                        e.Graphics.DrawImage(image, 0, 40);
-                    return 360;
-                });
+            var qrString = _paymentQRString;
+            var caption = string.Format("{0}\n{1}", EldezaQrisPaymentInfo, FTotalAmountWithExtraCharge);
+            new Thread(() =>
+            {
+                Thread.CurrentThread.IsBackground = true;
+                PrintQRCode(POSDeviceExplorer, printerSetting, qrString, caption);
+            }).Start();
         }
         #endregion
     }

@@ -99,6 +99,17 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
+        /// A QR code that comes only as an image file, under its caption: a bitmap of the OPOS
+        /// printer, or the ESC/POS raster that the receipt's logo is on a raw queue.
+        /// </summary>
+        protected void PrintQRCodeImage(PosExplorer posExplorer, PrinterSetting printerSetting, string imagePath, string caption)
+        {
+            PrintJob(posExplorer, printerSetting, "Eldeza - QR Code", false,
+                isOPOS => isOPOS ? "\x1B|cA" + caption + "\n" : "\x1B" + "a1" + caption + "\n" + Utility.GetLogo(imagePath, printerSetting.NumberCols) + "\n\n\n",
+                null, printer => printer.PrintBitmap(PrinterStation.Receipt, imagePath, PosPrinter.PrinterBitmapAsIs, PosPrinter.PrinterBitmapCenter));
+        }
+
+        /// <summary>
         /// Sends one job, PrintCopies times, to the printer of the setting and kicks its cash drawer
         /// after the first copy when asked. The text is built for OPOS or for a raw queue; a drawn
         /// page makes its own copies. Returns false, after showing why, when printing failed.
