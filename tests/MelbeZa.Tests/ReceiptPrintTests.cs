@@ -1,5 +1,8 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Text;
 using MelbeZa.Model.db;
 using MelbeZa.ViewModel;
@@ -40,6 +43,33 @@ namespace MelbeZa.Tests
                 Assert.Contains("(REPRINT)", log);
                 Assert.Contains("OpenDrawer", File.ReadAllText(Path.Combine(folder, "Drawer.log")));
             }
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void ReceiptLogoReachesTheWindowsQueueByteForByte()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "melbeza-print-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("WINSPOOL_FOLDER", folder);
+            var logo = AppDomain.CurrentDomain.BaseDirectory + "receipt_logo.bmp";
+            using (var bitmap = new Bitmap(570, 24))
+            {
+                // A black top row: every column of the raster band is the bytes 80 00 00.
+                using (var graphics = Graphics.FromImage(bitmap))
+                    graphics.Clear(Color.White);
+                for (int x = 0; x < bitmap.Width; x++)
+                    bitmap.SetPixel(x, 0, Color.Black);
+                bitmap.Save(logo, ImageFormat.Bmp);
+            }
+            using (var till = new Till())
+            {
+                var order = till.PayCash(till.Order(till.Coffee));
+                new Printer().WinPrintReceipt(new PrinterSetting { Name = "Counter", PrinterDriverType = "WIN", PrinterDestination = "Counter", NumberCols = 48, PrintCopies = 1, WithLogo = true }, order, false, false, false);
+                var job = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(Path.Combine(folder, "Counter.prn")));
+                Assert.Contains("\x1B*\x21\x3A\x02" + string.Concat(Enumerable.Repeat("\x80\0\0", 570)), job);
+            }
+            File.Delete(logo);
             Directory.Delete(folder, true);
         }
     }
