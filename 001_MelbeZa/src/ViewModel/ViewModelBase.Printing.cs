@@ -126,7 +126,7 @@ namespace MelbeZa.ViewModel
                 {
                     DeviceInfo deviceInfo = posExplorer?.GetDevice(DeviceType.PosPrinter, printerSetting.PrinterDestination);
                     if (deviceInfo == null)
-                        throw new Exception(Resources.error_connect_to_printer_name);
+                        throw new Exception(string.Format(Resources.error_connect_to_printer_name, printerSetting.PrinterDestination));
                     printer = (PosPrinter)posExplorer.CreateInstance(deviceInfo);
                     printer.Open();
                     printer.Claim(1000);
@@ -156,7 +156,7 @@ namespace MelbeZa.ViewModel
                     for (int copy = 1; copy <= copies; copy++)
                     {
                         if (!winPrinter.Open(docName + " -> " + printerSetting.PrinterDestination))
-                            throw new Exception(Resources.failed_communicate_with_printer);
+                            throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
                         winPrinter.StartPrint();
                         winPrinter.Print(data(false));
                         if (isOpenDrawer && copy == 1)
