@@ -650,23 +650,32 @@ namespace MelbeZa.ViewModel
                 showError(Resources.no_active_printer_for_cashier);
                 return;
             }
-            if (string.IsNullOrEmpty(PaymentQRString) || SalesOrder == null)
+            if ((string.IsNullOrEmpty(PaymentQRString) && string.IsNullOrEmpty(NewPaymentQRCodeUrl)) || SalesOrder == null)
                 return;
             var salesOrder = SalesOrder;
             var qrString = PaymentQRString;
+            var qrImage = NewPaymentQRCodeUrl;
             new Thread(() =>
             {
                 Thread.CurrentThread.IsBackground = true;
-                PrintQRCode(POSDeviceExplorer, printerSetting, qrString, string.Format("{0}\n#{1}\n{2}", Store.Name, salesOrder.OrderNo, salesOrder.FCurrencyTotalAmount));
+                var caption = string.Format("{0}\n#{1}\n{2}", Store.Name, salesOrder.OrderNo, salesOrder.FCurrencyTotalAmount);
+                // BCA's QRIS comes only as an image.
+                if (string.IsNullOrEmpty(qrString))
+                    PrintQRCodeImage(POSDeviceExplorer, printerSetting, qrImage, caption);
+                else
+                    PrintQRCode(POSDeviceExplorer, printerSetting, qrString, caption);
             }).Start();
         }
 
         /// <summary>
-        /// Prints the table-change slip on every kitchen printer that gets items of the order.
+        /// Prints the table-change slip on every kitchen printer, but the label printers, that gets
+        /// items of the order as it is stored: a held order of the table list carries only its
+        /// lines' names and quantities, not their product groups.
         /// </summary>
         private Task PrintSwitchTable(SalesOrder salesOrder, string tableNo)
         {
-            var printers = GetKitchenPrinters().Where(p => salesOrder.OrderItems == null || CanPrintReceiptGroup(p, salesOrder)).ToList();
+            var storedOrder = DataAccess.Instance.GetSalesOrderById(salesOrder.Id) ?? salesOrder;
+            var printers = GetKitchenPrinters().Where(p => !p.IsLabelPrinter && (storedOrder.OrderItems == null || CanPrintReceiptGroup(p, storedOrder))).ToList();
             return Task.Run(() =>
             {
                 foreach (var printerSetting in printers)
@@ -675,11 +684,11 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// The active printers other than the cashier's and label printers: the kitchen and bar.
+        /// The active printers other than the cashier's: the kitchen, the bar and the label printers.
         /// </summary>
         private List<PrinterSetting> GetKitchenPrinters()
         {
-            return ActivePrinters.Where(p => !p.ForCashier && !p.IsLabelPrinter).ToList();
+            return ActivePrinters.Where(p => !p.ForCashier).ToList();
         }
 
         /// <summary>
@@ -710,7 +719,7 @@ namespace MelbeZa.ViewModel
                         }
                     }
                     SelKitchenPrinters = KitchenPrinters.Where(p => p.IsSelected).ToList();
-                    if (!PrintToKitchen(SalesOrder, SelKitchenPrinters))
+                    if (!PrintToKitchen(SalesOrder, SelKitchenPrinters, SalesOrder.CreatedAt.CompareTo(SalesOrder.PostedAt) < 0))
                         return;
                 }
 
@@ -729,14 +738,16 @@ namespace MelbeZa.ViewModel
         public void RetrySendToKitchen(object parameter)
         {
             if (SalesOrder != null)
-                PrintToKitchen(SalesOrder, FailedKitchenPrinters.ToList());
+                PrintToKitchen(SalesOrder, FailedKitchenPrinters.ToList(), SalesOrder.CreatedAt.CompareTo(SalesOrder.PostedAt) < 0);
         }
 
         /// <summary>
         /// Prints the kitchen ticket on each printer that gets items of the order, on a worker
-        /// thread, and keeps which printers failed for a retry. False when another print runs.
+        /// thread, and keeps which printers failed for a retry; isChanges, for an order sent before
+        /// (posted after it was created), prints only its added and cancelled lines. False when
+        /// another print runs.
         /// </summary>
-        private bool PrintToKitchen(SalesOrder salesOrder, List<PrinterSetting> printers)
+        private bool PrintToKitchen(SalesOrder salesOrder, List<PrinterSetting> printers, bool isChanges = false)
         {
             if (IsPrinting)
             {
@@ -748,8 +759,8 @@ namespace MelbeZa.ViewModel
             new Thread(() =>
             {
                 Thread.CurrentThread.IsBackground = true;
-                var statuses = printers.Where(p => CanPrintReceiptGroup(p, salesOrder))
-                    .Select(p => new PrintingStatusDTO { PrinterSetting = p, IsSuccess = PrintReceiptGroup(POSDeviceExplorer, p, salesOrder, false) }).ToList();
+                var statuses = printers.Where(p => isChanges ? CanPrintAdditionalReceiptGroup(p, salesOrder) || CanPrintCancelledReceiptGroup(p, salesOrder) : CanPrintReceiptGroup(p, salesOrder))
+                    .Select(p => new PrintingStatusDTO { PrinterSetting = p, IsSuccess = PrintReceiptGroup(POSDeviceExplorer, p, salesOrder, false, isChanges) }).ToList();
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     PrintedStatusKitchenPrinters.Clear();
@@ -760,7 +771,9 @@ namespace MelbeZa.ViewModel
                         if (!status.IsSuccess)
                             FailedKitchenPrinters.Add(status.PrinterSetting);
                     }
-                    if (FailedKitchenPrinters.Count == 0)
+                    if (statuses.Count == 0)
+                        showError(string.Format(Resources.field_required, Resources.printer));
+                    else if (FailedKitchenPrinters.Count == 0)
                         showInfo(Resources.order_has_been_sent_to_kitchen);
                 });
                 IsPrinting = false;

@@ -1,4 +1,5 @@
 using MelbeZa.Helper;
+using MelbeZa.Model;
 using MelbeZa.Model.db;
 using MelbeZa.Properties;
 using Microsoft.PointOfService;
@@ -34,13 +35,46 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// The kitchen ticket of the order's items; false when it could not be printed.
+        /// The order's kitchen job on one printer, as PrinterSpool prints it: the ticket of the
+        /// items of its product groups, or one label a unit on a label printer; with isChanges
+        /// instead the ADDITIONALS and CANCELLED tickets of the lines added or cancelled since the
+        /// order was sent, each where the printer gets any of them. False when a print failed.
         /// </summary>
-        protected bool PrintReceiptGroup(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isReprint)
+        protected bool PrintReceiptGroup(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isReprint, bool isChanges = false)
+        {
+            if (isChanges)
+                return (!CanPrintAdditionalReceiptGroup(printerSetting, salesOrder) || PrintKitchenTicket(posExplorer, printerSetting, salesOrder, true, false, false))
+                    & (!CanPrintCancelledReceiptGroup(printerSetting, salesOrder) || PrintKitchenTicket(posExplorer, printerSetting, salesOrder, false, true, false));
+            return printerSetting.IsLabelPrinter ? PrintLabels(posExplorer, printerSetting, salesOrder) : PrintKitchenTicket(posExplorer, printerSetting, salesOrder, false, false, isReprint);
+        }
+
+        private bool PrintKitchenTicket(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, bool isAdditional, bool isCancelled, bool isReprint)
         {
             return PrintJob(posExplorer, printerSetting, "Eldeza - Kitchen/Bar Receipt", false,
-                isOPOS => string.Join("\n", PrintKitchenDataArr(printerSetting, salesOrder, false, false, isReprint).Select(l => l.Data)) + "\n\n\n" + (isOPOS ? "\x1B|fP" : ""),
-                e => PrintDrawingReceiptGroup(printerSetting, salesOrder, false, false, isReprint, e));
+                isOPOS => string.Join("\n", PrintKitchenDataArr(printerSetting, salesOrder, isAdditional, isCancelled, isReprint).Select(l => l.Data)) + "\n\n\n" + (isOPOS ? "\x1B|fP" : ""),
+                e => PrintDrawingReceiptGroup(printerSetting, salesOrder, isAdditional, isCancelled, isReprint, e));
+        }
+
+        /// <summary>
+        /// One label a unit of every combo and every item of the printer's product groups,
+        /// numbered n/total over the order and each cut on its own, as PrinterSpool's label job.
+        /// </summary>
+        private bool PrintLabels(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder)
+        {
+            var units = salesOrder.ActiveOrderItems.Where(i => i.ProductComboId > 0 || TakesProductGroup(printerSetting, i.ProductGroupId))
+                .SelectMany(i => Enumerable.Repeat(i, (int)Math.Ceiling(i.Qty))).ToList();
+            return PrintJob(posExplorer, printerSetting, "Eldeza - Kitchen/Bar Receipt", false,
+                isOPOS => string.Concat(units.Select((item, n) => string.Join("\n", PrintLabelDataArr(printerSetting, salesOrder.CustomerName, new SalesOrderItemModified(item), n + 1, units.Count).Select(l => l.Data))
+                    + (isOPOS ? "\x1B|fP" : "\n\n\n\n\x1Bi\r\n"))), null);
+        }
+
+        /// <summary>
+        /// Whether the printer gets items of the product group: it lists the group in its
+        /// ValidProductGroupIds, or lists none.
+        /// </summary>
+        private static bool TakesProductGroup(PrinterSetting printerSetting, long productGroupId)
+        {
+            return string.IsNullOrEmpty(printerSetting.ValidProductGroupIds) || printerSetting.ValidProductGroupIds.Split(',').Any(id => Convert.ToInt64(id) == productGroupId);
         }
 
         protected bool PrintSwitchTableSlip(PosExplorer posExplorer, PrinterSetting printerSetting, SalesOrder salesOrder, string tableNo)
@@ -65,6 +99,17 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
+        /// A QR code that comes only as an image file, under its caption: a bitmap of the OPOS
+        /// printer, or the ESC/POS raster that the receipt's logo is on a raw queue.
+        /// </summary>
+        protected void PrintQRCodeImage(PosExplorer posExplorer, PrinterSetting printerSetting, string imagePath, string caption)
+        {
+            PrintJob(posExplorer, printerSetting, "Eldeza - QR Code", false,
+                isOPOS => isOPOS ? "\x1B|cA" + caption + "\n" : "\x1B" + "a1" + caption + "\n" + Utility.GetLogo(imagePath, printerSetting.NumberCols) + "\n\n\n",
+                null, printer => printer.PrintBitmap(PrinterStation.Receipt, imagePath, PosPrinter.PrinterBitmapAsIs, PosPrinter.PrinterBitmapCenter));
+        }
+
+        /// <summary>
         /// Sends one job, PrintCopies times, to the printer of the setting and kicks its cash drawer
         /// after the first copy when asked. The text is built for OPOS or for a raw queue; a drawn
         /// page makes its own copies. Returns false, after showing why, when printing failed.
@@ -81,7 +126,7 @@ namespace MelbeZa.ViewModel
                 {
                     DeviceInfo deviceInfo = posExplorer?.GetDevice(DeviceType.PosPrinter, printerSetting.PrinterDestination);
                     if (deviceInfo == null)
-                        throw new Exception(Resources.error_connect_to_printer_name);
+                        throw new Exception(string.Format(Resources.error_connect_to_printer_name, printerSetting.PrinterDestination));
                     printer = (PosPrinter)posExplorer.CreateInstance(deviceInfo);
                     printer.Open();
                     printer.Claim(1000);
@@ -111,7 +156,7 @@ namespace MelbeZa.ViewModel
                     for (int copy = 1; copy <= copies; copy++)
                     {
                         if (!winPrinter.Open(docName + " -> " + printerSetting.PrinterDestination))
-                            throw new Exception(Resources.failed_communicate_with_printer);
+                            throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
                         winPrinter.StartPrint();
                         winPrinter.Print(data(false));
                         if (isOpenDrawer && copy == 1)
