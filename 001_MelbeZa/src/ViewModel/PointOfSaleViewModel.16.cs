@@ -744,8 +744,8 @@ namespace MelbeZa.ViewModel
         /// <summary>
         /// Prints the kitchen ticket on each printer that gets items of the order, on a worker
         /// thread, and keeps which printers failed for a retry; isChanges, for an order sent before
-        /// (posted after it was created), prints only its added and cancelled lines. False when
-        /// another print runs.
+        /// (posted after it was created, or stamped here once every printer took it), prints only
+        /// its added and cancelled lines. False when another print runs.
         /// </summary>
         private bool PrintToKitchen(SalesOrder salesOrder, List<PrinterSetting> printers, bool isChanges = false)
         {
@@ -774,7 +774,13 @@ namespace MelbeZa.ViewModel
                     if (statuses.Count == 0)
                         showError(string.Format(Resources.field_required, Resources.printer));
                     else if (FailedKitchenPrinters.Count == 0)
+                    {
+                        // Once every printer took it, the order counts as sent: later lines print
+                        // as ADDITIONALS, voided ones as CANCELLED, as an order from the local
+                        // server does.
+                        DataAccess.Instance.UpdateOrderPostedAt(salesOrder);
                         showInfo(Resources.order_has_been_sent_to_kitchen);
+                    }
                 });
                 IsPrinting = false;
             }).Start();
