@@ -15,7 +15,7 @@ namespace MelbeZa.Model
         {
             get
             {
-                if(Type == RestoLayoutItemActionType.OPEN)
+                if(Type == RestoLayoutItemActionType.SIT_HERE)
                 {
                     return Properties.Resources.sit_here;
                 }else if(Type == RestoLayoutItemActionType.BLOCK)
@@ -36,7 +36,7 @@ namespace MelbeZa.Model
         {
             get
             {
-                if (Type == RestoLayoutItemActionType.OPEN)
+                if (Type == RestoLayoutItemActionType.SIT_HERE)
                 {
                     return "#FF9800";
                 }
@@ -65,7 +65,7 @@ namespace MelbeZa.Model
         {
             get
             {
-                if (Type == RestoLayoutItemActionType.OPEN)
+                if (Type == RestoLayoutItemActionType.SIT_HERE)
                 {
                     return "CheckCircleOutline";
                 }

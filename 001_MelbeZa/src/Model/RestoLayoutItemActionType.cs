@@ -13,6 +13,5 @@ namespace MelbeZa.Model
         UNBLOCK,
         PAY,
         CHANGE_TABLE,
-        OPEN,
     }
 }
