@@ -81,5 +81,21 @@ namespace MelbeZa.Tests
                 Assert.Equal(new[] { split.Id, combined.Id }, db.GetHeldOrders(till.Store.Id, null).Select(o => o.Id).OrderBy(id => id == split.Id ? 0 : 1));
             }
         }
+
+        [Fact]
+        public void TheOpenOrderKeepsItsNewTableThroughTheNextEdit()
+        {
+            using (var till = new Till(s => s.RestoMode = true))
+            {
+                var db = till.Db;
+                var open = db.SetTableNo(till.Store, till.User, Till.DeviceId, till.Order(till.Coffee), "T1", 2);
+                // The table view's change offline: the table goes on a copy read by id, then the open order is read again.
+                db.SetTableNo(db.GetSalesOrderById(open.Id, false, false), "T2");
+                open = db.GetSalesOrderById(open.Id);
+                db.SetRemark(till.Store, till.User, Till.DeviceId, open, "Ani");
+                Assert.Equal(open.Id, db.GetHeldOrdersByTable(till.Store.Id, "T2").Single().Id);
+                Assert.Empty(db.GetHeldOrdersByTable(till.Store.Id, "T1"));
+            }
+        }
     }
 }

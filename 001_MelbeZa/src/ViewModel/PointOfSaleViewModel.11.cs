@@ -601,6 +601,8 @@ namespace MelbeZa.ViewModel
                     // set, and then the held orders and layout are refreshed.
                     SalesOrder _SalesOrder = DataAccess.Instance.GetSalesOrderById(SelHeldOrderForChangeTable.SalesOrder.Id, false, false);
                     DataAccess.Instance.SetTableNo(_SalesOrder, tableNo);
+                    if (_SalesOrder.Id == SalesOrder?.Id)
+                        SalesOrder = DataAccess.Instance.GetSalesOrderById(_SalesOrder.Id);
                     LoadHeldOrders();
                     SelectRestoLayout(SelRestoLayout);
                 }

@@ -14,7 +14,23 @@ namespace MelbeZa.ViewModel
     public partial class PointOfSaleViewModel : ViewModelBase, EDCDelegate
     {
         public UOM UomComboxSelected { get; set; }
-        public SalesOrder SalesOrder { get; set; }
+        private SalesOrder _salesOrder;
+        /// <summary>
+        /// The open order. Every set raises its change (the order number after payment, too); when
+        /// another order opens, the held orders, which leave out the open one, are reloaded.
+        /// </summary>
+        public SalesOrder SalesOrder
+        {
+            get { return _salesOrder; }
+            set
+            {
+                bool otherOrder = _salesOrder?.Id != value?.Id;
+                _salesOrder = value;
+                RaisePropertyChanged(nameof(SalesOrder));
+                if (otherOrder)
+                    LoadHeldOrders();
+            }
+        }
         public SalesOrderItem SalesOrderItem { get; set; }
         public SalesOrderItemProduct SalesOrderItemProduct { get; set; }
         public MasterDeposit SelMasterDeposit { get; set; }

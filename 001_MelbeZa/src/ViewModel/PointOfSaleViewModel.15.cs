@@ -691,7 +691,6 @@ namespace MelbeZa.ViewModel
                 IsOpenDiscountPadView = false;
                 IsOpenCustomerView = false;
                 VisibilityWSO = false;
-                LoadHeldOrders();
                 RefreshOrderView(true);
             }
             catch (Exception ex)
@@ -1999,6 +1998,7 @@ namespace MelbeZa.ViewModel
                 MainViewModel.IsDialogOpen = false;
                 TargetOrder.Remark = remark;
                 SalesOrder = DataAccess.Instance.SplitOrderItem(Store, User, MacAddress.GetPCUniqueNo(), SalesOrder, SalesOrderItem, NumberFormat.ToDecimal(SplitQty), TargetOrder, remark, IsNewTargetOrder);
+                LoadHeldOrders();
                 ValidItemDiscountVouchers(true);
                 RefreshOrderView(false);
                 CloseOrderItemView(null);

@@ -507,6 +507,7 @@ namespace MelbeZa.ViewModel
 				// Closing the item view afterwards drops any reference to an item that may have
 				// moved to another order.
 				SalesOrder = DataAccess.Instance.SplitOrderItems(Store, User, MacAddress.GetPCUniqueNo(), SalesOrder, SplitOrderItems.ToList());
+				LoadHeldOrders();
 				RefreshOrderView(syncFS: false);
 				CloseOrderItemView(null);
 			}
@@ -605,6 +606,7 @@ namespace MelbeZa.ViewModel
 					return;
 				}
 				SalesOrder = DataAccess.Instance.SplitOrderItem(Store, User, MacAddress.GetPCUniqueNo(), SalesOrder, SalesOrderItem, NumberFormat.ToDecimal(SplitQty), TargetOrder, "", IsNewTargetOrder);
+				LoadHeldOrders();
 				// Vouchers are checked again silently because moving items can make item-discount
 				// vouchers on the source order invalid.
 				ValidItemDiscountVouchers(silent: true);
