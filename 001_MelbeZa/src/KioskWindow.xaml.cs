@@ -146,6 +146,7 @@ namespace MelbeZa
         private void NewOrderButton_Click(object sender, RoutedEventArgs e)
         {
             POS.NewOrderCommand.Execute(null);
+            POS.PaymentModeTCashQRCodeVisible = false;
             StartButton.Visibility = Visibility.Visible;
         }
     }

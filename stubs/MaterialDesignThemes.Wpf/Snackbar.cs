@@ -1,6 +1,6 @@
 // Stand-in for MaterialDesignThemes' Snackbar, SnackbarMessageQueue and the MessageQueue markup extension
 // (MaterialDesignThemes.Wpf), which no registry serves. The queue shows each message that is enqueued, from any
-// thread, on the snackbar it is paired with, one after another, for a few seconds each.
+// thread, on the snackbar it was last paired with (set on or loaded), one after another, for a few seconds each.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -52,6 +52,11 @@ namespace MaterialDesignThemes.Wpf {
         static Snackbar() {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(Snackbar), new FrameworkPropertyMetadata(typeof(Snackbar)));
             VisibilityProperty.OverrideMetadata(typeof(Snackbar), new FrameworkPropertyMetadata(Visibility.Collapsed));
+        }
+
+        // A bar shown again (the till after the kiosk window) takes its queue back.
+        public Snackbar() {
+            Loaded += (sender, e) => MessageQueue?.Pair(this);
         }
 
         public SnackbarMessageQueue MessageQueue {
