@@ -513,7 +513,7 @@ namespace MelbeZa.ViewModel
                     // instead.
                     if (StoreInfo.LocalServerActivated)
                     {
-                        LoadLocalHeldOrders(false);
+                        LoadLocalHeldOrders(false, true);
                     }
                 }
             } catch (Exception ex)

@@ -137,7 +137,7 @@ namespace MelbeZa.ViewModel
 
         public RelayCommand ShowRefferalCommand { get; set; }
         public RelayCommand DeleteRefferalCommand { get; set; }
-        public RelayCommand ShowLocalHeldOrdersDialogCommand => new RelayCommand(ShowLocalHeldOrdersDialog);
+        public RelayCommand ShowLocalHeldOrdersDialogCommand => new RelayCommand(p => LoadLocalHeldOrders(false, true));
 
         public ObservableCollection<ProductVariant> ProductVariants { get; set; }
         public List<decimal> ListQtyOptions { get; set; }
@@ -2028,9 +2028,9 @@ namespace MelbeZa.ViewModel
 
         /// <summary>
         /// The held orders and blocked tables as the local server has them. The local tables are
-        /// blocked to match, and the table layout is redrawn when asked.
+        /// blocked to match; the table layout is redrawn, and the list shown, when asked.
         /// </summary>
-        private async void LoadLocalHeldOrders(bool refreshRestoLayout)
+        private async void LoadLocalHeldOrders(bool refreshRestoLayout, bool showList = false)
         {
             try
             {
@@ -2056,6 +2056,8 @@ namespace MelbeZa.ViewModel
                 DataAccess.Instance.ResetBlockedTables(Store, response.Data.BlockedTables, response.Data.LoadedTableNos);
                 if (refreshRestoLayout && SelRestoLayout != null)
                     SelectRestoLayout(SelRestoLayout);
+                if (showList)
+                    ShowLocalHeldOrdersDialog(null);
             }
             catch (Exception ex)
             {
