@@ -1142,7 +1142,9 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// Fills the line form from SalesOrderItem; a percent discount shows as its percentage.
+        /// Fills the line form from SalesOrderItem; a percent discount shows as its percentage. The
+        /// line's voucher is selected only while it is one of the POS's active vouchers (not an
+        /// automatic promo or an expired one), where the line update looks it up.
         /// </summary>
         private void ShowOrderItemDetailView(object parameter)
         {
@@ -1157,7 +1159,7 @@ namespace MelbeZa.ViewModel
             OrderItemNotes = SalesOrderItem.FNote;
             OrderItemIsTakeAway = SalesOrderItem.IsTakeAway;
             long voucherId = SalesOrderItem.ExtraDeserialize.DiscountVoucherId;
-            SelItemDiscountVoucher = voucherId != 0 ? DataAccess.Instance.GetDiscountVoucherById(voucherId) : null;
+            SelItemDiscountVoucher = voucherId != 0 ? DataAccess.Instance.GetActiveDiscountVouchers(Store.Id).FirstOrDefault(v => v.Id == voucherId) : null;
             IsItemDiscountManual = false;
         }
 
