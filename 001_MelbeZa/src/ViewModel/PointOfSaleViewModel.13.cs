@@ -894,7 +894,7 @@ namespace MelbeZa.ViewModel
 
                     if (refresh && SelfOrderHasTransaction)
                     {
-                        ShowSelfOrderOrderItemsView(SelfOrderTransactionDTOs[0]);
+                        SelfOrderShowTransactionDetail(SelfOrderTransactionDTOs[0]);
                         if (SelfOrderTransactionView != null)
                             SelfOrderTransactionView.TransactionsListView.SelectedIndex = 0;
                     }

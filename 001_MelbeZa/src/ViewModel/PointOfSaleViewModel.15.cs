@@ -2600,8 +2600,9 @@ namespace MelbeZa.ViewModel
         #region Self-order
 
         /// <summary>
-        /// What the selected self-order allows: accepting or rejecting while it waits, taking
-        /// payment while it is confirmed or on its way, and sending a confirmed order to the kitchen.
+        /// The selected self-order's items, and what it allows: accepting or rejecting while it
+        /// waits, taking payment while it is confirmed or on its way, and sending a confirmed order
+        /// to the kitchen.
         /// </summary>
         private void ConstructSelfSalesOrder()
         {
@@ -2609,6 +2610,18 @@ namespace MelbeZa.ViewModel
             SelfOrderSelOrderIsPending = status == "P";
             SelfOrderSelOrderIsNotPending = status == "A" || status == "S";
             SelfOrderSelOrderCanSendToKitchen = status == "A" && Store.RestoMode;
+            SelfOrderOrderItemDTOs.Clear();
+            foreach (var item in SelfOrderSelTransactionDTO.SalesOrder?.ActiveOrderItems ?? new List<SalesOrderItem>())
+            {
+                SelfOrderOrderItemDTOs.Add(new OrderItemDTO
+                {
+                    ItemName = string.IsNullOrEmpty(item.ItemVariantName) ? item.ItemName : item.ItemName + " - " + item.ItemVariantName,
+                    FQty = item.FQty,
+                    FPrice = item.FPrice,
+                    FAmount = item.FAmount,
+                    OrderItem = item
+                });
+            }
         }
 
         #endregion

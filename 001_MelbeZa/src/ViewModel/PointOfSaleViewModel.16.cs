@@ -1414,26 +1414,6 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// Selects the self-order and lists its items.
-        /// </summary>
-        private void ShowSelfOrderOrderItemsView(TransactionDTO transactionDTO)
-        {
-            SelfOrderShowTransactionDetail(transactionDTO);
-            SelfOrderOrderItemDTOs.Clear();
-            foreach (var item in transactionDTO.SalesOrder?.ActiveOrderItems ?? new List<SalesOrderItem>())
-            {
-                SelfOrderOrderItemDTOs.Add(new OrderItemDTO
-                {
-                    ItemName = string.IsNullOrEmpty(item.ItemVariantName) ? item.ItemName : item.ItemName + " - " + item.ItemVariantName,
-                    FQty = item.FQty,
-                    FPrice = item.FPrice,
-                    FAmount = item.FAmount,
-                    OrderItem = item
-                });
-            }
-        }
-
-        /// <summary>
         /// A self-order merged into the order being paid is completed at the backend.
         /// </summary>
         private async void CompleteCombinedSelfOrder(SalesOrder salesOrder)
