@@ -760,7 +760,7 @@ namespace MelbeZa.ViewModel
                     // the second.
                     if (DualPaymentEDCBCAIndex == 1)
                     {
-                        PaymentRef = responseMessage.InvoiceNumber;
+                        PaymentRef1 = responseMessage.InvoiceNumber;
                     }
                     else
                     {

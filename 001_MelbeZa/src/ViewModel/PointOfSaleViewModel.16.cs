@@ -95,7 +95,8 @@ namespace MelbeZa.ViewModel
         public string DecimalSeparator => NumberFormat.DecimalSeparator;
 
         /// <summary>
-        /// The cash tendered as typed; typing into the box sets NumberKeyPadAmount too.
+        /// The cash tendered as typed; typing into the box sets NumberKeyPadAmount too, an empty
+        /// box 0.
         /// </summary>
         private string _numberKeyPadText;
         public string NumberKeyPadText
@@ -105,7 +106,9 @@ namespace MelbeZa.ViewModel
             {
                 this.MutateVerbose(ref _numberKeyPadText, value, RaisePropertyChanged());
                 decimal amount;
-                if (decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CreateSpecificCulture(Resources.Culture.ToString()), out amount))
+                if (string.IsNullOrEmpty(value))
+                    NumberKeyPadAmount = 0;
+                else if (decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CreateSpecificCulture(Resources.Culture.ToString()), out amount))
                     NumberKeyPadAmount = amount;
             }
         }
@@ -319,7 +322,7 @@ namespace MelbeZa.ViewModel
         /// Makes the mode the one to pay with and shows its form: cash (mode 1), OVO (3), BCA QRIS
         /// (57), else the form for cards, credit, other modes and the e-wallet QR codes, whose Pay
         /// button shows for the selected wallet only. A QR code still shown for the previous mode is
-        /// cancelled first.
+        /// cancelled first. A credit's prepayment starts at the first mode.
         /// </summary>
         public void SelectPaymentMode(object parameter)
         {
@@ -338,7 +341,7 @@ namespace MelbeZa.ViewModel
             PaymentNotes = null;
             OvoMobile = null;
             PrepaymentAmount = 0;
-            SelPrepaymentMode = null;
+            SelPrepaymentMode = PaymentModes.FirstOrDefault();
 
             EDCBCAPortName = null;
             EDCActivated = false;
