@@ -771,6 +771,20 @@ namespace MelbeZa.ViewModel
             return true;
         }
 
+        public RelayCommand ShowKitchenRemarkDialogCommand => new RelayCommand(ShowKitchenRemarkDialog);
+
+        /// <summary>
+        /// Asks the open order's remark for the kitchen, for SaveKitchenRemark.
+        /// </summary>
+        private void ShowKitchenRemarkDialog(object parameter)
+        {
+            if (SalesOrder == null)
+                return;
+            MainViewModel.DialogView = new KitchenRemarkFormDialogView { DataContext = this };
+            MainViewModel.IsDialogCloseOnClickAway = true;
+            MainViewModel.IsDialogOpen = true;
+        }
+
         /// <summary>
         /// Sets the order's remark for the kitchen and sends the order there.
         /// </summary>
