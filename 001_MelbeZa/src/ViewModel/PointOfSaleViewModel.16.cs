@@ -448,34 +448,6 @@ namespace MelbeZa.ViewModel
             }
         }
 
-        /// <summary>
-        /// Posts the request to the v4 backend as the other calls do, with the loading dialog up;
-        /// the answer, or null after showing why there is none.
-        /// </summary>
-        private async Task<T> PostToBackend<T>(RestRequest request, string loadingText, Func<T, string> error) where T : new()
-        {
-            LoadingText = loadingText;
-            MainViewModel.DialogView = new LoadingDialogView { DataContext = this };
-            MainViewModel.IsDialogCloseOnClickAway = false;
-            MainViewModel.IsDialogOpen = true;
-            request.AddHeader("authorization", "Bearer " + DataAccess.Instance.Token.AccessToken);
-            request.AddParameter("uid", User.Id);
-            request.AddParameter("device_id", MacAddress.GetPCUniqueNo());
-            var response = await new RestClient(GlobalVars.GetApiUrlV4(Store.UrlId)).ExecuteTaskAsync<T>(request);
-            MainViewModel.IsDialogOpen = false;
-            if (response.Data == null)
-            {
-                showError(response.ErrorException != null ? response.ErrorMessage : Resources.error_connect_to_server);
-                return default(T);
-            }
-            if (!string.IsNullOrEmpty(error(response.Data)))
-            {
-                showError(error(response.Data));
-                return default(T);
-            }
-            return response.Data;
-        }
-
         private void ProceedStartShift(object parameter)
         {
             try
@@ -967,60 +939,14 @@ namespace MelbeZa.ViewModel
             }
         }
 
-        /// <summary>
-        /// Asks the backend to email the receipt of the order to ReceiptEmail.
-        /// </summary>
-        private async void ProceedSendReceipt(object parameter)
+        private void ProceedSendReceipt(object parameter)
         {
-            try
-            {
-                if (SalesOrder == null)
-                    return;
-                if (string.IsNullOrEmpty(ReceiptEmail) || !ReceiptEmail.Contains("@"))
-                {
-                    showError(Resources.invalid_email_address);
-                    return;
-                }
-                var request = new RestRequest(GlobalVars.GetApiUrlPathV4("salesorder/sendreceipt"), Method.POST);
-                request.AddParameter("order_id", SalesOrder.Id);
-                request.AddParameter("email", ReceiptEmail);
-                if (await PostToBackend<SalesOrder>(request, Resources.sending_receipt_, r => r.Error) != null)
-                    showInfo(Resources.receipt_has_been_sent_via_email);
-            }
-            catch (Exception ex)
-            {
-                showError(ex.Message);
-            }
+            SendReceipt(SalesOrder, false, ReceiptEmail);
         }
 
-        /// <summary>
-        /// Asks the backend to text the receipt of the order, as SMSParam, to ReceiptMobile.
-        /// </summary>
-        private async void ProceedSendSMSReceipt(object parameter)
+        private void ProceedSendSMSReceipt(object parameter)
         {
-            try
-            {
-                if (SalesOrder == null)
-                    return;
-                if (string.IsNullOrEmpty(ReceiptMobile))
-                {
-                    showError(string.Format(Resources.field_required, Resources.recipient_mobile_no));
-                    return;
-                }
-                var smsParam = JsonConvert.DeserializeObject<SMSParam>(JsonConvert.SerializeObject(SalesOrder));
-                smsParam.OrderId = SalesOrder.Id;
-                smsParam.DeviceId = MacAddress.GetPCUniqueNo();
-                smsParam.RecipientMobile = ReceiptMobile;
-                var request = new RestRequest(GlobalVars.GetApiUrlPathV4("salesorder/sendsms"), Method.POST);
-                request.AddParameter("application/json; charset=utf-8", JsonConvert.SerializeObject(smsParam, Formatting.None,
-                    new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" }), ParameterType.RequestBody);
-                if (await PostToBackend<SalesOrder>(request, Resources.sending_receipt_, r => r.Error) != null)
-                    showInfo(Resources.receipt_has_been_sent_via_sms);
-            }
-            catch (Exception ex)
-            {
-                showError(ex.Message);
-            }
+            SendReceipt(SalesOrder, true, ReceiptMobile);
         }
 
         /// <summary>

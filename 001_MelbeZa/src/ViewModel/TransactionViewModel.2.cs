@@ -1121,47 +1121,12 @@ namespace MelbeZa.ViewModel
 
         private void ProceedSendReceipt(object parameter)
         {
-            SendReceipt("salesorder/sendreceipt", false);
+            SendReceipt(SelSalesOrder, false, ReceiptEmail);
         }
 
         private void ProceedSendSMSReceipt(object parameter)
         {
-            SendReceipt("salesorder/sendsms", true);
-        }
-
-        /// <summary>
-        /// Posts the order, with its recipient's address or number, for the backend to send the
-        /// receipt. The two paths follow the naming of the code's other order endpoints; they are
-        /// not named anywhere in the code.
-        /// </summary>
-        private async void SendReceipt(string path, bool bySms)
-        {
-            try
-            {
-                if (SelSalesOrder == null || string.IsNullOrEmpty(bySms ? ReceiptMobile : ReceiptEmail))
-                    return;
-                var salesOrder = DataAccess.Instance.GetSalesOrderById(SelSalesOrder.Id, true, true);
-                salesOrder.Uid = User.Id;
-                salesOrder.DeviceId = MacAddress.GetPCUniqueNo();
-                salesOrder.Token = Store.SToken;
-                if (bySms)
-                    salesOrder.RecipientMobile = ReceiptMobile;
-                else
-                    salesOrder.RecipientEmail = ReceiptEmail;
-
-                LoadingText = Resources.sending_receipt_;
-                ShowDialog(new LoadingDialogView { DataContext = this }, false);
-                var response = await PostOrder<PostingResult>(path, salesOrder, false);
-                MainViewModel.IsDialogOpen = false;
-                if (ResponseFailed(response, r => r.Error))
-                    return;
-                showInfo(bySms ? Resources.receipt_has_been_sent_via_sms : Resources.receipt_has_been_sent_via_email);
-            }
-            catch (Exception e)
-            {
-                MainViewModel.IsDialogOpen = false;
-                showError(e.Message);
-            }
+            SendReceipt(SelSalesOrder, true, ReceiptMobile);
         }
         #endregion
 

@@ -3,6 +3,9 @@ using MelbeZa.Data;
 using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
+using MelbeZa.Properties;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using RestSharp;
 using System;
 using System.ComponentModel;
@@ -197,6 +200,74 @@ namespace MelbeZa.ViewModel
             }
             catch (Exception) { }
             return null;
+        }
+
+        /// <summary>
+        /// Posts the request to the v4 backend as the other calls do, with the loading dialog up;
+        /// the answer, or null after showing why there is none.
+        /// </summary>
+        protected async Task<T> PostToBackend<T>(RestRequest request, string loadingText, Func<T, string> error) where T : new()
+        {
+            LoadingText = loadingText;
+            MainViewModel.DialogView = new LoadingDialogView { DataContext = this };
+            MainViewModel.IsDialogCloseOnClickAway = false;
+            MainViewModel.IsDialogOpen = true;
+            request.AddHeader("authorization", "Bearer " + DataAccess.Instance.Token.AccessToken);
+            request.AddParameter("uid", User.Id);
+            request.AddParameter("device_id", MacAddress.GetPCUniqueNo());
+            var response = await new RestClient(GlobalVars.GetApiUrlV4(Store.UrlId)).ExecuteTaskAsync<T>(request);
+            MainViewModel.IsDialogOpen = false;
+            if (response.Data == null)
+            {
+                showError(response.ErrorException != null ? response.ErrorMessage : Resources.error_connect_to_server);
+                return default(T);
+            }
+            if (!string.IsNullOrEmpty(error(response.Data)))
+            {
+                showError(error(response.Data));
+                return default(T);
+            }
+            return response.Data;
+        }
+
+        /// <summary>
+        /// Asks the backend to send the order's receipt, for the Point of Sale and Transactions
+        /// pages alike: by SMS to the mobile number, as SMSParam (salesorder/sendsms), else by email
+        /// to the address, as the order id and the address (salesorder/sendreceipt).
+        /// </summary>
+        protected async void SendReceipt(SalesOrder salesOrder, bool bySms, string recipient)
+        {
+            try
+            {
+                if (salesOrder == null)
+                    return;
+                if (string.IsNullOrEmpty(recipient) || !bySms && !recipient.Contains("@"))
+                {
+                    showError(bySms ? string.Format(Resources.field_required, Resources.recipient_mobile_no) : Resources.invalid_email_address);
+                    return;
+                }
+                var request = new RestRequest(GlobalVars.GetApiUrlPathV4(bySms ? "salesorder/sendsms" : "salesorder/sendreceipt"), Method.POST);
+                if (bySms)
+                {
+                    var smsParam = JsonConvert.DeserializeObject<SMSParam>(JsonConvert.SerializeObject(salesOrder));
+                    smsParam.OrderId = salesOrder.Id;
+                    smsParam.DeviceId = MacAddress.GetPCUniqueNo();
+                    smsParam.RecipientMobile = recipient;
+                    request.AddParameter("application/json; charset=utf-8", JsonConvert.SerializeObject(smsParam, Formatting.None,
+                        new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" }), ParameterType.RequestBody);
+                }
+                else
+                {
+                    request.AddParameter("order_id", salesOrder.Id);
+                    request.AddParameter("email", recipient);
+                }
+                if (await PostToBackend<SalesOrder>(request, Resources.sending_receipt_, r => r.Error) != null)
+                    showInfo(bySms ? Resources.receipt_has_been_sent_via_sms : Resources.receipt_has_been_sent_via_email);
+            }
+            catch (Exception ex)
+            {
+                showError(ex.Message);
+            }
         }
     }
 }
