@@ -137,7 +137,7 @@ namespace MelbeZa.ViewModel
 
         public RelayCommand ShowRefferalCommand { get; set; }
         public RelayCommand DeleteRefferalCommand { get; set; }
-        public RelayCommand ShowLocalHeldOrdersDialogCommand => new RelayCommand(ShowLocalHeldOrdersDialog);
+        public RelayCommand ShowLocalHeldOrdersDialogCommand => new RelayCommand(p => LoadLocalHeldOrders(false, true));
 
         public ObservableCollection<ProductVariant> ProductVariants { get; set; }
         public List<decimal> ListQtyOptions { get; set; }
@@ -691,7 +691,6 @@ namespace MelbeZa.ViewModel
                 IsOpenDiscountPadView = false;
                 IsOpenCustomerView = false;
                 VisibilityWSO = false;
-                LoadHeldOrders();
                 RefreshOrderView(true);
             }
             catch (Exception ex)
@@ -1147,7 +1146,9 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// Fills the line form from SalesOrderItem; a percent discount shows as its percentage.
+        /// Fills the line form from SalesOrderItem; a percent discount shows as its percentage. The
+        /// line's voucher is selected only while it is one of the POS's active vouchers (not an
+        /// automatic promo or an expired one), where the line update looks it up.
         /// </summary>
         private void ShowOrderItemDetailView(object parameter)
         {
@@ -1162,7 +1163,7 @@ namespace MelbeZa.ViewModel
             OrderItemNotes = SalesOrderItem.FNote;
             OrderItemIsTakeAway = SalesOrderItem.IsTakeAway;
             long voucherId = SalesOrderItem.ExtraDeserialize.DiscountVoucherId;
-            SelItemDiscountVoucher = voucherId != 0 ? DataAccess.Instance.GetDiscountVoucherById(voucherId) : null;
+            SelItemDiscountVoucher = voucherId != 0 ? DataAccess.Instance.GetActiveDiscountVouchers(Store.Id).FirstOrDefault(v => v.Id == voucherId) : null;
             IsItemDiscountManual = false;
         }
 
@@ -2003,6 +2004,7 @@ namespace MelbeZa.ViewModel
                 MainViewModel.IsDialogOpen = false;
                 TargetOrder.Remark = remark;
                 SalesOrder = DataAccess.Instance.SplitOrderItem(Store, User, MacAddress.GetPCUniqueNo(), SalesOrder, SalesOrderItem, NumberFormat.ToDecimal(SplitQty), TargetOrder, remark, IsNewTargetOrder);
+                LoadHeldOrders();
                 ValidItemDiscountVouchers(true);
                 RefreshOrderView(false);
                 CloseOrderItemView(null);
@@ -2032,9 +2034,9 @@ namespace MelbeZa.ViewModel
 
         /// <summary>
         /// The held orders and blocked tables as the local server has them. The local tables are
-        /// blocked to match, and the table layout is redrawn when asked.
+        /// blocked to match; the table layout is redrawn, and the list shown, when asked.
         /// </summary>
-        private async void LoadLocalHeldOrders(bool refreshRestoLayout)
+        private async void LoadLocalHeldOrders(bool refreshRestoLayout, bool showList = false)
         {
             try
             {
@@ -2060,6 +2062,8 @@ namespace MelbeZa.ViewModel
                 DataAccess.Instance.ResetBlockedTables(Store, response.Data.BlockedTables, response.Data.LoadedTableNos);
                 if (refreshRestoLayout && SelRestoLayout != null)
                     SelectRestoLayout(SelRestoLayout);
+                if (showList)
+                    ShowLocalHeldOrdersDialog(null);
             }
             catch (Exception ex)
             {
@@ -2599,8 +2603,9 @@ namespace MelbeZa.ViewModel
         #region Self-order
 
         /// <summary>
-        /// What the selected self-order allows: accepting or rejecting while it waits, taking
-        /// payment while it is confirmed or on its way, and sending a confirmed order to the kitchen.
+        /// The selected self-order's items, and what it allows: accepting or rejecting while it
+        /// waits, taking payment while it is confirmed or on its way, and sending a confirmed order
+        /// to the kitchen.
         /// </summary>
         private void ConstructSelfSalesOrder()
         {
@@ -2608,6 +2613,18 @@ namespace MelbeZa.ViewModel
             SelfOrderSelOrderIsPending = status == "P";
             SelfOrderSelOrderIsNotPending = status == "A" || status == "S";
             SelfOrderSelOrderCanSendToKitchen = status == "A" && Store.RestoMode;
+            SelfOrderOrderItemDTOs.Clear();
+            foreach (var item in SelfOrderSelTransactionDTO.SalesOrder?.ActiveOrderItems ?? new List<SalesOrderItem>())
+            {
+                SelfOrderOrderItemDTOs.Add(new OrderItemDTO
+                {
+                    ItemName = string.IsNullOrEmpty(item.ItemVariantName) ? item.ItemName : item.ItemName + " - " + item.ItemVariantName,
+                    FQty = item.FQty,
+                    FPrice = item.FPrice,
+                    FAmount = item.FAmount,
+                    OrderItem = item
+                });
+            }
         }
 
         #endregion

@@ -95,7 +95,8 @@ namespace MelbeZa.ViewModel
         public string DecimalSeparator => NumberFormat.DecimalSeparator;
 
         /// <summary>
-        /// The cash tendered as typed; typing into the box sets NumberKeyPadAmount too.
+        /// The cash tendered as typed; typing into the box sets NumberKeyPadAmount too, an empty
+        /// box 0.
         /// </summary>
         private string _numberKeyPadText;
         public string NumberKeyPadText
@@ -105,7 +106,9 @@ namespace MelbeZa.ViewModel
             {
                 this.MutateVerbose(ref _numberKeyPadText, value, RaisePropertyChanged());
                 decimal amount;
-                if (decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CreateSpecificCulture(Resources.Culture.ToString()), out amount))
+                if (string.IsNullOrEmpty(value))
+                    NumberKeyPadAmount = 0;
+                else if (decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CreateSpecificCulture(Resources.Culture.ToString()), out amount))
                     NumberKeyPadAmount = amount;
             }
         }
@@ -319,7 +322,7 @@ namespace MelbeZa.ViewModel
         /// Makes the mode the one to pay with and shows its form: cash (mode 1), OVO (3), BCA QRIS
         /// (57), else the form for cards, credit, other modes and the e-wallet QR codes, whose Pay
         /// button shows for the selected wallet only. A QR code still shown for the previous mode is
-        /// cancelled first.
+        /// cancelled first. A credit's prepayment starts at the first mode.
         /// </summary>
         public void SelectPaymentMode(object parameter)
         {
@@ -338,7 +341,7 @@ namespace MelbeZa.ViewModel
             PaymentNotes = null;
             OvoMobile = null;
             PrepaymentAmount = 0;
-            SelPrepaymentMode = null;
+            SelPrepaymentMode = PaymentModes.FirstOrDefault();
 
             EDCBCAPortName = null;
             EDCActivated = false;
@@ -443,34 +446,6 @@ namespace MelbeZa.ViewModel
             {
                 showError(ex.Message);
             }
-        }
-
-        /// <summary>
-        /// Posts the request to the v4 backend as the other calls do, with the loading dialog up;
-        /// the answer, or null after showing why there is none.
-        /// </summary>
-        private async Task<T> PostToBackend<T>(RestRequest request, string loadingText, Func<T, string> error) where T : new()
-        {
-            LoadingText = loadingText;
-            MainViewModel.DialogView = new LoadingDialogView { DataContext = this };
-            MainViewModel.IsDialogCloseOnClickAway = false;
-            MainViewModel.IsDialogOpen = true;
-            request.AddHeader("authorization", "Bearer " + DataAccess.Instance.Token.AccessToken);
-            request.AddParameter("uid", User.Id);
-            request.AddParameter("device_id", MacAddress.GetPCUniqueNo());
-            var response = await new RestClient(GlobalVars.GetApiUrlV4(Store.UrlId)).ExecuteTaskAsync<T>(request);
-            MainViewModel.IsDialogOpen = false;
-            if (response.Data == null)
-            {
-                showError(response.ErrorException != null ? response.ErrorMessage : Resources.error_connect_to_server);
-                return default(T);
-            }
-            if (!string.IsNullOrEmpty(error(response.Data)))
-            {
-                showError(error(response.Data));
-                return default(T);
-            }
-            return response.Data;
         }
 
         private void ProceedStartShift(object parameter)
@@ -787,6 +762,20 @@ namespace MelbeZa.ViewModel
             return true;
         }
 
+        public RelayCommand ShowKitchenRemarkDialogCommand => new RelayCommand(ShowKitchenRemarkDialog);
+
+        /// <summary>
+        /// Asks the open order's remark for the kitchen, for SaveKitchenRemark.
+        /// </summary>
+        private void ShowKitchenRemarkDialog(object parameter)
+        {
+            if (SalesOrder == null)
+                return;
+            MainViewModel.DialogView = new KitchenRemarkFormDialogView { DataContext = this };
+            MainViewModel.IsDialogCloseOnClickAway = true;
+            MainViewModel.IsDialogOpen = true;
+        }
+
         /// <summary>
         /// Sets the order's remark for the kitchen and sends the order there.
         /// </summary>
@@ -969,60 +958,14 @@ namespace MelbeZa.ViewModel
             }
         }
 
-        /// <summary>
-        /// Asks the backend to email the receipt of the order to ReceiptEmail.
-        /// </summary>
-        private async void ProceedSendReceipt(object parameter)
+        private void ProceedSendReceipt(object parameter)
         {
-            try
-            {
-                if (SalesOrder == null)
-                    return;
-                if (string.IsNullOrEmpty(ReceiptEmail) || !ReceiptEmail.Contains("@"))
-                {
-                    showError(Resources.invalid_email_address);
-                    return;
-                }
-                var request = new RestRequest(GlobalVars.GetApiUrlPathV4("salesorder/sendreceipt"), Method.POST);
-                request.AddParameter("order_id", SalesOrder.Id);
-                request.AddParameter("email", ReceiptEmail);
-                if (await PostToBackend<SalesOrder>(request, Resources.sending_receipt_, r => r.Error) != null)
-                    showInfo(Resources.receipt_has_been_sent_via_email);
-            }
-            catch (Exception ex)
-            {
-                showError(ex.Message);
-            }
+            SendReceipt(SalesOrder, false, ReceiptEmail);
         }
 
-        /// <summary>
-        /// Asks the backend to text the receipt of the order, as SMSParam, to ReceiptMobile.
-        /// </summary>
-        private async void ProceedSendSMSReceipt(object parameter)
+        private void ProceedSendSMSReceipt(object parameter)
         {
-            try
-            {
-                if (SalesOrder == null)
-                    return;
-                if (string.IsNullOrEmpty(ReceiptMobile))
-                {
-                    showError(string.Format(Resources.field_required, Resources.recipient_mobile_no));
-                    return;
-                }
-                var smsParam = JsonConvert.DeserializeObject<SMSParam>(JsonConvert.SerializeObject(SalesOrder));
-                smsParam.OrderId = SalesOrder.Id;
-                smsParam.DeviceId = MacAddress.GetPCUniqueNo();
-                smsParam.RecipientMobile = ReceiptMobile;
-                var request = new RestRequest(GlobalVars.GetApiUrlPathV4("salesorder/sendsms"), Method.POST);
-                request.AddParameter("application/json; charset=utf-8", JsonConvert.SerializeObject(smsParam, Formatting.None,
-                    new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" }), ParameterType.RequestBody);
-                if (await PostToBackend<SalesOrder>(request, Resources.sending_receipt_, r => r.Error) != null)
-                    showInfo(Resources.receipt_has_been_sent_via_sms);
-            }
-            catch (Exception ex)
-            {
-                showError(ex.Message);
-            }
+            SendReceipt(SalesOrder, true, ReceiptMobile);
         }
 
         /// <summary>
@@ -1476,26 +1419,6 @@ namespace MelbeZa.ViewModel
         private void SelfOrderSendLater(object parameter)
         {
             MainViewModel.IsDialogOpen = false;
-        }
-
-        /// <summary>
-        /// Selects the self-order and lists its items.
-        /// </summary>
-        private void ShowSelfOrderOrderItemsView(TransactionDTO transactionDTO)
-        {
-            SelfOrderShowTransactionDetail(transactionDTO);
-            SelfOrderOrderItemDTOs.Clear();
-            foreach (var item in transactionDTO.SalesOrder?.ActiveOrderItems ?? new List<SalesOrderItem>())
-            {
-                SelfOrderOrderItemDTOs.Add(new OrderItemDTO
-                {
-                    ItemName = string.IsNullOrEmpty(item.ItemVariantName) ? item.ItemName : item.ItemName + " - " + item.ItemVariantName,
-                    FQty = item.FQty,
-                    FPrice = item.FPrice,
-                    FAmount = item.FAmount,
-                    OrderItem = item
-                });
-            }
         }
 
         /// <summary>
