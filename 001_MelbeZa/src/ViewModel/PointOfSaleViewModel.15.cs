@@ -1862,7 +1862,7 @@ namespace MelbeZa.ViewModel
                 IRestResponse<ShippingTariffResult> response = await RestClient.ExecuteTaskAsync<ShippingTariffResult>(request);
 
                 MainViewModel.IsDialogOpen = false;
-                if (!ValidResponse(response.Data, response.Data?.Error, response))
+                if (ResponseFailed(response, r => r.Error))
                     return;
 
                 ShippingTariffs.Clear();
@@ -1878,24 +1878,6 @@ namespace MelbeZa.ViewModel
                 MainViewModel.IsDialogOpen = false;
                 showError(ex.Message);
             }
-        }
-
-        /// <summary>
-        /// Shows the backend's error, or the transport's, and answers whether the reply is usable.
-        /// </summary>
-        private bool ValidResponse(object data, string error, IRestResponse response)
-        {
-            if (data == null)
-            {
-                showError(response.ErrorException != null ? response.ErrorMessage : Resources.error_connect_to_server);
-                return false;
-            }
-            if (!string.IsNullOrEmpty(error))
-            {
-                showError(error);
-                return false;
-            }
-            return true;
         }
 
         /// <summary>
@@ -2049,7 +2031,7 @@ namespace MelbeZa.ViewModel
                 var client = new RestClient(GlobalVars.GetApiUrlLocal(Store.UrlId, storeInfo.LocalServerIP));
                 IRestResponse<LocalServerResult> response = await client.ExecuteTaskAsync<LocalServerResult>(LocalServerRequest(storeInfo, "salesorder/held"));
                 MainViewModel.IsDialogOpen = false;
-                if (!ValidResponse(response.Data, response.Data?.Error, response))
+                if (ResponseFailed(response, r => r.Error))
                     return;
 
                 LocalHeldOrders.Clear();
@@ -2105,7 +2087,7 @@ namespace MelbeZa.ViewModel
                 var client = new RestClient(GlobalVars.GetApiUrlLocal(Store.UrlId, storeInfo.LocalServerIP));
                 IRestResponse<LocalServerResult> response = await client.ExecuteTaskAsync<LocalServerResult>(request);
                 MainViewModel.IsDialogOpen = false;
-                if (ValidResponse(response.Data, response.Data?.Error, response))
+                if (!ResponseFailed(response, r => r.Error))
                     LoadLocalHeldOrders(true);
             }
             catch (Exception ex)
@@ -2566,7 +2548,7 @@ namespace MelbeZa.ViewModel
                 request.AddParameter("device_id", MacAddress.GetPCUniqueNo());
                 IRestResponse<MasterDepositResult> response = await RestClient.ExecuteTaskAsync<MasterDepositResult>(request);
                 MainViewModel.IsDialogOpen = false;
-                if (!ValidResponse(response.Data, response.Data?.Error, response))
+                if (ResponseFailed(response, r => r.Error))
                     return;
 
                 MasterDeposits.Clear();

@@ -717,10 +717,9 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// Prints the kitchen ticket on each printer that gets items of the order, on a worker
-        /// thread, and keeps which printers failed for a retry; isChanges, for an order sent before
-        /// (posted after it was created, or stamped here once every printer took it), prints only
-        /// its added and cancelled lines. False when another print runs.
+        /// Sends the order to the kitchen printers, unless another print runs (false); isChanges,
+        /// for an order sent before (posted after it was created), prints only its added and
+        /// cancelled lines.
         /// </summary>
         private bool PrintToKitchen(SalesOrder salesOrder, List<PrinterSetting> printers, bool isChanges = false)
         {
@@ -729,36 +728,7 @@ namespace MelbeZa.ViewModel
                 showError(Resources.previous_printing_in_progress_);
                 return false;
             }
-            IsPrinting = true;
-            DataAccess.Instance.AddSendToKitchenLog(User, salesOrder);
-            new Thread(() =>
-            {
-                Thread.CurrentThread.IsBackground = true;
-                var statuses = printers.Where(p => isChanges ? CanPrintAdditionalReceiptGroup(p, salesOrder) || CanPrintCancelledReceiptGroup(p, salesOrder) : CanPrintReceiptGroup(p, salesOrder))
-                    .Select(p => new PrintingStatusDTO { PrinterSetting = p, IsSuccess = PrintReceiptGroup(POSDeviceExplorer, p, salesOrder, false, isChanges) }).ToList();
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    PrintedStatusKitchenPrinters.Clear();
-                    FailedKitchenPrinters.Clear();
-                    foreach (var status in statuses)
-                    {
-                        PrintedStatusKitchenPrinters.Add(status);
-                        if (!status.IsSuccess)
-                            FailedKitchenPrinters.Add(status.PrinterSetting);
-                    }
-                    if (statuses.Count == 0)
-                        showError(string.Format(Resources.field_required, Resources.printer));
-                    else if (FailedKitchenPrinters.Count == 0)
-                    {
-                        // Once every printer took it, the order counts as sent: later lines print
-                        // as ADDITIONALS, voided ones as CANCELLED, as an order from the local
-                        // server does.
-                        DataAccess.Instance.UpdateOrderPostedAt(salesOrder);
-                        showInfo(Resources.order_has_been_sent_to_kitchen);
-                    }
-                });
-                IsPrinting = false;
-            }).Start();
+            PrintToKitchen(POSDeviceExplorer, salesOrder, printers, isChanges, false, PrintedStatusKitchenPrinters, FailedKitchenPrinters, printing => IsPrinting = printing);
             return true;
         }
 

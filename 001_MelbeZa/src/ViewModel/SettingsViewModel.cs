@@ -1475,53 +1475,13 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// Prints a test page on the printer: through POS for .NET when isOPOS, else raw to its
-        /// Windows queue; then, with allowOpenDrawer, opens its cash drawer. It runs on a worker
-        /// thread, so a failure is shown rather than thrown.
+        /// Prints a test page on the printer, as every other print goes (PrintJob: through POS for
+        /// .NET for an OPOS printer, else raw to its Windows queue), opening its cash drawer with
+        /// allowOpenDrawer; a failure is shown rather than thrown.
         /// </summary>
         private void PrintTestReceipt(PosExplorer posExplorer, PrinterSetting printerSetting, bool isOPOS, bool allowOpenDrawer)
         {
-            try
-            {
-                var data = PrintTestData(printerSetting, isOPOS);
-                if (isOPOS)
-                {
-                    var deviceInfo = posExplorer?.GetDevice(DeviceType.PosPrinter, printerSetting.PrinterDestination);
-                    if (deviceInfo == null)
-                        throw new Exception(string.Format(Resources.error_connect_to_printer_name, printerSetting.PrinterDestination));
-
-                    var printer = (PosPrinter) posExplorer.CreateInstance(deviceInfo);
-                    try
-                    {
-                        printer.Open();
-                        printer.Claim(1000);
-                        printer.DeviceEnabled = true;
-                        printer.AsyncMode = true;
-                        printer.PrintNormal(PrinterStation.Receipt, data);
-                        printer.ClearOutput();
-                        printer.Release();
-                    }
-                    finally
-                    {
-                        if (printer.State != ControlState.Closed) printer.Close();
-                    }
-                }
-                else
-                {
-                    var winPrinter = new WinPrinter(printerSetting.PrinterDestination);
-                    if (!winPrinter.Open("MelbeZa - Test -> " + printerSetting.PrinterDestination))
-                        throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
-                    winPrinter.StartPrint();
-                    winPrinter.Print(data);
-                    winPrinter.EndPrint(true);
-                }
-
-                if (allowOpenDrawer) OpenCashDrawer(printerSetting);
-            }
-            catch (Exception ex)
-            {
-                showError(ex.Message);
-            }
+            PrintJob(posExplorer, printerSetting, "MelbeZa - Test", allowOpenDrawer, opos => PrintTestData(printerSetting, opos), null);
         }
 
         /// <summary>
@@ -1555,7 +1515,7 @@ namespace MelbeZa.ViewModel
             sb.Append(Resources.item.PadRight(printerSetting.GetReceiptSummaryLabelCols()));
             sb.Append(Resources.amount.PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
             sb.Append("\n").Append(rule).Append("\n\n\n");
-            // "|fP" is OPOS's cut; ESC/POS printers are cut by WinPrinter.EndPrint.
+            // "|fP" is OPOS's cut; on a raw queue the page ends as the receipts do.
             if (isOPOS) sb.Append("\x1B|fP");
             return sb.ToString();
         }
@@ -1583,9 +1543,7 @@ namespace MelbeZa.ViewModel
                 else
                 {
                     var winPrinter = new WinPrinter(printerSetting.PrinterDestination);
-                    if (!winPrinter.Open("MelbeZa - Cash Drawer -> " + printerSetting.PrinterDestination))
-                        throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
-                    winPrinter.StartPrint();
+                    StartWinJob(winPrinter, printerSetting, "MelbeZa - Cash Drawer");
                     winPrinter.EndPrintOpenDrawer();
                 }
             }

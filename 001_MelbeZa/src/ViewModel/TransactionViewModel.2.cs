@@ -1039,51 +1039,19 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
-        /// Reprints the kitchen ticket on each printer that has items of its groups in the order;
-        /// the printers that failed are kept for RetrySendToKitchen, and the send is logged once
-        /// every printer succeeded.
+        /// Sends the selected order to the kitchen printers again, as a reprint, unless another
+        /// print runs.
         /// </summary>
         private void PrintToKitchen(List<PrinterSetting> printers)
         {
-            var salesOrder = SelSalesOrder;
-            if (salesOrder == null)
+            if (SelSalesOrder == null)
                 return;
             if (IsPrinting)
             {
                 showError(Resources.previous_printing_in_progress_);
                 return;
             }
-
-            IsPrinting = true;
-            LoadingText = Resources.sending_order_to_kitchen_;
-            ShowDialog(new LoadingDialogView { DataContext = this }, false);
-            new Thread(() =>
-            {
-                Thread.CurrentThread.IsBackground = true;
-                var statuses = printers.Select(p => new PrintingStatusDTO
-                {
-                    PrinterSetting = p,
-                    IsSuccess = !CanPrintReceiptGroup(p, salesOrder) || PrintReceiptGroup(POSDeviceExplorer, p, salesOrder, true)
-                }).ToList();
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    PrintedStatusKitchenPrinters.Clear();
-                    FailedKitchenPrinters.Clear();
-                    foreach (var status in statuses)
-                    {
-                        PrintedStatusKitchenPrinters.Add(status);
-                        if (!status.IsSuccess)
-                            FailedKitchenPrinters.Add(status.PrinterSetting);
-                    }
-                    MainViewModel.IsDialogOpen = false;
-                    IsPrinting = false;
-                    if (FailedKitchenPrinters.Count == 0)
-                    {
-                        DataAccess.Instance.AddSendToKitchenLog(User, salesOrder);
-                        showInfo(Resources.order_has_been_sent_to_kitchen);
-                    }
-                });
-            }).Start();
+            PrintToKitchen(POSDeviceExplorer, SelSalesOrder, printers, false, true, PrintedStatusKitchenPrinters, FailedKitchenPrinters, printing => IsPrinting = printing);
         }
         #endregion
 
@@ -1145,25 +1113,6 @@ namespace MelbeZa.ViewModel
                 json["is_soundbox"] = salesOrder.PaymentModeId == 62 ? 1 : 0;
             request.AddParameter("application/json; charset=utf-8", json.ToString(Formatting.None), ParameterType.RequestBody);
             return client.ExecuteTaskAsync<T>(request);
-        }
-
-        /// <summary>
-        /// Shows why a backend call failed, from the transport or from the answer's error; true
-        /// when it failed.
-        /// </summary>
-        private bool ResponseFailed<T>(IRestResponse<T> response, Func<T, string> error)
-        {
-            if (response.Data == null)
-            {
-                showError(response.ErrorException != null ? response.ErrorMessage : Resources.error_connect_to_server);
-                return true;
-            }
-            if (!string.IsNullOrEmpty(error(response.Data)))
-            {
-                showError(error(response.Data));
-                return true;
-            }
-            return false;
         }
 
         /// <summary>

@@ -217,17 +217,26 @@ namespace MelbeZa.ViewModel
             request.AddParameter("device_id", MacAddress.GetPCUniqueNo());
             var response = await new RestClient(GlobalVars.GetApiUrlV4(Store.UrlId)).ExecuteTaskAsync<T>(request);
             MainViewModel.IsDialogOpen = false;
+            return ResponseFailed(response, error) ? default(T) : response.Data;
+        }
+
+        /// <summary>
+        /// Shows why a backend call failed, from the transport or from the answer's error; true
+        /// when it failed.
+        /// </summary>
+        protected bool ResponseFailed<T>(IRestResponse<T> response, Func<T, string> error)
+        {
             if (response.Data == null)
             {
                 showError(response.ErrorException != null ? response.ErrorMessage : Resources.error_connect_to_server);
-                return default(T);
+                return true;
             }
             if (!string.IsNullOrEmpty(error(response.Data)))
             {
                 showError(error(response.Data));
-                return default(T);
+                return true;
             }
-            return response.Data;
+            return false;
         }
 
         /// <summary>

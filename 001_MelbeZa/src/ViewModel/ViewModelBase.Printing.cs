@@ -1,3 +1,4 @@
+using MelbeZa.Data;
 using MelbeZa.Helper;
 using MelbeZa.Model;
 using MelbeZa.Model.db;
@@ -5,8 +6,12 @@ using MelbeZa.Properties;
 using Microsoft.PointOfService;
 using PrinterLibrary;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Drawing.Printing;
 using System.Linq;
+using System.Threading;
+using System.Windows;
 
 namespace MelbeZa.ViewModel
 {
@@ -32,6 +37,48 @@ namespace MelbeZa.ViewModel
         public void WinPrintReceipt(PrinterSetting printerSetting, SalesOrder salesOrder, bool isCheckOrder, bool isReprint, bool isOpenDrawer)
         {
             PrintReceipt(null, printerSetting, salesOrder, isCheckOrder, isReprint, isOpenDrawer);
+        }
+
+        /// <summary>
+        /// Sends the order to the kitchen, for the Point of Sale and Transactions pages alike: logs
+        /// the send, then prints, on a worker thread, the kitchen job on each printer that gets
+        /// items of the order (with isChanges only its added and cancelled lines); printed lists
+        /// each printer's status and failed the printers to retry, and setPrinting is told while it
+        /// prints. Once every printer took it, the order counts as sent (a reprint changes nothing):
+        /// later lines print as ADDITIONALS, voided ones as CANCELLED, as an order from the local
+        /// server does.
+        /// </summary>
+        protected void PrintToKitchen(PosExplorer posExplorer, SalesOrder salesOrder, List<PrinterSetting> printers, bool isChanges, bool isReprint,
+            ObservableCollection<PrintingStatusDTO> printed, ObservableCollection<PrinterSetting> failed, Action<bool> setPrinting)
+        {
+            setPrinting(true);
+            DataAccess.Instance.AddSendToKitchenLog(User, salesOrder);
+            new Thread(() =>
+            {
+                Thread.CurrentThread.IsBackground = true;
+                var statuses = printers.Where(p => isChanges ? CanPrintAdditionalReceiptGroup(p, salesOrder) || CanPrintCancelledReceiptGroup(p, salesOrder) : CanPrintReceiptGroup(p, salesOrder))
+                    .Select(p => new PrintingStatusDTO { PrinterSetting = p, IsSuccess = PrintReceiptGroup(posExplorer, p, salesOrder, isReprint, isChanges) }).ToList();
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    printed.Clear();
+                    failed.Clear();
+                    foreach (var status in statuses)
+                    {
+                        printed.Add(status);
+                        if (!status.IsSuccess)
+                            failed.Add(status.PrinterSetting);
+                    }
+                    if (statuses.Count == 0)
+                        showError(string.Format(Resources.field_required, Resources.printer));
+                    else if (failed.Count == 0)
+                    {
+                        if (!isReprint)
+                            DataAccess.Instance.UpdateOrderPostedAt(salesOrder);
+                        showInfo(Resources.order_has_been_sent_to_kitchen);
+                    }
+                });
+                setPrinting(false);
+            }).Start();
         }
 
         /// <summary>
@@ -155,9 +202,7 @@ namespace MelbeZa.ViewModel
                     winPrinter = new WinPrinter(printerSetting.PrinterDestination);
                     for (int copy = 1; copy <= copies; copy++)
                     {
-                        if (!winPrinter.Open(docName + " -> " + printerSetting.PrinterDestination))
-                            throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
-                        winPrinter.StartPrint();
+                        StartWinJob(winPrinter, printerSetting, docName);
                         winPrinter.Print(data(false));
                         if (isOpenDrawer && copy == 1)
                             winPrinter.EndPrintOpenDrawer();
@@ -178,6 +223,16 @@ namespace MelbeZa.ViewModel
                 if (printer != null && printer.State != ControlState.Closed)
                     printer.Close();
             }
+        }
+
+        /// <summary>
+        /// Starts a raw job on the printer's Windows queue, or throws why it can't.
+        /// </summary>
+        protected static void StartWinJob(WinPrinter winPrinter, PrinterSetting printerSetting, string docName)
+        {
+            if (!winPrinter.Open(docName + " -> " + printerSetting.PrinterDestination))
+                throw new Exception(string.Format(Resources.failed_communicate_with_printer, printerSetting.PrinterDestination));
+            winPrinter.StartPrint();
         }
 
         /// <summary>
