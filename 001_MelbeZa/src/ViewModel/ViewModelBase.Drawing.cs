@@ -78,42 +78,9 @@ namespace MelbeZa.ViewModel
                 {
                     foreach (SalesOrderItemProduct lOrderItemProduct in orderItem.OrderItemProducts)
                     {
-                        if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
-                        {
-                            string[] l1validProductGroupIds = printerSetting.ValidProductGroupIds.Split(new char[] { ',' });
-                            if (l1validProductGroupIds != null)
-                            {
-                                foreach (string l1validGroupId in l1validProductGroupIds)
-                                {
-                                    // Each id is parsed with Convert.ToInt64. A blank or
-                                    // non-numeric entry, for example from a trailing comma,
-                                    // throws, and the catch in the caller turns the whole ticket
-                                    // into 0.
-                                    if (Convert.ToInt64(l1validGroupId) == lOrderItemProduct.ProductGroupId)
-                                    {
-                                        if (!lFirst)
-                                        {
-                                            height += fHeight;
-
-                                            if (orderItem.ItemVariantName != null && orderItem.ItemVariantName.Length > 0)
-                                            {
-                                                String title = String.Format("{0} ({1})", orderItem.ItemName, orderItem.ItemVariantName);
-                                                PrintDrawingItem(fBold, ref height, fHeight, e, title, printerSetting.NumberCols);
-                                            }
-                                            else
-                                            {
-                                                String title = String.Format("{0}", orderItem.ItemName);
-                                                PrintDrawingItem(fBold, ref height, fHeight, e, title, printerSetting.NumberCols);
-                                            }
-                                        }
-
-                                        lFirst = true;
-                                        break;
-                                    }
-                                }
-                            }
-                        }
-                        else
+                        // A blank or non-numeric id, for example from a trailing comma, throws,
+                        // and the catch in the caller turns the whole ticket into 0.
+                        if (TakesProductGroup(printerSetting, lOrderItemProduct.ProductGroupId))
                         {
                             if (!lFirst)
                             {
@@ -132,67 +99,38 @@ namespace MelbeZa.ViewModel
                             }
 
                             lFirst = true;
-                        }
 
-                        // Once the title is drawn, this part is checked again so that a rejected
-                        // part that comes after an accepted one is still left out.
-                        if (lFirst)
-                        {
-                            bool lOK = false;
-                            if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
+                            height += fHeight;
+
+                            if (lOrderItemProduct.ItemVariantName != null && lOrderItemProduct.ItemVariantName.Length > 0)
                             {
-                                string[] l2validProductGroupIds = printerSetting.ValidProductGroupIds.Split(new char[] { ',' });
-                                if (l2validProductGroupIds != null)
-                                {
-                                    foreach (string l2validGroupId in l2validProductGroupIds)
-                                    {
-                                        if (Convert.ToInt64(l2validGroupId) == lOrderItemProduct.ProductGroupId)
-                                        {
-                                            lOK = true;
-                                            break;
-                                        }
-                                    }
-                                }
+                                // A part's quantity is multiplied by the combo quantity. Two
+                                // combos with one part each print "2x".
+                                String subItemName = String.Format("  {0}x {1} ({2})", NumberFormat.ToString(lOrderItemProduct.Qty * orderItem.Qty), lOrderItemProduct.ItemName, lOrderItemProduct.ItemVariantName);
+                                e.Graphics.DrawString(subItemName, fBold, Brushes.Black, new PointF(0, height));
                             }
                             else
                             {
-                                lOK = true;
+                                String subItemName = String.Format("  {0}x {1}", NumberFormat.ToString(lOrderItemProduct.Qty * orderItem.Qty), lOrderItemProduct.ItemName);
+                                e.Graphics.DrawString(subItemName, fBold, Brushes.Black, new PointF(0, height));
                             }
 
-                            if (lOK)
+                            if (orderItem.OrderItemAddons != null && orderItem.OrderItemAddons.Count > 0)
                             {
-                                height += fHeight;
-
-                                if (lOrderItemProduct.ItemVariantName != null && lOrderItemProduct.ItemVariantName.Length > 0)
+                                foreach (SalesOrderItemAddOn lOrderItemAddOn in orderItem.OrderItemAddons)
                                 {
-                                    // A part's quantity is multiplied by the combo quantity. Two
-                                    // combos with one part each print "2x".
-                                    String subItemName = String.Format("  {0}x {1} ({2})", NumberFormat.ToString(lOrderItemProduct.Qty * orderItem.Qty), lOrderItemProduct.ItemName, lOrderItemProduct.ItemVariantName);
-                                    e.Graphics.DrawString(subItemName, fBold, Brushes.Black, new PointF(0, height));
-                                }
-                                else
-                                {
-                                    String subItemName = String.Format("  {0}x {1}", NumberFormat.ToString(lOrderItemProduct.Qty * orderItem.Qty), lOrderItemProduct.ItemName);
-                                    e.Graphics.DrawString(subItemName, fBold, Brushes.Black, new PointF(0, height));
-                                }
-
-                                if (orderItem.OrderItemAddons != null && orderItem.OrderItemAddons.Count > 0)
-                                {
-                                    foreach (SalesOrderItemAddOn lOrderItemAddOn in orderItem.OrderItemAddons)
+                                    // In a combo, an add-on is listed only under the part
+                                    // whose ProductId matches it.
+                                    if (lOrderItemAddOn.ProductId == lOrderItemProduct.ProductId)
                                     {
-                                        // In a combo, an add-on is listed only under the part
-                                        // whose ProductId matches it.
-                                        if (lOrderItemAddOn.ProductId == lOrderItemProduct.ProductId)
-                                        {
-                                            height += fHeight;
+                                        height += fHeight;
 
-                                            // For printers whose name contains "AXQ", the add-on
-                                            // quantity is multiplied by the item quantity
-                                            // truncated to an int. Otherwise the add-on's own
-                                            // quantity is printed.
-                                            String lOrderItemAddOnQty = NumberFormat.ToString3(printerSetting.Name.Contains("AXQ") ? (lOrderItemAddOn.Qty * (int)orderItem.Qty) : lOrderItemAddOn.Qty);
-                                            e.Graphics.DrawString(String.Format("  +{0} {1}", lOrderItemAddOnQty, lOrderItemAddOn.Name), fBold, Brushes.Black, new PointF(0, height));
-                                        }
+                                        // For printers whose name contains "AXQ", the add-on
+                                        // quantity is multiplied by the item quantity
+                                        // truncated to an int. Otherwise the add-on's own
+                                        // quantity is printed.
+                                        String lOrderItemAddOnQty = NumberFormat.ToString3(printerSetting.Name.Contains("AXQ") ? (lOrderItemAddOn.Qty * (int)orderItem.Qty) : lOrderItemAddOn.Qty);
+                                        e.Graphics.DrawString(String.Format("  +{0} {1}", lOrderItemAddOnQty, lOrderItemAddOn.Name), fBold, Brushes.Black, new PointF(0, height));
                                     }
                                 }
                             }
@@ -223,28 +161,7 @@ namespace MelbeZa.ViewModel
             }
             else
             {
-                bool lOK = false;
-                if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
-                {
-                    string[] lvalidProductGroupIds = printerSetting.ValidProductGroupIds.Split(new char[] { ',' });
-                    if (lvalidProductGroupIds != null)
-                    {
-                        foreach (string lvalidGroupId in lvalidProductGroupIds)
-                        {
-                            if (Convert.ToInt64(lvalidGroupId) == orderItem.ProductGroupId)
-                            {
-                                lOK = true;
-                                break;
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    lOK = true;
-                }
-
-                if (lOK)
+                if (TakesProductGroup(printerSetting, orderItem.ProductGroupId))
                 {
                     height += fHeight;
 
