@@ -16,7 +16,10 @@ namespace MelbeZa.Tests
         /// <summary>
         /// The printer drivers that every page inherits; they need no page of their own.
         /// </summary>
-        class Printer : ViewModelBase { }
+        class Printer : ViewModelBase
+        {
+            public static bool SendsChanges(SalesOrder order) => SendsKitchenChanges(order);
+        }
 
         [Fact]
         public void PaidOrdersReceiptGoesToTheWindowsQueueAndTheOposPrinter()
@@ -71,6 +74,28 @@ namespace MelbeZa.Tests
             }
             File.Delete(logo);
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void KitchenGetsTheWholeTicketUnlessASentOrderHasChanges()
+        {
+            using (var till = new Till(s => s.RestoMode = true))
+            {
+                var db = till.Db;
+                var order = till.Order(till.Coffee, till.Tea);
+                Assert.False(Printer.SendsChanges(order));
+
+                // A split stamps its new order as sent before any of it went to the kitchen.
+                db.SplitOrderItems(till.Store, till.User, Till.DeviceId, order,
+                    new System.Collections.Generic.List<Model.SplitOrderItemDTO> { new Model.SplitOrderItemDTO { SalesOrderItem = order.ActiveOrderItems.Single(i => i.ProductId == 10), Qty = 1 } });
+                var split = db.GetSalesOrderById(db.GetHeldOrders(till.Store.Id, null).Single(o => o.Id != order.Id).Id);
+                Assert.True(split.CreatedAt < split.PostedAt);
+                Assert.False(Printer.SendsChanges(split));
+
+                System.Threading.Thread.Sleep(20);
+                db.AddOrderItemByProduct(till.Store, till.User, Till.DeviceId, ref split, till.Tea, null, 1, null);
+                Assert.True(Printer.SendsChanges(db.GetSalesOrderById(split.Id)));
+            }
         }
     }
 }

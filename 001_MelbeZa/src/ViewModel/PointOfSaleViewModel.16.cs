@@ -694,7 +694,7 @@ namespace MelbeZa.ViewModel
                         }
                     }
                     SelKitchenPrinters = KitchenPrinters.Where(p => p.IsSelected).ToList();
-                    if (!PrintToKitchen(SalesOrder, SelKitchenPrinters, SalesOrder.CreatedAt.CompareTo(SalesOrder.PostedAt) < 0))
+                    if (!PrintToKitchen(SalesOrder, SelKitchenPrinters, SendsKitchenChanges(SalesOrder)))
                         return;
                 }
 
@@ -713,13 +713,12 @@ namespace MelbeZa.ViewModel
         public void RetrySendToKitchen(object parameter)
         {
             if (SalesOrder != null)
-                PrintToKitchen(SalesOrder, FailedKitchenPrinters.ToList(), SalesOrder.CreatedAt.CompareTo(SalesOrder.PostedAt) < 0);
+                PrintToKitchen(SalesOrder, FailedKitchenPrinters.ToList(), SendsKitchenChanges(SalesOrder));
         }
 
         /// <summary>
-        /// Sends the order to the kitchen printers, unless another print runs (false); isChanges,
-        /// for an order sent before (posted after it was created), prints only its added and
-        /// cancelled lines.
+        /// Sends the order to the kitchen printers, unless another print runs (false); isChanges
+        /// prints only its added and cancelled lines.
         /// </summary>
         private bool PrintToKitchen(SalesOrder salesOrder, List<PrinterSetting> printers, bool isChanges = false)
         {

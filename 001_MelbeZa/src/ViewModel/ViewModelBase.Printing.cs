@@ -82,6 +82,15 @@ namespace MelbeZa.ViewModel
         }
 
         /// <summary>
+        /// Whether the order's next kitchen send prints only its changes: it was sent before and
+        /// has lines added or cancelled since; else the whole ticket goes.
+        /// </summary>
+        protected static bool SendsKitchenChanges(SalesOrder salesOrder)
+        {
+            return salesOrder.CreatedAt.CompareTo(salesOrder.PostedAt) < 0 && (salesOrder.AdditionalOrderItems.Count > 0 || salesOrder.CancelledOrderItems.Count > 0);
+        }
+
+        /// <summary>
         /// The order's kitchen job on one printer, as PrinterSpool prints it: the ticket of the
         /// items of its product groups, or one label a unit on a label printer; with isChanges
         /// instead the ADDITIONALS and CANCELLED tickets of the lines added or cancelled since the
