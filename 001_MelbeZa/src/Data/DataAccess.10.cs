@@ -300,9 +300,8 @@ namespace MelbeZa.Data
                     var currQueueSeq = GetPrinterSettingExtraQueuSeq(printerSetting);
 
                     PrinterSettingExtra extra = null;
-                    // Only null is checked here, unlike SavePaymentModeExtra, which also treats an
-                    // empty string as no extra.
-                    if (printerSetting.Extra != null)
+                    // As in SavePaymentModeExtra, a null or empty string is treated as no extra.
+                    if (printerSetting.Extra != null && printerSetting.Extra != "")
                         extra = Newtonsoft.Json.JsonConvert.DeserializeObject<PrinterSettingExtra>(printerSetting.Extra);
                     else
                         extra = new PrinterSettingExtra();
