@@ -49,6 +49,7 @@ namespace MelbeZa.Data
                         orderItem.DiscountRate = 0;
                         orderItem.DiscountAmount = 0;
                         orderItem.Amount = orderItem.Qty * (orderItem.Price + orderItem.AddonPrice);
+                        orderItem.Extra = JsonConvert.SerializeObject(soiExtra);
                         // This save happens before any eligibility check. If a later step throws,
                         // the line is still left undiscounted in the database.
                         orderItem.Update(conn);
@@ -89,6 +90,9 @@ namespace MelbeZa.Data
                 {
                     isValid = false;
                 }
+
+                bool rejected = !isValid;
+
                 // Once the earlier checks pass, eligibility is re-decided from scratch. The
                 // order's CustomerTypeId must appear in the comma list ValidCustomerTypeIds. For
                 // example, "1, 3" matches type 3 after trimming.
@@ -113,10 +117,9 @@ namespace MelbeZa.Data
                         }
                     }
                 }
-                // This is reached either when the type list did not match or when an earlier check
-                // failed. It can therefore turn a voucher rejected above, including a non-"DQ"
-                // code or a walk-in ojek order, back to valid if CustomerId is in the list.
-                if (!isValid)
+                // This is reached only when the type list did not match. A voucher rejected by an
+                // earlier check stays rejected.
+                if (!isValid && !rejected)
                 {
                     isValid = false;
                     // An explicit customer list wins over ValidForAllCustomers. With
@@ -194,10 +197,10 @@ namespace MelbeZa.Data
 
                                 // The comparison uses the current clock time, not OrderTime, and
                                 // compares time-of-day only. An overnight window such as 22:00 to
-                                // 02:00 therefore never matches, since no time is both at or after
-                                // 22:00 and at or before 02:00.
+                                // 02:00 matches a time at or after 22:00 or at or before 02:00.
                                 var now = DateTime.Now.TimeOfDay;
-                                if (!(startDate.TimeOfDay <= now && now <= endDate.TimeOfDay))
+                                bool isOvernight = endDate.TimeOfDay < startDate.TimeOfDay;
+                                if (!(isOvernight ? (startDate.TimeOfDay <= now || now <= endDate.TimeOfDay) : (startDate.TimeOfDay <= now && now <= endDate.TimeOfDay)))
                                 {
                                     isValid = false;
                                 }
@@ -366,16 +369,18 @@ namespace MelbeZa.Data
                                        
                                         if (promo.IsBuyCombination)
                                         {                                       
-                                            // totalQty is reset for every group, and only this
-                                            // line is counted. So with two or more different
-                                            // groups, this line can match at most one of them, and
-                                            // the combination check fails.
+                                            // totalQty is reset for every group and summed over
+                                            // the order's active lines, so each listed group must
+                                            // reach its minimum across the whole order.
                                             foreach (var bpg in promo.BuyProductGroups)
                                             {
                                                 decimal totalQty = 0;
-                                                if (orderItem.ProductComboId == 0 && orderItem.ProductId > 1 && orderItem.ProductGroupId == bpg.ProductGroupId)
+                                                foreach (var soi in salesOrder.ActiveOrderItems)
                                                 {
-                                                    totalQty += orderItem.Qty;
+                                                    if (soi.ProductComboId == 0 && soi.ProductId > 1 && soi.ProductGroupId == bpg.ProductGroupId)
+                                                    {
+                                                        totalQty += soi.Qty;
+                                                    }
                                                 }
                                                 if (totalQty < bpg.Qty && promo.IsBuyCombination)
                                                 {
