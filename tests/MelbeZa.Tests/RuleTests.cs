@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MelbeZa.Model.db;
 using Dapper;
@@ -48,6 +49,28 @@ namespace MelbeZa.Tests
             }
         }
     
+        [Fact]
+        public void LineItemPromoIsTakenOffWhenTheOrderFallsShortButAChosenVoucherStays()
+        {
+            using (var till = new Till())
+            {
+                var db = till.Db;
+                var rule = new DiscountPromo { ApplyLineItem = true, StartTime = "00:00:00", EndTime = "23:59:59", BuyQty = 2,
+                    BuyProductGroups = new List<DiscountPromoBuyProductGroup> { new DiscountPromoBuyProductGroup { ProductGroupId = 1 } } };
+                new DiscountVoucher { Id = 4, StoreId = 1, Code = "DQ", Title = "Two drinks", ActiveDate = DateTime.Today.AddDays(-1), NoExpiry = true, DiscountRate = 0.1m,
+                    ValidForAllCustomers = true, Active = true, Extra = JsonConvert.SerializeObject(new DiscountVoucherExtra { Promo = JsonConvert.SerializeObject(rule) }) }.Save(till.Conn);
+
+                var order = till.Order(till.Coffee, till.Tea);
+                Assert.Equal(2000, order.ActiveOrderItems.Single(i => i.ProductId == 10).DiscountAmount);
+                order = db.VoidOrderItem(till.Store, till.User, Till.DeviceId, order, order.ActiveOrderItems.Single(i => i.ProductId == 11), "wrong item");
+                Assert.Equal(20000, order.ActiveOrderItems.Single().Amount);
+
+                var voucher = new DiscountVoucher { Id = 9, StoreId = 1, Code = "HELLO", Title = "Hello", DiscountAmount = 3000 };
+                order = db.UpdateOrderItem(till.Store, till.User, Till.DeviceId, order, order.ActiveOrderItems.Single(), 20000, 1, 0, 3000, "", "", false, voucher);
+                Assert.Equal(17000, order.ActiveOrderItems.Single().Amount);
+            }
+        }
+
         [Fact]
         public void LoyaltyPointsAreEarnedByMembersOnly()
         {

@@ -30,8 +30,8 @@ namespace MelbeZa.Data
             try
             {
                 // First pass: clear the discount on lines whose stored extra names no voucher (id
-                // 0) and was not set manually. Lines with no extra JSON at all are skipped and
-                // keep whatever discount they already hold.
+                // 0) or one of these promotions, and was not set manually. Lines with no extra
+                // JSON at all are skipped and keep whatever discount they already hold.
                 foreach (SalesOrderItem item in salesOrder.ActiveOrderItems)
                 {
                     if (item.Extra != null && item.Extra.Length > 0)
@@ -39,10 +39,10 @@ namespace MelbeZa.Data
                         // A JSON literal of null gives a null itemExtra here, and the next line
                         // would then throw into the outer catch.
                         SalesOrderItemExtra itemExtra = JsonConvert.DeserializeObject<SalesOrderItemExtra>(item.Extra);
-                        // Lines carrying a voucher id or a manual flag are left as they are. The
+                        // Lines carrying a chosen voucher or a manual flag are left as they are. The
                         // promotion passes below may still overwrite them, except in the product
                         // pass, which skips lines marked IsVoucherManual.
-                        if (itemExtra.DiscountVoucherId == 0 && itemExtra.DiscountVoucherManually == false)
+                        if ((itemExtra.DiscountVoucherId == 0 || discountVoucherPromos.Any(x => x.Id == itemExtra.DiscountVoucherId)) && itemExtra.DiscountVoucherManually == false)
                         {
                             itemExtra.DiscountVoucherId = 0;
                             itemExtra.DiscountVoucherCode = "";
@@ -94,6 +94,8 @@ namespace MelbeZa.Data
                         valid = false;
                     }
 
+                    bool rejected = !valid;
+
                     // When the earlier checks passed, the promotion is then limited by customer
                     // type. It stays valid only if the order's CustomerTypeId appears in the
                     // comma-separated ValidCustomerTypeIds. An empty or null list clears valid
@@ -118,11 +120,9 @@ namespace MelbeZa.Data
                         }
                     }
 
-                    // This block runs both when a customer-type match failed and when an earlier
-                    // check rejected the promotion. A match in ValidCustomerIds can therefore
-                    // re-enable a promotion rejected above, including one with a code other than
-                    // the required literal.
-                    if (!valid)
+                    // This block runs only when a customer-type match failed. A promotion
+                    // rejected by an earlier check stays rejected.
+                    if (!valid && !rejected)
                     {
                         valid = false;
 
@@ -207,12 +207,12 @@ namespace MelbeZa.Data
                                     }
 
                                     // The window is compared against the current local clock time,
-                                    // not the order time. Only the TimeOfDay parts are compared,
-                                    // so the date shift above does not change the result.
+                                    // not the order time. Only the TimeOfDay parts are compared;
+                                    // a shifted window passes when either side of midnight matches.
                                     TimeSpan ts = DateTime.Now.TimeOfDay;
                                     // Both ends are inclusive. For a window of 10:00:00 to
                                     // 14:00:00, 14:00:00 passes and 14:00:01 fails.
-                                    if (!(startTime.TimeOfDay <= ts && ts <= endTime.TimeOfDay))
+                                    if (startTime.Date < endTime.Date ? !(startTime.TimeOfDay <= ts || ts <= endTime.TimeOfDay) : !(startTime.TimeOfDay <= ts && ts <= endTime.TimeOfDay))
                                     {
                                         valid = false;
                                     }
