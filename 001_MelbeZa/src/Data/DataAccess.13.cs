@@ -136,12 +136,18 @@ namespace MelbeZa.Data
                                     int second2 = Convert.ToInt16(endParts[2]);
                                     DateTime endTime = new DateTime(year2, month2, day2, hour2, minute2, second2);
                                     // Handles a window that crosses midnight by moving the start
-                                    // back one day. For example, with a start of 22:00:00 and an
+                                    // back one day, or the end forward one day for an order at or
+                                    // after the start. For example, with a start of 22:00:00 and an
                                     // end of 02:00:00, an order at 01:30 passes (previous day
-                                    // 22:00 through 02:00). An order at 23:00 on the same date
-                                    // fails, because it is later than 02:00 on that date.
+                                    // 22:00 through 02:00). An order at 23:00 passes as well
+                                    // (22:00 through 02:00 the next day).
                                     if (endTime < startTime)
-                                        startTime = startTime.AddDays(-1.0);
+                                    {
+                                        if (salesOrder.OrderTime >= startTime)
+                                            endTime = endTime.AddDays(1.0);
+                                        else
+                                            startTime = startTime.AddDays(-1.0);
+                                    }
                                     if (salesOrder.OrderTime < startTime || salesOrder.OrderTime > endTime)
                                         isValid = false;
                                 }
@@ -258,12 +264,13 @@ namespace MelbeZa.Data
                                                         }
                                                         else
                                                             maxPromoCount = 1;
-                                                        // For every code except DQ the scan stops at the
-                                                        // first group that qualifies. That means both
+                                                        // For every code except DQ, outside a combination,
+                                                        // the scan stops at the first group that qualifies.
+                                                        // That means both
                                                         // eligibleAmount and maxPromoCount cover only the
                                                         // groups up to that point. DQ keeps adding every
                                                         // group into its discount base.
-                                                        if (!promo.Code.Equals("DQ"))
+                                                        if (!promo.Code.Equals("DQ") && !discountPromo.IsBuyCombination)
                                                             break;
                                                     }
                                                 }
@@ -335,8 +342,9 @@ namespace MelbeZa.Data
                                             if (combinationMet)
                                             {
                                                 // Unlike the group check, this loop stops at the
-                                                // first combo that qualifies, for every promo code.
-                                                // So maxPromoCount comes from that one combo alone.
+                                                // first combo that qualifies, for every promo code,
+                                                // unless it is a multipliable combination. Then the
+                                                // smallest count across combos is kept.
                                                 foreach (DiscountPromoBuyProductCombo productCombo in discountPromo.BuyProductCombos)
                                                 {
                                                     Decimal qty = new Decimal();
@@ -357,15 +365,14 @@ namespace MelbeZa.Data
                                                             if (requiredQty == Decimal.Zero)
                                                                 requiredQty = Decimal.One;
                                                             // With Qty 0 treated as 1, 4 combo units give 4
-                                                            // rewards. The break that follows stops the scan
-                                                            // whichever branch runs.
+                                                            // rewards. Outside a combination, the scan stops
+                                                            // here whichever branch runs.
                                                             int promoCount = (int)(qty / requiredQty);
                                                             if (maxPromoCount == 0 || !discountPromo.IsBuyCombination && promoCount > maxPromoCount || discountPromo.IsBuyCombination && promoCount < maxPromoCount)
-                                                            {
                                                                 maxPromoCount = promoCount;
+                                                            if (!discountPromo.IsBuyCombination)
                                                                 break;
-                                                            }
-                                                            break;
+                                                            continue;
                                                         }
                                                         maxPromoCount = 1;
                                                         break;
@@ -751,12 +758,11 @@ namespace MelbeZa.Data
                                     if (promo.Code.Equals("DA") || promo.Code.Equals("FI"))
                                     {
                                         eligibleAmount = salesOrder.ActiveOrderItemsExcludeDeposit.Sum(x => x.Amount);
-                                        // An order with no non-deposit amount returns at once.
-                                        // This skips every remaining promo as well as this one, so
-                                        // no free items are removed and no discounts are cleared
-                                        // for them.
+                                        // An order with no non-deposit amount makes this promo
+                                        // invalid, so its free items and discount are cleared
+                                        // below like any other promo that is no longer met.
                                         if (eligibleAmount == Decimal.Zero)
-                                            return salesOrder;
+                                            isValid = false;
                                         // If MinOrderAmount is above the order total, the promo
                                         // becomes invalid and its FI items are removed below. With
                                         // no minimum, the reward is granted once.
