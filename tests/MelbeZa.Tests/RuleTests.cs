@@ -72,6 +72,24 @@ namespace MelbeZa.Tests
         }
 
         [Fact]
+        public void OnlyTheWinningFreeItemPromoAddsItsItem()
+        {
+            using (var till = new Till())
+            {
+                foreach (var free in new[] { till.Tea, till.Coffee })
+                {
+                    var rule = new DiscountPromo { StartTime = "00:00:00", EndTime = "23:59:59",
+                        FreeProducts = new List<DiscountPromoFreeProduct> { new DiscountPromoFreeProduct { ProductId = free.Id, Qty = 1 } } };
+                    new DiscountVoucher { Id = free.Id, StoreId = 1, Code = "FI", Title = "Free " + free.Name, ActiveDate = DateTime.Today.AddDays(-1), NoExpiry = true, MinOrderAmount = 10000,
+                        ValidForAllCustomers = true, Active = true, Extra = JsonConvert.SerializeObject(new DiscountVoucherExtra { Promo = JsonConvert.SerializeObject(rule) }) }.Save(till.Conn);
+                }
+
+                var order = till.Order(till.Coffee);
+                Assert.Equal(till.Coffee.Id, order.ActiveOrderItems.Single(i => i.ProductComboId < 0).ProductId);
+            }
+        }
+
+        [Fact]
         public void LoyaltyPointsAreEarnedByMembersOnly()
         {
             using (var till = new Till(s => { s.WithLpoint = true; s.LpointEarnByOrderAmount = true; s.LpointEarnSpendAmount = 50000; s.LpointEarnPoints = 1; s.LpointEarnMultipliable = true; }))

@@ -35,6 +35,7 @@ namespace MelbeZa.Data
                 salesOrder.ResetDiscountItems(conn, discountVoucherPromos);
                 foreach (DiscountVoucher discountVoucher3 in discountVoucherPromos)
                 {
+                    collection = new List<SalesOrderItem>();
                     bool flag1 = true;
                     // A missing or empty Extra is treated as a default object so the checks below
                     // never see null from this path.
@@ -85,9 +86,9 @@ namespace MelbeZa.Data
                         else
                             flag1 = discountVoucher3.ValidForAllCustomers || (discountVoucher3.ValidCustomerIds == null || discountVoucher3.ValidCustomerIds.Length == 0) && (discountVoucher3.ValidCustomerTypeIds == null || discountVoucher3.ValidCustomerTypeIds.Length == 0);
                     }
-                    // Compares against all order items, including deleted and deposit lines,
-                    // unlike the later DA/FI check.
-                    if ((Decimal)salesOrder.OrderItems.Sum<SalesOrderItem>((Func<SalesOrderItem, Decimal>)(x => x.Amount)) < discountVoucher3.MinOrderAmount)
+                    // Compares against active order items, including deposit lines, unlike the
+                    // later DA/FI check.
+                    if ((Decimal)salesOrder.ActiveOrderItems.Sum<SalesOrderItem>((Func<SalesOrderItem, Decimal>)(x => x.Amount)) < discountVoucher3.MinOrderAmount)
                         flag1 = false;
                     if (flag1)
                     {
@@ -239,14 +240,14 @@ namespace MelbeZa.Data
                             DateTime dateTime1 = new DateTime(salesOrder.OrderTime.Year, salesOrder.OrderTime.Month, salesOrder.OrderTime.Day, (int)Convert.ToInt16(strArray1[0]), (int)Convert.ToInt16(strArray1[1]), (int)Convert.ToInt16(strArray1[2]));
                             DateTime dateTime2 = new DateTime(salesOrder.OrderTime.Year, salesOrder.OrderTime.Month, salesOrder.OrderTime.Day, (int)Convert.ToInt16(strArray2[0]), (int)Convert.ToInt16(strArray2[1]), (int)Convert.ToInt16(strArray2[2]));
                             // An end time earlier than the start time marks a window crossing
-                            // midnight. However, only TimeOfDay is compared below, so moving the
-                            // date back has no effect on the result.
+                            // midnight. Only TimeOfDay is compared below, and such a window
+                            // matches from the start time onward or up to the end time.
                             if (dateTime2 < dateTime1)
                                 dateTime1 = dateTime1.AddDays(-1.0);
-                            TimeSpan timeOfDay;
+                            TimeSpan timeOfDay = DateTime.Now.TimeOfDay;
                             // Uses the current clock, not the order time, so recalculating an old
                             // order judges it by now.
-                            if (!(dateTime1.TimeOfDay <= (timeOfDay = DateTime.Now.TimeOfDay) && timeOfDay <= dateTime2.TimeOfDay))
+                            if (!(dateTime2.TimeOfDay < dateTime1.TimeOfDay ? dateTime1.TimeOfDay <= timeOfDay || timeOfDay <= dateTime2.TimeOfDay : dateTime1.TimeOfDay <= timeOfDay && timeOfDay <= dateTime2.TimeOfDay))
                             {
                                 flag1 = false;
                                 flag2 = false;
@@ -690,8 +691,9 @@ namespace MelbeZa.Data
                         if (flag1 && !flag3 && !flag7)
                         {
                             bool flag8 = false;
-                            // Counts every product and combo line; num5 accumulates in both
-                            // passes, so its value may be doubled here before DA/FI overwrite it.
+                            // Counts every product and combo line; in the FI/DA block num5
+                            // accumulates in both passes, so it may be doubled there before DA/FI
+                            // overwrite it.
                             if (discountVoucher3.ValidForAllProducts)
                             {
                                 if (discountVoucher3.Code.Equals("DQ") || discountVoucher3.Code.Equals("BX"))
@@ -736,6 +738,7 @@ namespace MelbeZa.Data
                                         }
                                         if (flag5)
                                         {
+                                            num5 = 0M;
                                             Decimal num6 = 0M;
                                             foreach (SalesOrderItem activeOrderItem in salesOrder.ActiveOrderItems)
                                             {
@@ -1016,7 +1019,7 @@ namespace MelbeZa.Data
                                     num6 = num5;
                                 // A null collection is the signal below that this is an
                                 // order-level discount rather than free items, so it must be set
-                                // to null here even if a previous BX/FI promo had filled it.
+                                // to null here.
                                 collection = (List<SalesOrderItem>)null;
                                 discountVoucher2 = discountVoucher3;
                                 num2 = num6;
