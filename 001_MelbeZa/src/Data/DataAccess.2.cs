@@ -77,7 +77,7 @@ namespace MelbeZa.Data
 
             // This index serves listing the states of one country. It is created after the State
             // table because it needs that table to exist.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX StateIdx ON State (CountryId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS StateIdx ON State (CountryId)");
 
 
             _dbConn.ExecuteNonQuery(@"
@@ -91,7 +91,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves listing the cities of one state.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX CityIdx ON City (StateId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS CityIdx ON City (StateId)");
 
             _dbConn.ExecuteNonQuery(@"
                     CREATE TABLE IF NOT EXISTS [Subdistrict] (
@@ -104,7 +104,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves listing the subdistricts of one city.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SubdistrictIdx ON Subdistrict (CityId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SubdistrictIdx ON Subdistrict (CityId)");
 
             // Master-data tables keep the Id from the synced source as their primary key instead
             // of generating one locally. That lets a re-sync overwrite the same row instead of
@@ -122,7 +122,7 @@ namespace MelbeZa.Data
 
             // Most store-scoped lookups filter on StoreId first, which is why StoreId leads every
             // index that includes it.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX CustomerTypeIdx ON CustomerType (StoreId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS CustomerTypeIdx ON CustomerType (StoreId)");
 
             // Customer copies display names next to their Ids (CustomerTypeName, CountryName,
             // StateName and so on). A customer row can then be shown without joins, but the names
@@ -167,7 +167,7 @@ namespace MelbeZa.Data
             // A composite index is used left to right. It serves StoreId alone, StoreId plus Name,
             // or all three columns. It cannot serve a lookup by Code alone, because Name sits
             // between StoreId and Code.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX CustomerIdx ON Customer (StoreId, Name, Code)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS CustomerIdx ON Customer (StoreId, Name, Code)");
 
 
             // ExtraChargeRate is kept per payment mode. SalesOrder stores its own
@@ -186,7 +186,7 @@ namespace MelbeZa.Data
                         [CreatedAt] TIMESTAMP DEFAULT CURRENT_TIMESTAMP
                     )");
 
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX PaymentModeIdx ON PaymentMode (StoreId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS PaymentModeIdx ON PaymentMode (StoreId)");
 
 
 
@@ -224,7 +224,7 @@ namespace MelbeZa.Data
 
             // Voucher lookup by code within a store is served by StoreId plus Code. Nothing here
             // makes Code unique.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX DiscountVoucherIdx ON DiscountVoucher (StoreId, Code)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS DiscountVoucherIdx ON DiscountVoucher (StoreId, Code)");
 
             // CustomItem uses a text Id of up to 32 characters, created on the terminal, unlike
             // the synced tables with numeric Ids. Price is declared as bare DECIMAL with no
@@ -238,7 +238,7 @@ namespace MelbeZa.Data
                         [CreatedAt] TIMESTAMP DEFAULT CURRENT_TIMESTAMP
                     )");
 
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX CustomItemIdx ON CustomItem (StoreId, Name)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS CustomItemIdx ON CustomItem (StoreId, Name)");
 
             // Type is a single character that classifies the transaction type. InExTrans copies it
             // into TransTypeType, so each cash movement keeps the type it had when it was
@@ -255,7 +255,7 @@ namespace MelbeZa.Data
                         [CreatedAt] TIMESTAMP DEFAULT CURRENT_TIMESTAMP
                     )");
 
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX InExTransTypeIdx ON InExTransType (StoreId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS InExTransTypeIdx ON InExTransType (StoreId)");
 
             // Locally created transactions use a text Id as the primary key and carry a separate
             // numeric DbId. Posted, PostedAt and UpdatedAt track whether the row has been sent on.
@@ -293,7 +293,7 @@ namespace MelbeZa.Data
             // Lookups must filter on StoreId to use this index. They can then add ShiftBalanceId,
             // then CashierId, in that order. A query by TransDate alone cannot seek on it because
             // of the three columns before it.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX InExTransIdx ON InExTrans (StoreId, ShiftBalanceId, CashierId, TransNo, TransDate)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS InExTransIdx ON InExTrans (StoreId, ShiftBalanceId, CashierId, TransNo, TransDate)");
 
             // This is the only table here whose Id is INTEGER PRIMARY KEY AUTOINCREMENT. Only that
             // exact form makes SQLite alias the rowid and assign Ids itself, never reusing one
@@ -321,7 +321,7 @@ namespace MelbeZa.Data
                     )");
 
             // Printers are listed per store.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX PrinterSettingIdx ON PrinterSetting (StoreId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS PrinterSettingIdx ON PrinterSetting (StoreId)");
 
             // ParentId is NOT NULL, so a top-level group must still store some parent value. The
             // index on StoreId and ParentId serves listing the child groups of one parent.
@@ -337,7 +337,7 @@ namespace MelbeZa.Data
                         [CreatedAt] TIMESTAMP DEFAULT CURRENT_TIMESTAMP
                     )");
 
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX ProductGroupIdx ON ProductGroup (StoreId, ParentId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS ProductGroupIdx ON ProductGroup (StoreId, ParentId)");
 
             // Product stores AddOns, Serials, PriceTiers and PredefinedOrderNotes as TEXT blobs
             // that are parsed by the application. StockQty, HoldQty and LowStockAlert use 4
@@ -381,7 +381,7 @@ namespace MelbeZa.Data
             // This index serves lookups by store, then by name. SKU and ProductGroupId only help
             // after StoreId and Name are matched, so a query by SKU alone cannot seek on this
             // index.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX ProductIdx ON Product (StoreId, Name, SKU, ProductGroupId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS ProductIdx ON Product (StoreId, Name, SKU, ProductGroupId)");
 
             // Items holds the combo's contents as TEXT, not as rows in a child table. When sold,
             // the contents are written out as SalesOrderItemProduct rows under the order item.
@@ -404,7 +404,7 @@ namespace MelbeZa.Data
                         [CreatedAt] TIMESTAMP DEFAULT CURRENT_TIMESTAMP
                     )");
 
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX ProductComboIdx ON ProductCombo (StoreId, Name, SKU)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS ProductComboIdx ON ProductCombo (StoreId, Name, SKU)");
 
             // A variant carries its own price, stock and serials. When HasVariant is set on the
             // product, stock is tracked on these rows, and StoreInfo keeps a separate
@@ -435,7 +435,7 @@ namespace MelbeZa.Data
 
             // ProductId leads this index, which makes "all variants of a product" the lookup it
             // serves.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX ProductVariantIdx ON ProductVariant (ProductId, StoreId, SKU)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS ProductVariantIdx ON ProductVariant (ProductId, StoreId, SKU)");
 
             // A layout is a grid of Cols by Rows cells. For example, a layout with Cols 6 and Rows
             // 4 has 24 positions for its items.
@@ -452,7 +452,7 @@ namespace MelbeZa.Data
                         [CreatedAt] TIMESTAMP DEFAULT CURRENT_TIMESTAMP
                     )");
 
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX RestoLayoutIdx ON RestoLayout (StoreId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS RestoLayoutIdx ON RestoLayout (StoreId)");
 
             // Col and Row place each item in its layout's grid. HasOrder, TotalGuest and IsBlocked
             // hold the live state of a table, such as whether it has an open order and how many
@@ -477,7 +477,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves listing the items of one layout within a store.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX RestoLayoutItemIdx ON RestoLayoutItem (StoreId, RestoLayoutId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS RestoLayoutItemIdx ON RestoLayoutItem (StoreId, RestoLayoutId)");
 
             // Records payments made later against an order. OrderId points to SalesOrder.Id as
             // text, and OrderNo is the printed number, so either can be used to find the payments
@@ -508,7 +508,7 @@ namespace MelbeZa.Data
 
             // This index leads with StoreId, then OrderId, so "payments for this order" can seek
             // on it. A query by OrderNo alone cannot.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX CreditPaymentIdx ON CreditPayment (StoreId, OrderId, OrderNo, PaymentDate)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS CreditPaymentIdx ON CreditPayment (StoreId, OrderId, OrderNo, PaymentDate)");
 
             // One row per cashier shift. The Cash* columns break the drawer into its parts, and
             // the Additional* and Total* columns add non-cash payment modes. For example, with
@@ -550,7 +550,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves finding a cashier's shifts by date within a store.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX ShiftBalanceIdx ON ShiftBalance (StoreId, CashierId, ShiftDate)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS ShiftBalanceIdx ON ShiftBalance (StoreId, CashierId, ShiftDate)");
 
             // One row per non-cash payment mode in a shift, linked by ShiftBalanceId.
             // ExpectedAmount, ActualAmount and DifferenceAmount follow the same layout as the cash
@@ -576,7 +576,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves loading the per-payment-mode rows of one shift.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX ShiftBalanceAdditionalIdx ON ShiftBalanceAdditional (StoreId, ShiftBalanceId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS ShiftBalanceAdditionalIdx ON ShiftBalanceAdditional (StoreId, ShiftBalanceId)");
 
             // The order header copies customer, shipping, voucher and payment-mode names in with
             // their Ids, so a stored order still shows what was true at sale time. It keeps up to
@@ -677,7 +677,7 @@ namespace MelbeZa.Data
             // Index lookups have to start with StoreId and then OrderNo. The later columns
             // (OrderDate, OrderTime, CashierId, CustomerId, PaymentDate) only help after those are
             // matched, so a date-range or customer query on its own cannot seek on this index.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesOrderIdx ON SalesOrder (StoreId, OrderNo, OrderDate, OrderTime, CashierId, CustomerId, PaymentDate)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesOrderIdx ON SalesOrder (StoreId, OrderNo, OrderDate, OrderTime, CashierId, CustomerId, PaymentDate)");
 
             // Order lines link to their order through SalesOrderId. OriginalPrice is kept beside
             // Price so a price change made at the till stays visible. RefundedQty tracks how much
@@ -717,7 +717,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves loading all lines of one order.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesOrderItemIdx ON SalesOrderItem (StoreId, SalesOrderId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesOrderItemIdx ON SalesOrderItem (StoreId, SalesOrderId)");
 
             // Add-ons chosen for an order line are stored one row each under the line's Id. Price
             // holds each add-on's price on its own row.
@@ -738,7 +738,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves loading the add-ons of one order line.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesOrderItemAddOnIdx ON SalesOrderItemAddOn (StoreId, SalesOrderItemId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesOrderItemAddOnIdx ON SalesOrderItemAddOn (StoreId, SalesOrderItemId)");
 
             // Combo components are expanded into one row each under the order line, with their own
             // variant, serial and Qty. Component stock can then be counted apart from the combo
@@ -764,7 +764,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves loading the components of one combo line.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesOrderItemProductIdx ON SalesOrderItemProduct (StoreId, SalesOrderItemId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesOrderItemProductIdx ON SalesOrderItemProduct (StoreId, SalesOrderItemId)");
 
             // A return refers back to its sale only by OrderNo text, not by SalesOrder.Id.
             // ReturnNo is numbered from StoreInfo.LastReturnNo. AdditionalDescription and
@@ -806,7 +806,7 @@ namespace MelbeZa.Data
 
             // Return lookups start with StoreId, then OrderNo, then ReturnNo. This lets "returns
             // for this order" seek on the index, but not a query by ReturnNo alone.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesReturnIdx ON SalesReturn (StoreId, OrderNo, ReturnNo, ReturnDate, ReturnTime, CashierId, CustomerId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesReturnIdx ON SalesReturn (StoreId, OrderNo, ReturnNo, ReturnDate, ReturnTime, CashierId, CustomerId)");
 
             // OrderItemId links each returned line to the sold line. MaxQty holds the ceiling for
             // Qty on that line, which matches the sold line's RefundedQty tracking.
@@ -843,7 +843,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves loading all lines of one return.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesReturnItemIdx ON SalesReturnItem (StoreId, SalesReturnId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesReturnItemIdx ON SalesReturnItem (StoreId, SalesReturnId)");
 
             // Add-on rows for a returned line mirror SalesOrderItemAddOn, keyed by the return
             // line's Id.
@@ -864,7 +864,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves loading the add-ons of one return line.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesReturnItemAddOnIdx ON SalesReturnItemAddOn (StoreId, SalesReturnItemId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesReturnItemAddOnIdx ON SalesReturnItemAddOn (StoreId, SalesReturnItemId)");
 
             // Combo component rows for a returned line mirror SalesOrderItemProduct.
             _dbConn.ExecuteNonQuery(@"      
@@ -888,7 +888,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves loading the components of one returned combo line.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX SalesReturnItemProductIdx ON SalesReturnItemProduct (StoreId, SalesReturnItemId)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS SalesReturnItemProductIdx ON SalesReturnItemProduct (StoreId, SalesReturnItemId)");
 
             // Audit trail of actions on any object. ObjectType is an integer code and ObjectId is
             // the object's text Id, so rows for different kinds of object share one table.
@@ -911,7 +911,7 @@ namespace MelbeZa.Data
                     )");
 
             // This index serves reading one object's history in time order within a store.
-            _dbConn.ExecuteNonQuery(@"CREATE INDEX TransLogIdx ON TransLog (StoreId, ObjectId, ActionTime)");
+            _dbConn.ExecuteNonQuery(@"CREATE INDEX IF NOT EXISTS TransLogIdx ON TransLog (StoreId, ObjectId, ActionTime)");
         }
     }
 }
