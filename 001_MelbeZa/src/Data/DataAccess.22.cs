@@ -113,7 +113,7 @@ namespace MelbeZa.Data
                     ProductId = orderItemAddon.ProductId,
                     Name = orderItemAddon.Name,
                     Price = orderItemAddon.Price,
-                    Qty = orderItemAddon.Qty * (int)orderItem.Qty
+                    Qty = (int)(orderItemAddon.Qty * salesReturnItem.Qty)
                 };
                 salesReturnItem.ReturnItemAddons.Add(salesReturnItemAddon);
             }
