@@ -88,7 +88,7 @@ namespace MelbeZa.Data
             var startDate = sDate.Date;
             // For a midnight sDate this gives the window 00:00:00 to 23:59:59 of that day. BETWEEN
             // is inclusive at both ends, so the next midnight is left out.
-            var endDate = sDate.AddDays(1).AddSeconds(-1);
+            var endDate = sDate.Date.AddDays(1).AddSeconds(-1);
             // When eDate is given, sDate is used with its time of day and the caller owns both
             // bounds.
             if (eDate is not null)
