@@ -15,10 +15,9 @@ namespace MelbeZa.Data
         public decimal GetTotalPaymentVoidByDate(long storeId, long paymentModeId, DateTime sDate, DateTime? eDate = null, bool isOnlineOrder = false)
         {
             DateTime sDateTmp = sDate.Date;
-            // The end bound is built from sDate itself, not sDate.Date. A midnight sDate covers
-            // that whole day, ending at 23:59:59. An sDate of 10:00 would end at 09:59:59 on the
-            // next day.
-            DateTime eDateTmp = sDate.AddDays(1).AddSeconds(-1);
+            // The end bound is built from sDate.Date, so any sDate covers that whole calendar
+            // day, ending at 23:59:59.
+            DateTime eDateTmp = sDateTmp.AddDays(1).AddSeconds(-1);
             if (eDate != null)
             {
                 // With an explicit eDate, sDate is used as given, with no truncation to midnight,
