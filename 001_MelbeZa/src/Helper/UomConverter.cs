@@ -25,7 +25,7 @@ namespace MelbeZa.Helper
             decimal gram = (decimal)values[2];
             bool isUom = (bool)values[3];
 
-            if (!isUom)
+            if (!isUom || gram == 0)
             {
                 return string.Format("{0}",
                     NumberFormat.ToString(displayPrice));
