@@ -1176,7 +1176,7 @@ namespace MelbeZa.Model.db {
                 if (Extra != null)
                 {
                     var Extra_ = JsonConvert.DeserializeObject<SalesOrderExtra>(Extra);
-                    if(Extra_.ShippingLog != null && Extra_.ShippingLog.Gosend != null 
+                    if(Extra_ != null && Extra_.ShippingLog != null && Extra_.ShippingLog.Gosend != null 
                         && Extra_.ShippingLog.Gosend.Detail != null && Extra_.ShippingLog.Gosend.Detail.DriverName != null)
                     {
                         isMatch = Extra_.ShippingLog.Gosend.Detail.DriverName.Equals("");
@@ -1197,7 +1197,7 @@ namespace MelbeZa.Model.db {
                 if (Extra != null)
                 {
                     var Extra_ = JsonConvert.DeserializeObject<SalesOrderExtra>(Extra);
-                    if (Extra_.ShippingLog != null && Extra_.ShippingLog.Gosend != null
+                    if (Extra_ != null && Extra_.ShippingLog != null && Extra_.ShippingLog.Gosend != null
                         && Extra_.ShippingLog.Gosend.Detail != null && Extra_.ShippingLog.Gosend.Detail.DriverName != null)
                     {
                         res = ShippingCourierId == "GSN" && Status.Equals("S") && !Extra_.ShippingLog.Gosend.Detail.DriverName.Equals("");
