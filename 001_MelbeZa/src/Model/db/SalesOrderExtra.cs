@@ -123,12 +123,12 @@ namespace MelbeZa.Model.db
 
                     // Pipe form is "beginning|topup|balance", for example "1000000|0|672628.88".
                     // Fewer than three parts throws IndexOutOfRange, and the numbers are parsed
-                    // with the current culture.
+                    // with the invariant culture.
                     if (str.Contains("|")) 
                     {
                         string[] number = str.Split(new char[] { '|' });
 
-                        return new DepositSummary() { Beginning = decimal.Parse(number[0]), Topup = decimal.Parse(number[1]), Balance = decimal.Parse(number[2])};
+                        return new DepositSummary() { Beginning = decimal.Parse(number[0], System.Globalization.CultureInfo.InvariantCulture), Topup = decimal.Parse(number[1], System.Globalization.CultureInfo.InvariantCulture), Balance = decimal.Parse(number[2], System.Globalization.CultureInfo.InvariantCulture)};
                     }
 
 
