@@ -303,6 +303,7 @@ namespace MelbeZa.ViewModel
             // The status text holds the group's combined parent and name, and LoadInventories
             // matches against that text to find the group.
             SelInventoryStatus = SelProductGroupDTO.FParentAndName;
+            SearchText = null;
             MainViewModel.IsDialogOpen = false;
             LoadInventories(true);
         }
