@@ -386,7 +386,7 @@ namespace MelbeZa.ViewModel
                     {
                         // Held orders without a sales order are skipped, so the table match never
                         // reads a missing order.
-                        if (heldOrderDTO.SalesOrder != null && heldOrderDTO.SalesOrder.TableNo.Equals(SelRestoLayoutItem.Name))
+                        if (heldOrderDTO.SalesOrder != null && string.Equals(heldOrderDTO.SalesOrder.TableNo, SelRestoLayoutItem.Name))
                         {
                             HeldOrdersByTable.Add(heldOrderDTO);
                             totalOrderAmount += heldOrderDTO.SalesOrder.OrderAmount;
