@@ -279,7 +279,7 @@ namespace MelbeZa.ViewModel
 
 
                         bool voucherIsManual = salesOrderItem.IsVoucherManual;
-                        if (!voucherIsManual)
+                        if (!voucherIsManual && itemDiscountVoucher != null)
                         {
                             // A percent entry is compared as a fraction, so 10 becomes 0.10 to
                             // match DiscountRate.
