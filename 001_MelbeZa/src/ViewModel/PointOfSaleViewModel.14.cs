@@ -105,6 +105,7 @@ namespace MelbeZa.ViewModel
                     // the next non-zero count counts as a change and raises the warning again.
                     SelfOrderSyncCount = response.Data.Count;
                     SelfOrderSyncCountText = "";
+                    SelfOrderSoundPlayer?.Stop();
                 }
             }
             catch (Exception e)
