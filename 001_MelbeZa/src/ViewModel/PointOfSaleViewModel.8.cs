@@ -286,7 +286,7 @@ namespace MelbeZa.ViewModel
                 MainViewModel.IsDialogOpen = false;
                 // The QR is hidden before the result is examined, so it disappears even when the
                 // cancel request fails.
-                PaymentModeDanaQRCodeVisible = false;
+                PaymentModeShopeepayQRCodeVisible = false;
 
                 if (response.Data == null)
                 {
