@@ -182,7 +182,6 @@ namespace MelbeZa.ViewModel
                 var changed = false;
                 foreach (var item in this.SalesOrder.ActiveOrderItems)
                 {
-                    changed = false;
                     if (item.ProductComboId > 1)
                     {
                         foreach (var ci in item.OrderItemProducts)
