@@ -517,7 +517,7 @@ namespace MelbeZa.ViewModel
                         foreach (SalesReturnItem sri in salesReturn.ReturnItems)
                         {
                             // A variant name goes on its own line under the item name, and the
-                            // unit is then drawn at x 0 on that same line.
+                            // unit is then drawn at x 0 on a line of its own below.
                             if (sri.ItemVariantName != null && sri.ItemVariantName.Length > 0)
                             {
                                 e.Graphics.DrawString(sri.ItemName, drawStoreFont, System.Drawing.Brushes.Black, 0, y);
@@ -535,6 +535,7 @@ namespace MelbeZa.ViewModel
                             // on to DrawString.
                             if (unit != "")
                             {
+                                y += lineHeight;
                                 e.Graphics.DrawString(unit, drawStoreFont, System.Drawing.Brushes.Black, 0, y);
                             }
 
