@@ -35,10 +35,10 @@ namespace MelbeZa.ViewModel
                 // prefix is what makes the code fall back to the order's own currency symbol.
                 string withCurrency = printerSetting.Name.Contains("[IDR]") ? "IDR " : "";
 
-                // Newtonsoft throws on a null Extra string, so a null Extra ends in the catch and
-                // an empty receipt. A JSON "null" gives a null salesOrderExtra, which the later
+                // A null Extra string is not passed to Newtonsoft and gives a null salesOrderExtra.
+                // A JSON "null" gives a null salesOrderExtra, which the later
                 // checks allow for.
-                SalesOrderExtra salesOrderExtra = JsonConvert.DeserializeObject<SalesOrderExtra>(salesOrder.Extra);
+                SalesOrderExtra salesOrderExtra = salesOrder.Extra != null ? JsonConvert.DeserializeObject<SalesOrderExtra>(salesOrder.Extra) : null;
                 // This sets a flag on the caller's order object, and the order's formatted F*
                 // amounts below follow it. The order keeps this setting after the method returns.
                 salesOrder.NoDecimal = printerSetting.Name.Contains("[NOD]");
@@ -411,10 +411,10 @@ namespace MelbeZa.ViewModel
 
                         // A framed header line is printed whenever the modifier changes from one
                         // item to the next.
-                        if (isGroupByModifier && currModifier != orderItem.ModifiedBy)
+                        if (isGroupByModifier && currModifier != (orderItem.ModifiedBy?.ToUpper() ?? ""))
                         {
                             PrintLine(ref sb, printerSetting);
-                            currModifier = orderItem.ModifiedBy.ToUpper();
+                            currModifier = orderItem.ModifiedBy?.ToUpper() ?? "";
 
                             // Centring the header: on 40 columns a 3-character name gets (40 - 3)
                             // / 2 = 18 leading spaces.
