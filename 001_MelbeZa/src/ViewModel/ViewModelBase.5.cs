@@ -112,10 +112,8 @@ namespace MelbeZa.ViewModel
                     }
                     else
                     {
-                        // This drops the last two characters of the name before padding. A name
-                        // shorter than two characters makes Substring throw, which ends the build
-                        // early through the catch below.
-                        tempStr = salesOrder.ServeByName.Substring(0, salesOrder.ServeByName.Length - 2).PadLeft(maxCharPerLine - strText.Length);
+                        // The name fits, so it is padded to line up with the right edge.
+                        tempStr = salesOrder.ServeByName.PadLeft(maxCharPerLine - strText.Length);
                     }
                     receipt.Add(new LineStr(strText + tempStr, left, receiptFontSetting));
                 }
@@ -140,9 +138,8 @@ namespace MelbeZa.ViewModel
                     }
                     else
                     {
-                        // As with the server name, this drops the last two characters of the
-                        // cashier name and throws if the name has fewer than two characters.
-                        tempStr = salesOrder.CashierName.Substring(0, salesOrder.CashierName.Length - 2).PadRight(maxCharPerLine - strText.Length);
+                        // The cashier name fits, so it is padded to the remaining width.
+                        tempStr = salesOrder.CashierName.PadRight(maxCharPerLine - strText.Length);
                     }
                     receipt.Add(new LineStr(strText + tempStr, left, receiptFontSetting));
                 }
@@ -202,9 +199,8 @@ namespace MelbeZa.ViewModel
                         {
                             if (salesOrder.TableNo != null && salesOrder.TableNo.Length > 0)
                             {
-                                // Remark is not null-checked here, so a table number with a null
-                                // Remark throws.
-                                if (salesOrder.Remark.Length > 0 &&
+                                // A null Remark falls through to the table number alone.
+                                if (salesOrder.Remark != null && salesOrder.Remark.Length > 0 &&
                                     (salesOrder.Remark.Contains("DINE-IN") ||
                                     salesOrder.Remark.Contains("TAKE-AWAY") ||
                                     salesOrder.Remark.Contains("DELIVERY") ||
