@@ -165,8 +165,8 @@ namespace MelbeZa.ViewModel
 
         /// <summary>
         /// Builds the lines of a kitchen ticket: heading, store and header rows, then each active
-        /// item with its variant, notes, combo contents and add-ons. Exceptions are swallowed and
-        /// the partial list is returned.
+        /// item with its variant, notes, combo contents and add-ons. Exceptions are passed on to
+        /// the caller, so a partial ticket is never returned.
         /// </summary>
         LineStr[] PrintKitchenDataArr(PrinterSetting printerSetting, SalesOrder salesOrder, bool isAdditional, bool isCancelled, bool isReprint)
         {
@@ -284,13 +284,12 @@ namespace MelbeZa.ViewModel
 
                         orderItem.NoDecimal = printerSetting.Name.Contains("[NOD]");
 
-                        // ModifiedBy is stored in upper case but compared with the raw value. A
-                        // name with lower-case letters therefore never matches, and a new group
-                        // header prints before every item of that name.
-                        if (mixModifier && ModifiedBy != orderItem.ModifiedBy)
+                        // ModifiedBy is stored and compared in upper case, with a missing name as
+                        // empty, so a group header prints once per modifier.
+                        if (mixModifier && ModifiedBy != (orderItem.ModifiedBy?.ToUpper() ?? ""))
                         {
                             lineStr.Add(new LineStr(PrintLine(printerSetting.NumberCols), HorizontalAlignment.Left));
-                            ModifiedBy = orderItem.ModifiedBy.ToUpper();
+                            ModifiedBy = orderItem.ModifiedBy?.ToUpper() ?? "";
 
                             // Centres the modifier name within NumberCols. The space count comes
                             // out negative, and so no padding, when the name is longer than the
@@ -458,12 +457,12 @@ namespace MelbeZa.ViewModel
             }
             catch (PosControlException)
             {
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
-
-            return lineStr.ToArray();
         }
 
 
