@@ -254,14 +254,14 @@ namespace MelbeZa.ViewModel
                         foreach (var orderItem in printOrderItems)
                         {
                             orderItem.NoDecimal = printerSetting.Name.Contains("[NOD]");
-                            // currentModifiedBy starts empty, so the first item always gets a
-                            // header. A null ModifiedBy compares as null, which is not equal to
-                            // "", and then fails at ToUpper on the next line.
-                            if (printPerModifier && currentModifiedBy != orderItem.ModifiedBy?.ToUpper())
+                            // currentModifiedBy starts empty, so the first item gets a header
+                            // unless its modifier name is missing. A null ModifiedBy is treated
+                            // as an empty name.
+                            if (printPerModifier && currentModifiedBy != (orderItem.ModifiedBy?.ToUpper() ?? ""))
                             {
                                 e.Graphics.DrawString(lineBuilder.ToString(), regularFontSmall, Brushes.Black, 0, y);
                                 y = AddLine(y, lineHeight);
-                                currentModifiedBy = orderItem.ModifiedBy.ToUpper();
+                                currentModifiedBy = orderItem.ModifiedBy?.ToUpper() ?? "";
                                 var pad = (printerSetting.NumberCols - currentModifiedBy.Length) / 2;
                                 string padStr = "".PadLeft(pad);
                                 // PadLeft only adds spaces when the string is shorter than the
