@@ -282,7 +282,7 @@ namespace PrinterSpool
                                         // name; if they appear earlier, line 1 keeps some of them
                                         // and loses the same number of trailing Latin characters.
                                         line1 = tmpLine.Substring(0, Math.Min(numberCols, tmpLine.Length - chineseCharsOnlyLen));
-                                        line2 = new string(' ', 3) + chineseCharsOnly;
+                                        line2 = new string(' ', 3) + (chineseCharsOnlyLen > 0 ? chineseCharsOnly : line2);
 
                                         lines.Add(new LineStr(line1, today, normalFont));
                                         lines.Add(new LineStr(line2, today, normalFont));
@@ -322,7 +322,7 @@ namespace PrinterSpool
                                     if (tmpLine.Length >= numberCols)
                                     {
                                         line1 = tmpLine.Substring(0, Math.Min(numberCols, tmpLine.Length - chineseCharsOnlyLen));
-                                        line2 = new string(' ', 6) + chineseCharsOnly;
+                                        line2 = chineseCharsOnlyLen > 0 ? new string(' ', 6) + chineseCharsOnly : line2;
 
                                         lines.Add(new LineStr(line1, today, normalFont));
                                         lines.Add(new LineStr(line2, today, normalFont));
@@ -416,9 +416,8 @@ namespace PrinterSpool
 
                         while (currentLine < lines.Length)
                         {
-                            var Font = lines[currentLine].FontType;
-                            // GetHeight throws on a row whose FontType is null. Several rows are
-                            // created with a null font, and the exception stops printing.
+                            var Font = lines[currentLine].FontType ?? new System.Drawing.Font("Consolas", 8f, FontStyle.Regular);
+                            // Rows created with a null font are drawn with the regular font.
                             nextYPos = Font.GetHeight(e.Graphics);
 
                             // A row is moved to the next page only if it would cross the bottom
@@ -517,7 +516,7 @@ namespace PrinterSpool
 
                 while (currentLine < lines.Length)
                 {
-                    var Font = lines[currentLine].FontType;
+                    var Font = lines[currentLine].FontType ?? new System.Drawing.Font("Consolas", 8f, FontStyle.Regular);
                     nextYPos = Font.GetHeight(e.Graphics);
 
                     if (yPos + nextYPos > e.MarginBounds.Bottom)
