@@ -609,6 +609,7 @@ namespace PrinterSpool
                             }
                             if (salesOrder.ShippingPostalCode != null && salesOrder.ShippingPostalCode.Length > 0)
                             {
+                                ypos += lineheight;
                                 e.Graphics.DrawString(
                                            (
                                                string.Format("{0}", salesOrder.ShippingPostalCode)
@@ -748,6 +749,7 @@ namespace PrinterSpool
                             }
                             if (salesOrder.ShippingPostalCode != null && salesOrder.ShippingPostalCode.Length > 0)
                             {
+                                ypos += lineheight;
                                 e.Graphics.DrawString(
                                            (
                                                string.Format("{0}", salesOrder.ShippingPostalCode)
