@@ -195,7 +195,7 @@ namespace PrinterSpool
 					{
 						foreach (SalesOrderItem lItem in salesOrder.OrderItems)
 						{
-							SalesOrderItemExtra lExtra = JsonConvert.DeserializeObject<SalesOrderItemExtra>(lItem.Extra);
+							SalesOrderItemExtra lExtra = lItem.Extra != null && lItem.Extra.Length > 0 ? JsonConvert.DeserializeObject<SalesOrderItemExtra>(lItem.Extra) : null;
 							if (lExtra != null && lExtra.FreeItemBx != null && lExtra.FreeItemBx.Flag == 1)
 							{
 								lItem.Qty = lExtra.FreeItemBx.PrintQty;
@@ -226,7 +226,7 @@ namespace PrinterSpool
 					{
 						foreach (SalesOrderItem lItem in salesOrder.OrderItems)
 						{
-							SalesOrderItemExtra lExtra = JsonConvert.DeserializeObject<SalesOrderItemExtra>(lItem.Extra);
+							SalesOrderItemExtra lExtra = lItem.Extra != null && lItem.Extra.Length > 0 ? JsonConvert.DeserializeObject<SalesOrderItemExtra>(lItem.Extra) : null;
 							if (lExtra != null && lExtra.FreeItemBx != null && lExtra.FreeItemBx.Flag == 2)
 							{
 								lItem.Qty = lExtra.FreeItemBx.PrintQty;
@@ -236,9 +236,9 @@ namespace PrinterSpool
 
 						if (salesOrder.Remark != null && salesOrder.Remark == "DINE-IN")
 						{
-							// These assignments replace the list, so the flagged items gathered
-							// just above are not printed on a cancelled ticket.
-							lPrintItems = salesOrder.CancelledOrderItemsDineIn;
+							// The dine-in list is added after the flagged items gathered just
+							// above, so both are printed on a cancelled ticket.
+							lPrintItems.AddRange(salesOrder.CancelledOrderItemsDineIn);
 							lPrintItemsTakeAway = salesOrder.CancelledOrderItemsTakeAway;
 						}
 						else
@@ -268,9 +268,9 @@ namespace PrinterSpool
 						{
 							if (salesOrder.TableNo != null && salesOrder.TableNo.Length > 0)
 							{
-								// Remark is dereferenced here without a null check. A table number
-								// with a null remark throws, and the ticket returns 0.
-								if (salesOrder.Remark.Length > 0 && (salesOrder.Remark.Contains("DINE-IN") || salesOrder.Remark.Contains("TAKE-AWAY") || salesOrder.Remark.Contains("DELIVERY")  || salesOrder.Remark.Contains("GOFOOD") || salesOrder.Remark.Contains("GRABFOOD") || salesOrder.Remark.Contains("SHOPEEFOOD") || salesOrder.Remark.Contains("TRAVELOKA-EATS")))
+								// A table number with a null remark prints the table number
+								// alone.
+								if (salesOrder.Remark != null && salesOrder.Remark.Length > 0 && (salesOrder.Remark.Contains("DINE-IN") || salesOrder.Remark.Contains("TAKE-AWAY") || salesOrder.Remark.Contains("DELIVERY")  || salesOrder.Remark.Contains("GOFOOD") || salesOrder.Remark.Contains("GRABFOOD") || salesOrder.Remark.Contains("SHOPEEFOOD") || salesOrder.Remark.Contains("TRAVELOKA-EATS")))
 								{
 									int lPadding1 = 0;
 									if ((salesOrder.Remark.Length) < salesOrder.NumberCols)
