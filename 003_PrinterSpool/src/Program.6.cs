@@ -419,9 +419,8 @@ namespace PrinterSpool
                     {
                         foreach (var orderItem in salesOrder.OrderItems)
                         {
-                            // orderItem.Extra is passed to DeserializeObject without a length
-                            // check. A null Extra throws, which rethrows out of the ticket.
-                            SalesOrderItemExtra salesOrderItemExtra = JsonConvert.DeserializeObject<SalesOrderItemExtra>(orderItem.Extra);
+                            // An item with no Extra is treated as having no FreeItemBx flag.
+                            SalesOrderItemExtra salesOrderItemExtra = orderItem.Extra != null && orderItem.Extra.Length > 0 ? JsonConvert.DeserializeObject<SalesOrderItemExtra>(orderItem.Extra) : null;
                             if (salesOrderItemExtra != null && salesOrderItemExtra.FreeItemBx != null && salesOrderItemExtra.FreeItemBx.Flag == 1)
                             {
                                 orderItem.Qty = salesOrderItemExtra.FreeItemBx.PrintQty; ;
@@ -481,7 +480,7 @@ namespace PrinterSpool
                    {
                         foreach (var orderItem in salesOrder.OrderItems)
                         {
-                            SalesOrderItemExtra salesOrderItemExtra = JsonConvert.DeserializeObject<SalesOrderItemExtra>(orderItem.Extra);
+                            SalesOrderItemExtra salesOrderItemExtra = orderItem.Extra != null && orderItem.Extra.Length > 0 ? JsonConvert.DeserializeObject<SalesOrderItemExtra>(orderItem.Extra) : null;
                             if (salesOrderItemExtra != null && salesOrderItemExtra.FreeItemBx != null && salesOrderItemExtra.FreeItemBx.Flag == 2)
                             {
                                 orderItem.Qty = salesOrderItemExtra.FreeItemBx.PrintQty;
@@ -600,8 +599,6 @@ namespace PrinterSpool
                         {
                             // A centred heading is printed only when Remark names a known channel,
                             // or when there is a table number, or when the order uses queues.
-                            // Remark is then used with no null check, so a table order with a null
-                            // Remark throws.
                             if ((salesOrder.Remark != null && salesOrder.Remark.Length > 0 &&
                                 (salesOrder.Remark.Contains("DINE-IN") ||
                                 salesOrder.Remark.Contains("TAKE-AWAY") ||
@@ -629,7 +626,7 @@ namespace PrinterSpool
                                 // bare table number is the fallback.
                                 if (salesOrder.TableNo != null && salesOrder.TableNo.Length > 0)
                                 {
-                                    if (salesOrder.Remark.Length > 0)
+                                    if (salesOrder.Remark != null && salesOrder.Remark.Length > 0)
                                     {
                                         if (salesOrder.Remark.Contains("DINE-IN") ||
                                                 salesOrder.Remark.Contains("TAKE-AWAY") ||
@@ -670,7 +667,7 @@ namespace PrinterSpool
                                     // Without a table, a channel remark is combined with the queue
                                     // number when there is one. Any other remark gives way to the
                                     // queue number.
-                                    if (salesOrder.Remark.Length > 0)
+                                    if (salesOrder.Remark != null && salesOrder.Remark.Length > 0)
                                     {
                                         if (salesOrder.Remark.Contains("DINE-IN") ||
                                                 salesOrder.Remark.Contains("TAKE-AWAY") ||
@@ -874,7 +871,7 @@ namespace PrinterSpool
                                         }
                                         else
                                         {
-                                            if (salesOrder.Remark.Length > 0)
+                                            if (salesOrder.Remark != null && salesOrder.Remark.Length > 0)
                                             {
                                                 data.Append(String.Format("{0} ({1})", salesOrder.Remark, salesOrder.TableNo));
                                             }
@@ -886,10 +883,10 @@ namespace PrinterSpool
                                     }
                                     else
                                     {
-                                        // Without a table and with an empty Remark, nothing is
-                                        // written except the newline. The queue number is not
-                                        // printed in this case.
-                                        if (salesOrder.Remark.Length > 0)
+                                        // Without a table and with an empty Remark, only the
+                                        // queue number is written before the newline, when
+                                        // there is one.
+                                        if (salesOrder.Remark != null && salesOrder.Remark.Length > 0)
                                         {
                                             if (salesOrder.WithQueue && GetQueueNo(salesOrder).Length > 0)
                                             {
@@ -916,6 +913,10 @@ namespace PrinterSpool
                                             {
                                                 data.Append(salesOrder.Remark);
                                             }
+                                        }
+                                        else if (salesOrder.WithQueue && GetQueueNo(salesOrder).Length > 0)
+                                        {
+                                            data.Append(String.Format("Q No. {0}", GetQueueNo(salesOrder)));
                                         }
                                     }
                                     data.Append("\n");

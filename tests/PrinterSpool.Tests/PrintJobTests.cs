@@ -137,6 +137,11 @@ namespace PrinterSpool.Tests {
             Assert.Contains("2x Soup", printed);
             Assert.DoesNotContain("Tea", printed);
             Assert.DoesNotContain("Rice", printed);
+
+            var noRemark = SpoolServer.Order("TableKitchen");
+            noRemark["remark"] = null;
+            server.Post(noRemark);
+            Assert.Contains("2x Soup", server.Printed("TableKitchen"));
         }
 
         [Fact]
