@@ -269,10 +269,9 @@ namespace PrinterSpool
 
                             if (salesOrder.TableNo != null && salesOrder.TableNo.Length > 0)
                             {
-                                // Remark is dereferenced here with no null check. A table number
-                                // with a null Remark throws, and the receipt becomes an empty
-                                // string.
-                                if (salesOrder.Remark.Length > 0) { 
+                                // A null or empty Remark falls through to the queue or table
+                                // number alone.
+                                if (salesOrder.Remark != null && salesOrder.Remark.Length > 0) { 
                                     if (salesOrder.Remark.Contains("DINE-IN") ||
                                         salesOrder.Remark.Contains("TAKE-AWAY") ||
                                         salesOrder.Remark.Contains("DELIVERY") ||
@@ -331,7 +330,7 @@ namespace PrinterSpool
                                 // Here the table number is empty, so a keyword Remark goes in
                                 // brackets after the queue number. A Remark without a keyword is
                                 // left out, because it was already printed as the customer line.
-                                if (salesOrder.Remark.Length > 0)
+                                if (salesOrder.Remark != null && salesOrder.Remark.Length > 0)
                                 {
                                     if (salesOrder.Remark.Contains("DINE-IN") ||
                                         salesOrder.Remark.Contains("TAKE-AWAY") ||
@@ -497,15 +496,15 @@ namespace PrinterSpool
                             }
                         }
                         // A voucher name found in the item's Extra JSON replaces the default
-                        // "Disc." label. A JSON null in Extra gives a null object, and reading it
-                        // throws.
+                        // "Disc." label. A JSON null in Extra gives a null object, which keeps the
+                        // default label.
                         if (item.DiscountAmount > 0)
                         {
                             string DiscountName = "Disc.";
                             if (item.Extra != null && item.Extra.Length > 0)
                             {
                                 SalesOrderItemExtra salesOrderItemExtra = JsonConvert.DeserializeObject<SalesOrderItemExtra>(item.Extra);
-                                if (salesOrderItemExtra.DiscountVoucherName != null && salesOrderItemExtra.DiscountVoucherName.Length > 0)
+                                if (salesOrderItemExtra != null && salesOrderItemExtra.DiscountVoucherName != null && salesOrderItemExtra.DiscountVoucherName.Length > 0)
                                 {
                                     DiscountName = salesOrderItemExtra.DiscountVoucherName;
                                 }
