@@ -306,7 +306,7 @@ namespace PrinterSpool
                 printer.Open();
                 printer.Claim(1000);
                 printer.DeviceEnabled = true;
-                printer.AsyncMode = true;
+                printer.AsyncMode = false;
 
                 String strData = PrintFireOrderData(salesOrder, courseLineName, true, isNoFormat, salesOrder.NormalFont);
                 printer.PrintNormal(PrinterStation.Receipt, strData);
@@ -357,7 +357,7 @@ namespace PrinterSpool
                 printer.Open();
                 printer.Claim(1000);
                 printer.DeviceEnabled = true;
-                printer.AsyncMode = true;
+                printer.AsyncMode = false;
 
                 String strData = PrintClosingSalesData(salesOrder, salesOrder.ShiftBalanceListItems, true, isNoFormat);
                 printer.PrintNormal(PrinterStation.Receipt, strData);
@@ -426,7 +426,7 @@ namespace PrinterSpool
                     printer.Open();
                     printer.Claim(1000);
                     printer.DeviceEnabled = true;
-                    printer.AsyncMode = true;
+                    printer.AsyncMode = false;
 
                     String strData = PrintTestData(salesOrder, true, isNoFormat);
                     printer.PrintNormal(PrinterStation.Receipt, strData);
@@ -496,7 +496,7 @@ namespace PrinterSpool
                     printer.Open();
                     printer.Claim(1000);
                     printer.DeviceEnabled = true;
-                    printer.AsyncMode = true;
+                    printer.AsyncMode = false;
 
                     String strData = "";
                     for (int i = 1; i <= salesOrder.PrintCopies; i++)
@@ -578,7 +578,7 @@ namespace PrinterSpool
                     printer.Open();
                     printer.Claim(1000);
                     printer.DeviceEnabled = true;
-                    printer.AsyncMode = true;
+                    printer.AsyncMode = false;
 
                     String strData = "";
                     for (int i = 1; i <= salesOrder.PrintCopies; i++)
@@ -642,7 +642,7 @@ namespace PrinterSpool
                 printer.Open();
                 printer.Claim(1000);
                 printer.DeviceEnabled = true;
-                printer.AsyncMode = true;
+                printer.AsyncMode = false;
 
                 int intPrintCopies = salesOrder.PrintCopies;
                 String strData = "";

@@ -43,7 +43,7 @@ namespace PrinterSpool.Tests {
             Assert.Equal("", server.Post(order));
 
             string recorded = server.Recorded("OposRcpt");
-            Assert.StartsWith("Open\nClaim 1000\nDeviceEnabled True\nAsyncMode True\nPrintNormal Receipt\n", recorded);
+            Assert.StartsWith("Open\nClaim 1000\nDeviceEnabled True\nAsyncMode False\nPrintNormal Receipt\n", recorded);
             Assert.Matches(@"Soup\n +10 x2 +20\nTea\n", recorded);
             Assert.Matches(@"Grand total +\$ 25\x1B\|N\nCASH +\$ 30\nChange due +\$ 5\n", recorded);
             Assert.EndsWith("\x1B|fP\nClearOutput\nRelease\nClose\n", recorded);
