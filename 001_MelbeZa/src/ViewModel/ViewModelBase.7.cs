@@ -136,10 +136,10 @@ namespace MelbeZa.ViewModel
         printString.Append("\n\n");
         if (salesReturn.CustomerName != null)
         {
-          string str1 = salesReturn.CustomerName;
-          if (str1.Length > 0)
+          string customerName = salesReturn.CustomerName;
+          if (customerName.Length > 0)
           {
-            printString.Append(string.Format("{0} : {1}", (object) MelbeZa.Properties.Resources.customer, (object) str1));
+            printString.Append(string.Format("{0} : {1}", MelbeZa.Properties.Resources.customer, customerName));
             printString.Append("\n\n");
           }
         }
@@ -149,11 +149,11 @@ namespace MelbeZa.ViewModel
         {
           if (printerSetting.NumberCols < 32)
           {
-            printString.Append(string.Format("#{0}", (object) salesReturn.OrderNo));
+            printString.Append(string.Format("#{0}", salesReturn.OrderNo));
             printString.Append("\n");
           }
           else
-            printString.Append(string.Format("#{0}", (object) salesReturn.OrderNo).PadRight(printerSetting.GetReceiptHeaderLeftCols()));
+            printString.Append(string.Format("#{0}", salesReturn.OrderNo).PadRight(printerSetting.GetReceiptHeaderLeftCols()));
         }
         else
           printString.Append(string.Format("").PadRight(printerSetting.GetReceiptHeaderLeftCols()));
@@ -169,23 +169,23 @@ namespace MelbeZa.ViewModel
         printString.Append("\n");
         if (salesReturn.ReturnItems != null)
         {
-          ((IEnumerable<SalesReturnItem>) salesReturn.ReturnItems).Sum<SalesReturnItem>((Func<SalesReturnItem, Decimal>) (x => x.Qty));
+          salesReturn.ReturnItems.Sum(x => x.Qty);
           foreach (SalesReturnItem returnItem in salesReturn.ReturnItems)
           {
             if (this.Store.ReceiptCompact)
             {
-              string str2 = returnItem.ItemName;
+              string itemName = returnItem.ItemName;
               if (returnItem.ItemVariantName != null && returnItem.ItemVariantName.Length > 0)
               {
-                str2 = string.Format("{0} - {1}", (object) returnItem.ItemName, (object) returnItem.ItemVariantName);
+                itemName = string.Format("{0} - {1}", returnItem.ItemName, returnItem.ItemVariantName);
               }
               // The truncated name is one character shorter than the column, which leaves a gap
               // before the amount. For example, a 20-column item field keeps 19 characters.
-              if (str2.Length > printerSetting.GetReceiptCompactItemCols())
-                str2 = str2.Substring(0, printerSetting.GetReceiptCompactItemCols() - 1);
-              printString.Append(string.Format("{0} ", (object) returnItem.FQty).PadLeft(printerSetting.GetReceiptCompactQtyCols()));
-              printString.Append(string.Format("{0}", (object) str2).PadRight(printerSetting.GetReceiptCompactItemCols()));
-              printString.Append(string.Format("{0}", (object) returnItem.Amount).PadLeft(printerSetting.GetReceiptCompactAmountCols()));
+              if (itemName.Length > printerSetting.GetReceiptCompactItemCols())
+                itemName = itemName.Substring(0, printerSetting.GetReceiptCompactItemCols() - 1);
+              printString.Append(string.Format("{0} ", returnItem.FQty).PadLeft(printerSetting.GetReceiptCompactQtyCols()));
+              printString.Append(string.Format("{0}", itemName).PadRight(printerSetting.GetReceiptCompactItemCols()));
+              printString.Append(string.Format("{0}", returnItem.Amount).PadLeft(printerSetting.GetReceiptCompactAmountCols()));
               printString.Append("\n");
             }
             else
@@ -199,7 +199,7 @@ namespace MelbeZa.ViewModel
               }
               else if (returnItem.ItemVariantName != null && returnItem.ItemVariantName.Length > 0)
               {
-                printString.Append(string.Format("{0}\n{1}", (object) returnItem.ItemName, (object) returnItem.ItemVariantName));
+                printString.Append(string.Format("{0}\n{1}", returnItem.ItemName, returnItem.ItemVariantName));
               }
               else
               {
@@ -208,7 +208,7 @@ namespace MelbeZa.ViewModel
               printString.Append("\n");
               if (returnItem.SerialNo != null && returnItem.SerialNo.Length > 0)
               {
-                printString.Append(string.Format("{0} : {1}", (object) MelbeZa.Properties.Resources.serial_no, (object) returnItem.SerialNo));
+                printString.Append(string.Format("{0} : {1}", MelbeZa.Properties.Resources.serial_no, returnItem.SerialNo));
                 printString.Append("\n");
               }
               // In resto mode, item notes appear only when ReceiptPrintItemNotes is set. Outside
@@ -225,31 +225,31 @@ namespace MelbeZa.ViewModel
               // the add-on lines below are suppressed.
               if (!printerSetting.Name.Contains("[HA]"))
               {
-                printString.Append(string.Format("{0} ", (object) returnItem.FPrice).PadLeft(printerSetting.GetReceiptItemPriceCols()));
+                printString.Append(string.Format("{0} ", returnItem.FPrice).PadLeft(printerSetting.GetReceiptItemPriceCols()));
               }
               else
               {
-                printString.Append(string.Format("{0} ", (object) (returnItem.FAddOnPrice + returnItem.FPrice)).PadLeft(printerSetting.GetReceiptItemPriceCols()));
+                printString.Append(string.Format("{0} ", returnItem.FAddOnPrice + returnItem.FPrice).PadLeft(printerSetting.GetReceiptItemPriceCols()));
               }
               if (printerSetting.Name.Contains("[UOM]"))
               {
-                string str4 = (string) null;
+                string uom = null;
                 // The unit of measure comes from the product's Extra JSON, looked up by ProductId
                 // for "[UOM]" printers only.
                 if (returnItem.ProductId > 1L)
                 {
                   Product productById = DataAccess.Instance.GetProductById(returnItem.ProductId);
                   if (productById != null)
-                    str4 = JsonConvert.DeserializeObject<ProductExtra>(productById.Extra).Uom;
+                    uom = JsonConvert.DeserializeObject<ProductExtra>(productById.Extra).Uom;
                 }
-                if (str4 != null && str4.Length > 0)
-                  printString.Append(string.Format("x{0} {1}", (object) returnItem.FQty, (object) str4).PadRight(printerSetting.GetReceiptItemQtyCols()));
+                if (uom != null && uom.Length > 0)
+                  printString.Append(string.Format("x{0} {1}", returnItem.FQty, uom).PadRight(printerSetting.GetReceiptItemQtyCols()));
                 else
-                  printString.Append(string.Format("x{0}", (object) returnItem.FQty).PadRight(printerSetting.GetReceiptItemQtyCols()));
+                  printString.Append(string.Format("x{0}", returnItem.FQty).PadRight(printerSetting.GetReceiptItemQtyCols()));
               }
               else
-                printString.Append(string.Format("x{0}", (object) returnItem.FQty).PadRight(printerSetting.GetReceiptItemQtyCols()));
-              printString.Append(string.Format("{0}", (object) returnItem.Amount).PadLeft(printerSetting.GetReceiptItemAmountCols()));
+                printString.Append(string.Format("x{0}", returnItem.FQty).PadRight(printerSetting.GetReceiptItemQtyCols()));
+              printString.Append(string.Format("{0}", returnItem.Amount).PadLeft(printerSetting.GetReceiptItemAmountCols()));
               printString.Append("\n");
             }
             if (!this.Store.ReceiptHideComboItems && returnItem.ReturnItemProducts != null && returnItem.ReturnItemProducts.Count > 0)
@@ -260,15 +260,15 @@ namespace MelbeZa.ViewModel
                 {
                   // The extra price is shown only when it is positive. Zero or negative surcharges
                   // print no "(+...)".
-                  string str5 = returnItemProduct.AdditionalPrice > 0M ? string.Format("(+{0})", (object) NumberFormat.ToString(returnItemProduct.AdditionalPrice)) : "";
-                  string str6 = string.Format("{0}x {1}{2} ({3})", (object) NumberFormat.ToString3(returnItemProduct.Qty), (object) returnItemProduct.ItemName, (object) str5, (object) returnItemProduct.ItemVariantName);
-                  printString.Append(str6);
+                  string additionalPriceText = returnItemProduct.AdditionalPrice > 0M ? string.Format("(+{0})", NumberFormat.ToString(returnItemProduct.AdditionalPrice)) : "";
+                  string componentLine = string.Format("{0}x {1}{2} ({3})", NumberFormat.ToString3(returnItemProduct.Qty), returnItemProduct.ItemName, additionalPriceText, returnItemProduct.ItemVariantName);
+                  printString.Append(componentLine);
                 }
                 else
                 {
-                  string str5 = returnItemProduct.AdditionalPrice > 0M ? string.Format("(+{0})", (object) NumberFormat.ToString(returnItemProduct.AdditionalPrice)) : "";
-                  string str6 = string.Format("{0}x {1}{2}", (object) NumberFormat.ToString3(returnItemProduct.Qty), (object) returnItemProduct.ItemName, (object) str5);
-                  printString.Append(str6);
+                  string additionalPriceText = returnItemProduct.AdditionalPrice > 0M ? string.Format("(+{0})", NumberFormat.ToString(returnItemProduct.AdditionalPrice)) : "";
+                  string componentLine = string.Format("{0}x {1}{2}", NumberFormat.ToString3(returnItemProduct.Qty), returnItemProduct.ItemName, additionalPriceText);
+                  printString.Append(componentLine);
                 }
                 printString.Append("\n");
               }
@@ -279,29 +279,29 @@ namespace MelbeZa.ViewModel
               // ReturnItemAddonsFilled.
               foreach (SalesReturnItemAddOn returnItemAddon in returnItem.ReturnItemAddonsFilled)
               {
-                string str5 = NumberFormat.ToString3(returnItemAddon.Qty);
-                printString.Append(string.Format("+{0} ", (object) returnItemAddon.Price).PadLeft(printerSetting.GetReceiptItemPriceCols()));
-                printString.Append(string.Format("x{0} {1}", (object) str5, (object) returnItemAddon.Name).PadRight(printerSetting.GetReceiptItemQtyAmountCols()));
+                string addonQty = NumberFormat.ToString3(returnItemAddon.Qty);
+                printString.Append(string.Format("+{0} ", returnItemAddon.Price).PadLeft(printerSetting.GetReceiptItemPriceCols()));
+                printString.Append(string.Format("x{0} {1}", addonQty, returnItemAddon.Name).PadRight(printerSetting.GetReceiptItemQtyAmountCols()));
                 printString.Append("\n");
               }
             }
             if (returnItem.DiscountAmount > 0M)
             {
-              string str5 = "Disc.";
+              string discountLabel = "Disc.";
               // The discount label defaults to "Disc." and is replaced by the voucher name from
               // the item's Extra JSON when one is present.
               if (returnItem.Extra != null && returnItem.Extra.Length > 0)
               {
                 SalesOrderItemExtra orderItemExtra = JsonConvert.DeserializeObject<SalesOrderItemExtra>(returnItem.Extra);
                 if (orderItemExtra.DiscountVoucherName != null && orderItemExtra.DiscountVoucherName.Length > 0)
-                  str5 = orderItemExtra.DiscountVoucherName;
+                  discountLabel = orderItemExtra.DiscountVoucherName;
               }
               // The rate is printed only when positive. An amount-only discount shows just the
               // amount.
               if (returnItem.DiscountRate > 0M)
-                printString.Append(string.Format("{0} -{1} ({2})%", (object) str5, (object) returnItem.DiscountAmount, (object) returnItem.DiscountRate));
+                printString.Append(string.Format("{0} -{1} ({2})%", discountLabel, returnItem.DiscountAmount, returnItem.DiscountRate));
               else
-                printString.Append(string.Format("{0} -{1}", (object) str5, (object) returnItem.DiscountAmount));
+                printString.Append(string.Format("{0} -{1}", discountLabel, returnItem.DiscountAmount));
               printString.Append("\n");
             }
           }
@@ -315,9 +315,9 @@ namespace MelbeZa.ViewModel
         // This row is printed only when AdditionalAmount is positive.
         if (salesReturn.AdditionalAmount > 0M)
         {
-          string str7 = salesReturn.AdditionalDescription;
-          printString.Append(string.Format("{0} {1}%", (object) str7, (object) salesReturn.AdditionalAmount).PadRight(printerSetting.GetReceiptSummaryLabelCols()));
-          printString.Append(string.Format("{0}", (object) salesReturn.AdditionalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
+          string additionalDescription = salesReturn.AdditionalDescription;
+          printString.Append(string.Format("{0} {1}%", additionalDescription, salesReturn.AdditionalAmount).PadRight(printerSetting.GetReceiptSummaryLabelCols()));
+          printString.Append(string.Format("{0}", salesReturn.AdditionalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
           printString.Append("\n");
         }
         printString.Append("\n");
@@ -332,13 +332,13 @@ namespace MelbeZa.ViewModel
         // Narrow printers omit the currency symbol so the total fits the amount column.
         if (printerSetting.NumberCols < 32)
         {
-          printString.Append(string.Format("{0}", (object) salesReturn.FTotalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
+          printString.Append(string.Format("{0}", salesReturn.FTotalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
         }
         else
         {
-          string str6 = salesReturn.CurrencySymbol;
-          string str7 = salesReturn.FTotalAmount;
-          printString.Append(string.Format("{0} {1}", (object) str6, (object) str7).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
+          string currencySymbol = salesReturn.CurrencySymbol;
+          string totalAmount = salesReturn.FTotalAmount;
+          printString.Append(string.Format("{0} {1}", currencySymbol, totalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
         }
         if (isOPOS)
         {
@@ -392,11 +392,11 @@ namespace MelbeZa.ViewModel
         {
           if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
           {
-            string[] strArray = printerSetting.ValidProductGroupIds.Split(new char[1]
+            string[] groupIds = printerSetting.ValidProductGroupIds.Split(new char[1]
             {
               ','
             });
-            if (strArray != null)
+            if (groupIds != null)
             {
               foreach (SalesOrderItem orderItem in salesOrder.OrderItems)
               {
@@ -406,11 +406,11 @@ namespace MelbeZa.ViewModel
                   {
                     foreach (SalesOrderItemProduct orderItemProduct in orderItem.OrderItemProducts)
                     {
-                      foreach (string str in strArray)
+                      foreach (string groupId in groupIds)
                       {
                         // A single matching id is enough; the method returns on the first hit
                         // without looking at the remaining items.
-                        if (Convert.ToInt64((object) str) == orderItemProduct.ProductGroupId)
+                        if (Convert.ToInt64(groupId) == orderItemProduct.ProductGroupId)
                           return true;
                       }
                     }
@@ -418,9 +418,9 @@ namespace MelbeZa.ViewModel
                 }
                 else
                 {
-                  foreach (string str in strArray)
+                  foreach (string groupId in groupIds)
                   {
-                    if (Convert.ToInt64((object) str) == orderItem.ProductGroupId)
+                    if (Convert.ToInt64(groupId) == orderItem.ProductGroupId)
                       return true;
                   }
                 }
@@ -440,11 +440,11 @@ namespace MelbeZa.ViewModel
         {
           if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
           {
-            string[] strArray = printerSetting.ValidProductGroupIds.Split(new char[1]
+            string[] groupIds = printerSetting.ValidProductGroupIds.Split(new char[1]
             {
               ','
             });
-            if (strArray != null)
+            if (groupIds != null)
             {
               foreach (SalesOrderItem additionalOrderItem in salesOrder.AdditionalOrderItems)
               {
@@ -454,9 +454,9 @@ namespace MelbeZa.ViewModel
                   {
                     foreach (SalesOrderItemProduct orderItemProduct in additionalOrderItem.OrderItemProducts)
                     {
-                      foreach (string str in strArray)
+                      foreach (string groupId in groupIds)
                       {
-                        if (Convert.ToInt64((object) str) == orderItemProduct.ProductGroupId)
+                        if (Convert.ToInt64(groupId) == orderItemProduct.ProductGroupId)
                           return true;
                       }
                     }
@@ -464,9 +464,9 @@ namespace MelbeZa.ViewModel
                 }
                 else
                 {
-                  foreach (string str in strArray)
+                  foreach (string groupId in groupIds)
                   {
-                    if (Convert.ToInt64((object) str) == additionalOrderItem.ProductGroupId)
+                    if (Convert.ToInt64(groupId) == additionalOrderItem.ProductGroupId)
                       return true;
                   }
                 }
@@ -486,11 +486,11 @@ namespace MelbeZa.ViewModel
         {
           if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
           {
-            string[] strArray = printerSetting.ValidProductGroupIds.Split(new char[1]
+            string[] groupIds = printerSetting.ValidProductGroupIds.Split(new char[1]
             {
               ','
             });
-            if (strArray != null)
+            if (groupIds != null)
             {
               foreach (SalesOrderItem cancelledOrderItem in salesOrder.CancelledOrderItems)
               {
@@ -500,9 +500,9 @@ namespace MelbeZa.ViewModel
                   {
                     foreach (SalesOrderItemProduct orderItemProduct in cancelledOrderItem.OrderItemProducts)
                     {
-                      foreach (string str in strArray)
+                      foreach (string groupId in groupIds)
                       {
-                        if (Convert.ToInt64((object) str) == orderItemProduct.ProductGroupId)
+                        if (Convert.ToInt64(groupId) == orderItemProduct.ProductGroupId)
                           return true;
                       }
                     }
@@ -510,9 +510,9 @@ namespace MelbeZa.ViewModel
                 }
                 else
                 {
-                  foreach (string str in strArray)
+                  foreach (string groupId in groupIds)
                   {
-                    if (Convert.ToInt64((object) str) == cancelledOrderItem.ProductGroupId)
+                    if (Convert.ToInt64(groupId) == cancelledOrderItem.ProductGroupId)
                       return true;
                   }
                 }
@@ -539,38 +539,38 @@ namespace MelbeZa.ViewModel
           // A plain item is filtered by its own ProductGroupId.
           if (orderItem.ProductComboId > 0L)
           {
-            bool flag = false;
+            bool comboHeaderPrinted = false;
             if (orderItem.OrderItemProducts != null && orderItem.OrderItemProducts.Count > 0)
             {
-              foreach (SalesOrderItemProduct orderItemProduct1 in orderItem.OrderItemProducts)
+              foreach (SalesOrderItemProduct orderItemProduct in orderItem.OrderItemProducts)
               {
                 if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
                 {
-                  string[] strArray = printerSetting.ValidProductGroupIds.Split(new char[1]
+                  string[] groupIds = printerSetting.ValidProductGroupIds.Split(new char[1]
                   {
                     ','
                   });
-                  if (strArray != null)
+                  if (groupIds != null)
                   {
-                    foreach (string str in strArray)
+                    foreach (string groupId in groupIds)
                     {
-                      if (Convert.ToInt64((object) str) == orderItemProduct1.ProductGroupId)
+                      if (Convert.ToInt64(groupId) == orderItemProduct.ProductGroupId)
                       {
                         // The combo's own name line is written once, before its first matching
-                        // component. The flag keeps later matches from repeating it.
-                        if (!flag)
+                        // component. comboHeaderPrinted keeps later matches from repeating it.
+                        if (!comboHeaderPrinted)
                         {
                           printString.Append("\n");
                           if (orderItem.ItemVariantName != null && orderItem.ItemVariantName.Length > 0)
                           {
-                            printString.Append(string.Format("{0} ({1})", (object) orderItem.ItemName, (object) orderItem.ItemVariantName));
+                            printString.Append(string.Format("{0} ({1})", orderItem.ItemName, orderItem.ItemVariantName));
                           }
                           else
                           {
-                            printString.Append(string.Format("{0}", (object) orderItem.ItemName));
+                            printString.Append(string.Format("{0}", orderItem.ItemName));
                           }
                         }
-                        flag = true;
+                        comboHeaderPrinted = true;
                         break;
                       }
                     }
@@ -578,61 +578,61 @@ namespace MelbeZa.ViewModel
                 }
                 else
                 {
-                  if (!flag)
+                  if (!comboHeaderPrinted)
                   {
                     printString.Append("\n");
                     if (orderItem.ItemVariantName != null && orderItem.ItemVariantName.Length > 0)
                     {
-                      printString.Append(string.Format("{0} ({1})", (object) orderItem.ItemName, (object) orderItem.ItemVariantName));
+                      printString.Append(string.Format("{0} ({1})", orderItem.ItemName, orderItem.ItemVariantName));
                     }
                     else
                     {
-                      printString.Append(string.Format("{0}", (object) orderItem.ItemName));
+                      printString.Append(string.Format("{0}", orderItem.ItemName));
                     }
                   }
-                  flag = true;
+                  comboHeaderPrinted = true;
                 }
-                // The flag stays true after the first match, so this re-checks the group for each
-                // component. Only components in a valid group are listed under the combo.
-                if (flag)
+                // comboHeaderPrinted stays true after the first match, so this re-checks the group
+                // for each component. Only components in a valid group are listed under the combo.
+                if (comboHeaderPrinted)
                 {
-                  bool flag1 = false;
+                  bool componentInGroup = false;
                   if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
                   {
-                    string[] strArray = printerSetting.ValidProductGroupIds.Split(new char[1]
+                    string[] groupIds = printerSetting.ValidProductGroupIds.Split(new char[1]
                     {
                       ','
                     });
-                    if (strArray != null)
+                    if (groupIds != null)
                     {
-                      foreach (string str in strArray)
+                      foreach (string groupId in groupIds)
                       {
-                        if (Convert.ToInt64((object) str) == orderItemProduct1.ProductGroupId)
+                        if (Convert.ToInt64(groupId) == orderItemProduct.ProductGroupId)
                         {
-                          flag1 = true;
+                          componentInGroup = true;
                           break;
                         }
                       }
                     }
                   }
                   else
-                    flag1 = true;
-                  if (flag1)
+                    componentInGroup = true;
+                  if (componentInGroup)
                   {
                     printString.Append("\n");
-                    string str1 = orderItemProduct1.Unit ?? orderItem.PUnit;
-                    if (orderItemProduct1.ItemVariantName != null && orderItemProduct1.ItemVariantName.Length > 0)
+                    string unit = orderItemProduct.Unit ?? orderItem.PUnit;
+                    if (orderItemProduct.ItemVariantName != null && orderItemProduct.ItemVariantName.Length > 0)
                     {
                       // Component quantity is per combo, so it is scaled by the combo quantity.
                       // For example, 2 per combo times 3 combos prints "6x". The unit falls back
                       // to the parent item's PUnit when the component has none.
-                      string str3 = string.Format("   {0}x {1} ({2}){3}", (object) NumberFormat.ToString(orderItemProduct1.Qty * orderItem.Qty), (object) orderItemProduct1.ItemName, (object) orderItemProduct1.ItemVariantName, (object) str1);
-                      printString.Append(str3);
+                      string componentLine = string.Format("   {0}x {1} ({2}){3}", NumberFormat.ToString(orderItemProduct.Qty * orderItem.Qty), orderItemProduct.ItemName, orderItemProduct.ItemVariantName, unit);
+                      printString.Append(componentLine);
                     }
                     else
                     {
-                      string str3 = string.Format("   {0}x {1}{2}", (object) NumberFormat.ToString(orderItemProduct1.Qty * orderItem.Qty), (object) orderItemProduct1.ItemName, (object) str1);
-                      printString.Append(str3);
+                      string componentLine = string.Format("   {0}x {1}{2}", NumberFormat.ToString(orderItemProduct.Qty * orderItem.Qty), orderItemProduct.ItemName, unit);
+                      printString.Append(componentLine);
                     }
                     if (orderItem.OrderItemAddons != null && orderItem.OrderItemAddons.Count > 0)
                     {
@@ -640,13 +640,13 @@ namespace MelbeZa.ViewModel
                       {
                         // Combo add-ons are tied to a component by ProductId, so each add-on
                         // prints under the component whose product it belongs to.
-                        if (orderItemAddon.ProductId == orderItemProduct1.ProductId)
+                        if (orderItemAddon.ProductId == orderItemProduct.ProductId)
                         {
                           // With "AXQ" in the printer name, the add-on quantity is multiplied by
                           // the item quantity truncated to an int. For example, add-on Qty 1 on an
                           // item of Qty 2.5 prints +2, not +2.5.
-                          string str4 = NumberFormat.ToString3(printerSetting.Name.Contains("AXQ") ? orderItemAddon.Qty * (Decimal) (int) orderItem.Qty : orderItemAddon.Qty);
-                          printString.Append(string.Format("   +{1} {0}", (object) orderItemAddon.Name, (object) str4));
+                          string addonQty = NumberFormat.ToString3(printerSetting.Name.Contains("AXQ") ? orderItemAddon.Qty * (Decimal) (int) orderItem.Qty : orderItemAddon.Qty);
+                          printString.Append(string.Format("   +{1} {0}", orderItemAddon.Name, addonQty));
                         }
                       }
                     }
@@ -655,7 +655,7 @@ namespace MelbeZa.ViewModel
               }
               // The combo's notes or trailing newline are only written if at least one component
               // matched. A combo with no matching component adds nothing to the ticket.
-              if (flag)
+              if (comboHeaderPrinted)
               {
                 if (orderItem.FNote != null && orderItem.FNote.Length > 0)
                 {
@@ -688,31 +688,31 @@ namespace MelbeZa.ViewModel
           }
           else
           {
-            bool flag = false;
+            bool itemInGroup = false;
             if (printerSetting.ValidProductGroupIds != null && printerSetting.ValidProductGroupIds.Length > 0)
             {
-              string[] strArray = printerSetting.ValidProductGroupIds.Split(new char[1]
+              string[] groupIds = printerSetting.ValidProductGroupIds.Split(new char[1]
               {
                 ','
               });
-              if (strArray != null)
+              if (groupIds != null)
               {
-                foreach (string str in strArray)
+                foreach (string groupId in groupIds)
                 {
-                  if (Convert.ToInt64((object) str) == orderItem.ProductGroupId)
+                  if (Convert.ToInt64(groupId) == orderItem.ProductGroupId)
                   {
-                    flag = true;
+                    itemInGroup = true;
                     break;
                   }
                 }
               }
             }
             else
-              flag = true;
-            if (flag)
+              itemInGroup = true;
+            if (itemInGroup)
             {
               printString.Append("\n");
-              string str1 = (string) null;
+              string uom = null;
               // The unit of measure is read from the product's Extra JSON only for printers whose
               // name contains "[UOM]". ProductId must also be above 1. It is written directly
               // after the quantity, as in "2kgx Rice".
@@ -720,34 +720,34 @@ namespace MelbeZa.ViewModel
               {
                 Product productById = DataAccess.Instance.GetProductById(orderItem.ProductId);
                 if (productById != null)
-                  str1 = JsonConvert.DeserializeObject<ProductExtra>(productById.Extra).Uom;
+                  uom = JsonConvert.DeserializeObject<ProductExtra>(productById.Extra).Uom;
               }
-              if (str1 != null && str1.Length > 0)
+              if (uom != null && uom.Length > 0)
               {
-                string str2;
+                string itemLine;
                 if (orderItem.ItemVariantName != null && orderItem.ItemVariantName.Length > 0)
-                  str2 = string.Format("{0}{1}x {2} ({3})", (object) NumberFormat.ToString(orderItem.Qty), (object) str1, (object) orderItem.ItemName, (object) orderItem.ItemVariantName);
+                  itemLine = string.Format("{0}{1}x {2} ({3})", NumberFormat.ToString(orderItem.Qty), uom, orderItem.ItemName, orderItem.ItemVariantName);
                 else
-                  str2 = string.Format("{0}{1}x {2}", (object) NumberFormat.ToString(orderItem.Qty), (object) str1, (object) orderItem.ItemName);
-                printString.Append(str2);
+                  itemLine = string.Format("{0}{1}x {2}", NumberFormat.ToString(orderItem.Qty), uom, orderItem.ItemName);
+                printString.Append(itemLine);
               }
               else if (orderItem.ItemVariantName != null && orderItem.ItemVariantName.Length > 0)
               {
-                string str2 = string.Format("{0}x {1} ({2}){3}", (object) NumberFormat.ToString(orderItem.Qty), (object) orderItem.ItemName, (object) orderItem.ItemVariantName, (object) orderItem.PUnit);
-                printString.Append(str2);
+                string itemLine = string.Format("{0}x {1} ({2}){3}", NumberFormat.ToString(orderItem.Qty), orderItem.ItemName, orderItem.ItemVariantName, orderItem.PUnit);
+                printString.Append(itemLine);
               }
               else
               {
-                string str2 = string.Format("{0}x {1}{2}", (object) NumberFormat.ToString(orderItem.Qty), (object) orderItem.ItemName, (object) orderItem.PUnit);
-                printString.Append(str2);
+                string itemLine = string.Format("{0}x {1}{2}", NumberFormat.ToString(orderItem.Qty), orderItem.ItemName, orderItem.PUnit);
+                printString.Append(itemLine);
               }
               if (orderItem.OrderItemAddons != null && orderItem.OrderItemAddons.Count > 0)
               {
                 foreach (SalesOrderItemAddOn orderItemAddon in orderItem.OrderItemAddons)
                 {
-                  string str2 = NumberFormat.ToString3(printerSetting.Name.Contains("AXQ") ? orderItemAddon.Qty * (Decimal) (int) orderItem.Qty : orderItemAddon.Qty);
+                  string addonQty = NumberFormat.ToString3(printerSetting.Name.Contains("AXQ") ? orderItemAddon.Qty * (Decimal) (int) orderItem.Qty : orderItemAddon.Qty);
                   printString.Append("\n");
-                  printString.Append(string.Format("   +{1} {0}", (object) orderItemAddon.Name, (object) str2));
+                  printString.Append(string.Format("   +{1} {0}", orderItemAddon.Name, addonQty));
                 }
               }
               if (orderItem.FNote != null && orderItem.FNote.Length > 0)
