@@ -394,58 +394,58 @@ namespace MelbeZa.Data
             }
         }
 
-        public SalesOrderItem UpdateOrderItemAddOns(Store STORE, User USER, string DEVICE, ref SalesOrder ORDER, SalesOrderItem item_, List<SalesOrderItemAddOn> list_ADDONS)
+        public SalesOrderItem UpdateOrderItemAddOns(Store store, User user, string deviceId, ref SalesOrder salesOrder, SalesOrderItem salesOrderItem, List<SalesOrderItemAddOn> orderItemAddOns)
         {
             using (var tx = _dbConn.BeginTransaction())
             {
                 try
                 {
-                    if (ORDER == null)
+                    if (salesOrder == null)
                     {
-                        ORDER = CreateSalesOrder(tx.Connection, STORE, USER, DEVICE);
+                        salesOrder = CreateSalesOrder(tx.Connection, store, user, deviceId);
                     }
 
 
-                    if (item_.SalesOrderId == null)
+                    if (salesOrderItem.SalesOrderId == null)
                     {
-                        item_.SalesOrderId = ORDER.Id;
-                        UpdateSalesOrderItemModifiedBy(USER, ref item_);
-                        item_.Save(tx.Connection);
-                        ORDER.OrderItems.Add(item_);
+                        salesOrderItem.SalesOrderId = salesOrder.Id;
+                        UpdateSalesOrderItemModifiedBy(user, ref salesOrderItem);
+                        salesOrderItem.Save(tx.Connection);
+                        salesOrder.OrderItems.Add(salesOrderItem);
                     }
 
                     // The list is rebuilt only from the passed add-ons, which are updated in
                     // place; any add-on missing from the list stays in the database, since nothing
                     // is deleted here.
-                    item_.OrderItemAddons.Clear();
+                    salesOrderItem.OrderItemAddons.Clear();
 
                     // With an empty list the loop does not run, so the item's add-on price and
                     // amount are not recomputed here, though the order is still recalculated.
-                    foreach (var orderItemAddOn in list_ADDONS)
+                    foreach (var orderItemAddOn in orderItemAddOns)
                     {
 
                         orderItemAddOn.Update(tx.Connection);
-                        item_.OrderItemAddons.Add(orderItemAddOn);
+                        salesOrderItem.OrderItemAddons.Add(orderItemAddOn);
 
-                        item_.CalculateAddOnPrice();
-                        item_.Amount = item_.Qty * (item_.Price + item_.AddonPrice) - item_.DiscountAmount;
-                        item_.UpdatedAt = DateTime.Now;
-                        item_.Update(tx.Connection);
+                        salesOrderItem.CalculateAddOnPrice();
+                        salesOrderItem.Amount = salesOrderItem.Qty * (salesOrderItem.Price + salesOrderItem.AddonPrice) - salesOrderItem.DiscountAmount;
+                        salesOrderItem.UpdatedAt = DateTime.Now;
+                        salesOrderItem.Update(tx.Connection);
                     }
 
 
-                    ORDER = GetSalesOrderById(ORDER.Id, true, false);
+                    salesOrder = GetSalesOrderById(salesOrder.Id, true, false);
 
-                    ORDER.ResetDiscount();
-                    ORDER = RecalculateCustomerPrice(tx.Connection, ORDER, false);
-                    ORDER = RecalculateItemPromoPrice(tx.Connection, STORE, ORDER);
-                    ORDER = RecalculatePromos(tx.Connection, STORE, DEVICE, ORDER);
-                    ORDER = RecalculateSalesOrder(tx.Connection, STORE, ORDER);
+                    salesOrder.ResetDiscount();
+                    salesOrder = RecalculateCustomerPrice(tx.Connection, salesOrder, false);
+                    salesOrder = RecalculateItemPromoPrice(tx.Connection, store, salesOrder);
+                    salesOrder = RecalculatePromos(tx.Connection, store, deviceId, salesOrder);
+                    salesOrder = RecalculateSalesOrder(tx.Connection, store, salesOrder);
 
                     tx.Commit();
 
-                    ORDER = GetSalesOrderById(ORDER.Id, true, false);
-                    return item_;
+                    salesOrder = GetSalesOrderById(salesOrder.Id, true, false);
+                    return salesOrderItem;
 
                 }
                 catch
