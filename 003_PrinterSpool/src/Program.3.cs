@@ -53,7 +53,7 @@ namespace PrinterSpool
                 {
                     // The reprint heading is dropped entirely rather than truncated when it does
                     // not fit within the column count.
-                    string str = string.Format("{0} (R)", (object)Resources.new_order);
+                    string str = string.Format("{0} (R)", Resources.new_order);
                     if (str.Length < numberCols)
                     {
                         lines.Add(new LineStr(CreateCenteredString(str, numberCols), today, normalFont));
@@ -79,7 +79,7 @@ namespace PrinterSpool
 
                 if (salesOrder.CustomerId > 0L && salesOrder.CustomerName != null && salesOrder.CustomerName.Length > 0)
                 {
-                    lines.Add(new LineStr(string.Format("{0} : {1}", (object)Resources.customer, (object)salesOrder.CustomerName), today, normalFont));
+                    lines.Add(new LineStr(string.Format("{0} : {1}", Resources.customer, salesOrder.CustomerName), today, normalFont));
                 }
 
                 if (salesOrder.TotalGuest > 0)
@@ -87,17 +87,17 @@ namespace PrinterSpool
                     // Guest count takes priority over the remark on the order number row; a remark
                     // naming a known order type is skipped because it is printed again as the bold
                     // heading below.
-                    lines.Add(new LineStr(string.Format("#{0}", (object)salesOrder.OrderNo).PadRight(numberCols / 2) + string.Format("{0} {1}", (object)salesOrder.TotalGuest, (object)Resources.guest).PadLeft(numberCols / 2), today, normalFont));
+                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2) + string.Format("{0} {1}", salesOrder.TotalGuest, Resources.guest).PadLeft(numberCols / 2), today, normalFont));
                 }
                 else if (salesOrder.Remark != null && salesOrder.Remark.Length > 0 && !(salesOrder.Remark.Contains("DINE-IN") || salesOrder.Remark.Contains("TAKE-AWAY") || salesOrder.Remark.Contains("DELIVERY") || salesOrder.Remark.Contains("GOFOOD") || salesOrder.Remark.Contains("GRABFOOD") || salesOrder.Remark.Contains("SHOPEEFOOD") || salesOrder.Remark.Contains("TRAVELOKA-EATS")))
                 {
-                    lines.Add(new LineStr(string.Format("#{0}", (object)salesOrder.OrderNo).PadRight(numberCols / 2) + salesOrder.Remark.PadLeft(numberCols / 2), today, normalFont));
+                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2) + salesOrder.Remark.PadLeft(numberCols / 2), today, normalFont));
                 }
                 else if (salesOrder.OrderNo != null && salesOrder.OrderNo.Length > 0 && !salesOrder.HideOrderNo)
                 {
                     // Only this branch respects HideOrderNo; the two branches above print the
                     // order number regardless.
-                    lines.Add(new LineStr(string.Format("#{0}", (object)salesOrder.OrderNo).PadRight(numberCols / 2), today, null));
+                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2), today, null));
                 }
 
                 lines.Add(new LineStr(stringBuilder.ToString(), HorizontalAlignment.Left, null));
@@ -112,7 +112,7 @@ namespace PrinterSpool
                     // The remark/table heading is the only bold row; the font is switched back
                     // right after so item rows stay regular.
                     normalFont = new Font("Consolas", 8f, FontStyle.Bold);
-                    lines.Add(new LineStr(CreateCenteredString(string.Format("{0} {1}", (object)salesOrder.Remark, (object)((salesOrder.TableNo == null || salesOrder.TableNo.Length <= 0) ? "" : string.Format("({0})", (object)salesOrder.TableNo))), numberCols), today, normalFont));
+                    lines.Add(new LineStr(CreateCenteredString(string.Format("{0} {1}", salesOrder.Remark, (salesOrder.TableNo == null || salesOrder.TableNo.Length <= 0) ? "" : string.Format("({0})", salesOrder.TableNo)), numberCols), today, normalFont));
                     lines.Add(new LineStr("", HorizontalAlignment.Left, null));
                     normalFont = new Font("Consolas", 8f, FontStyle.Regular);
 
@@ -250,7 +250,7 @@ namespace PrinterSpool
                                     lines.Add(new LineStr(line1, today, null));
                                 }
 
-                                lines.Add(new LineStr(string.Format("   - {0}", (object)item.ItemVariantName), today, normalFont));
+                                lines.Add(new LineStr(string.Format("   - {0}", item.ItemVariantName), today, normalFont));
                             }
                             else
                             {
@@ -308,7 +308,7 @@ namespace PrinterSpool
                                 foreach (SalesOrderItemProduct orderItemProduct in item.OrderItemProducts)
                                 {
                                     string tmpLine = "";
-                                    tmpLine = string.Format("   {0}x {1}", (object)NumberFormat.ToString3(item.Qty), (object)orderItemProduct.ItemName);
+                                    tmpLine = string.Format("   {0}x {1}", NumberFormat.ToString3(item.Qty), orderItemProduct.ItemName);
 
                                     string chineseCharsOnly = new string(tmpLine.Where(c => (c >= 0x4E00 && c <= 0x9FFF)).ToArray());
                                     int chineseCharsOnlyLen = chineseCharsOnly.Length;
@@ -478,7 +478,7 @@ namespace PrinterSpool
                     {
                         // A failed open aborts all remaining copies. Copies already sent are not
                         // undone.
-                        throw new Exception(string.Format(Resources.failed_communicate_with_printer, (object)salesOrder.PrinterDestination));
+                        throw new Exception(string.Format(Resources.failed_communicate_with_printer, salesOrder.PrinterDestination));
                     }
                 }
 
@@ -589,7 +589,7 @@ namespace PrinterSpool
                         }
                         else
                         {
-                            throw new Exception(string.Format(Resources.failed_communicate_with_printer, (object)salesOrder.PrinterDestination));
+                            throw new Exception(string.Format(Resources.failed_communicate_with_printer, salesOrder.PrinterDestination));
                         }
                     }
 
@@ -603,7 +603,7 @@ namespace PrinterSpool
                         }
                         else
                         {
-                            throw new Exception(string.Format(Resources.failed_communicate_with_printer, (object)salesOrder.PrinterDestination));
+                            throw new Exception(string.Format(Resources.failed_communicate_with_printer, salesOrder.PrinterDestination));
                         }
                     }
                 }
