@@ -338,7 +338,7 @@ namespace PrinterSpool
                                  // The add-on quantity is multiplied by the parent item quantity
                                  // and truncated to an int. Two add-ons on three items print as
                                  // +6.
-                                 lineArr.Add(new LineStr(string.Format("{0}+{1} {2} @{3}", new String(' ', 3), (int)((decimal)a.Qty * item.Qty), a.Name, NumberFormat.ToString(a.Price)), TextAlignHeader, font_print_size));
+                                 lineArr.Add(new LineStr(string.Format("{0}+{1} {2} @{3}", new String(' ', 3), (int)(a.Qty * item.Qty), a.Name, NumberFormat.ToString(a.Price)), TextAlignHeader, font_print_size));
                             }
                         }
 

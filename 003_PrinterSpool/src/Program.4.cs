@@ -540,7 +540,7 @@ namespace PrinterSpool
                                 , ""
                                 , (summaryTax.IsTax11_12) ? "12" : NumberFormat.ToString(summaryTax.TaxRate * 100),
                                 salesOrder.CurrencySymbol,
-                                NumberFormat.ToString((Decimal)(Int32)summaryTax.TaxIncludedAmount)
+                                NumberFormat.ToString((Int32)summaryTax.TaxIncludedAmount)
                             );
                             e.Graphics.DrawString(TaxTypeRemaks, fontSmall, Brushes.Black, 0, ypos);
                             ypos += lineheight;

@@ -76,7 +76,7 @@ namespace PrinterSpool
 					// edge.
 					if (Properties.Resources.additionals.Length < salesOrder.NumberCols)
 					{
-						lPadding = ((int)salesOrder.NumberCols - Properties.Resources.additionals.Length) / 2;
+						lPadding = (salesOrder.NumberCols - Properties.Resources.additionals.Length) / 2;
 					}
 					e.Graphics.DrawString(Properties.Resources.additionals, fNormal, Brushes.Black, new PointF(lPadding * colBuff, height));
 				}
@@ -85,7 +85,7 @@ namespace PrinterSpool
 					int lPadding = 0;
 					if (Properties.Resources.cancelled.Length < salesOrder.NumberCols)
 					{
-						lPadding = ((int)salesOrder.NumberCols - Properties.Resources.cancelled.Length) / 2;
+						lPadding = (salesOrder.NumberCols - Properties.Resources.cancelled.Length) / 2;
 					}
 					e.Graphics.DrawString(Properties.Resources.cancelled, fNormal, Brushes.Black, new PointF(lPadding * colBuff, height));
 				}
@@ -97,7 +97,7 @@ namespace PrinterSpool
 					string title = String.Format("{0} (R)", Properties.Resources.new_order);
 					if (title.Length < salesOrder.NumberCols)
 					{
-						lPadding = ((int)salesOrder.NumberCols - title.Length) / 2;
+						lPadding = (salesOrder.NumberCols - title.Length) / 2;
 					}
 					e.Graphics.DrawString(title, fNormal, Brushes.Black, new PointF(lPadding * colBuff, height));
 				}
@@ -106,7 +106,7 @@ namespace PrinterSpool
 					int lPadding = 0;
 					if (Properties.Resources.new_order.Length < salesOrder.NumberCols)
 					{
-						lPadding = ((int)salesOrder.NumberCols - Properties.Resources.new_order.Length) / 2;
+						lPadding = (salesOrder.NumberCols - Properties.Resources.new_order.Length) / 2;
 					}
 					e.Graphics.DrawString(Properties.Resources.new_order, fNormal, Brushes.Black, new PointF(lPadding * colBuff, height));
 				}
@@ -278,7 +278,7 @@ namespace PrinterSpool
 										// The centring uses the remark length alone, so "DINE-IN
 										// (12)" starts at the same column as a bare "DINE-IN"
 										// would.
-										lPadding1 = ((int)salesOrder.NumberCols - (salesOrder.Remark.Length)) / 2;
+										lPadding1 = (salesOrder.NumberCols - (salesOrder.Remark.Length)) / 2;
 									}
 									e.Graphics.DrawString(String.Format("{0} ({1})", salesOrder.Remark, salesOrder.TableNo), fNormal, Brushes.Black, new PointF(lPadding1 * colBuff, height));
 								}
@@ -287,7 +287,7 @@ namespace PrinterSpool
 									int lPadding2 = 0;
 									if (salesOrder.TableNo.Length < salesOrder.NumberCols)
 									{
-										lPadding2 = ((int)salesOrder.NumberCols - salesOrder.TableNo.Length) / 2;
+										lPadding2 = (salesOrder.NumberCols - salesOrder.TableNo.Length) / 2;
 									}
 									e.Graphics.DrawString(salesOrder.TableNo, fNormal, Brushes.Black, new PointF(lPadding2 * colBuff, height));
 								}
@@ -303,7 +303,7 @@ namespace PrinterSpool
 								int lPadding = 0;
 								if ((salesOrder.Remark.Length) < salesOrder.NumberCols)
 								{
-									lPadding = ((int)salesOrder.NumberCols - (salesOrder.Remark.Length)) / 2;
+									lPadding = (salesOrder.NumberCols - (salesOrder.Remark.Length)) / 2;
 								}
 								e.Graphics.DrawString(salesOrder.Remark, fNormal, Brushes.Black, new PointF(lPadding * colBuff, height));
 							}
@@ -329,7 +329,7 @@ namespace PrinterSpool
 						int lPadding3 = 0;
 						if ((lTakeAway.Length) < salesOrder.NumberCols)
 						{
-							lPadding3 = ((int)salesOrder.NumberCols - (lTakeAway.Length)) / 2;
+							lPadding3 = (salesOrder.NumberCols - (lTakeAway.Length)) / 2;
 						}
 						e.Graphics.DrawString(lTakeAway, fNormal, Brushes.Black, new PointF(lPadding3 * colBuff, height));
 						height += fHeight;

@@ -78,7 +78,7 @@ namespace PrinterSpool
 
                     if (isValid)
                     {
-                        totalQty += (decimal)orderItem.Qty;
+                        totalQty += orderItem.Qty;
                     }
                 }
 

@@ -377,9 +377,8 @@ namespace PrinterSpool
                             printString.Append("\n");
                         }
 
-                        // This cast is redundant because WithSpace is already a bool. The
-                        // one-space prefix indents the title within its padded column.
-                        if ((bool)balanceItem.WithSpace)
+                        // The one-space prefix indents the title within its padded column.
+                        if (balanceItem.WithSpace)
                         {
                             printString.Append(String.Format(" {0}", balanceItem.Title).PadRight(salesOrder.GetClosingSalesItemLeftCols()));
                             printString.Append(String.Format("{0}", balanceItem.Value).PadLeft(salesOrder.GetClosingSalesItemRightCols()));
@@ -521,7 +520,7 @@ namespace PrinterSpool
                 var index = 0;
                 double multiplier = 570;
 
-                double scale = (double)(multiplier / (double)bitmap.Width);
+                double scale = (double)(multiplier / bitmap.Width);
                 int xheight = (int)(bitmap.Height * scale);
                 int xwidth = (int)(bitmap.Width * scale);
 
