@@ -43,7 +43,7 @@ namespace MelbeZa
             try
             {
                 string pathCustomReport = DataCustomReport.PathCustomData();
-                if ((String)pathCustomReport == "") {
+                if (pathCustomReport == "") {
                     MessageBox.Show("Failed Read Custom Data");
                     return;
                 }

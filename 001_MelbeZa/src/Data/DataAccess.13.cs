@@ -673,7 +673,7 @@ namespace MelbeZa.Data
                                             {
                                                 found = true;
                                                 activeOrderItem.Price = Decimal.Zero;
-                                                activeOrderItem.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                activeOrderItem.Qty = maxPromoCount * freeProduct.Qty;
                                                 // Price is zeroed, so Amount is left with only the
                                                 // add-on cost. For example, 2 units with a 3000
                                                 // add-on give 6000.
@@ -725,7 +725,7 @@ namespace MelbeZa.Data
                                                 // what it was worth.
                                                 salesOrderItem.OriginalPrice = salesOrderItem.Price;
                                                 salesOrderItem.Price = Decimal.Zero;
-                                                salesOrderItem.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                salesOrderItem.Qty = maxPromoCount * freeProduct.Qty;
                                                 salesOrderItem.Amount = salesOrderItem.Qty * salesOrderItem.Price;
                                                 salesOrderItem.TotalWeight = salesOrderItem.Qty * salesOrderItem.Weight;
                                                 salesOrderItem.Note = promo.Title;
@@ -792,7 +792,7 @@ namespace MelbeZa.Data
                                                     {
                                                         found = true;
                                                         activeOrderItem.Price = Decimal.Zero;
-                                                        activeOrderItem.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                        activeOrderItem.Qty = maxPromoCount * freeProduct.Qty;
                                                         activeOrderItem.Amount = activeOrderItem.Qty * (activeOrderItem.Price + activeOrderItem.AddonPrice);
                                                         activeOrderItem.TotalWeight = activeOrderItem.Qty * activeOrderItem.Weight;
                                                         activeOrderItem.UpdatedAt = DateTime.Now;
@@ -821,7 +821,7 @@ namespace MelbeZa.Data
                                                         orderItemByProduct.ProductComboId = -1L * promo.Id;
                                                         orderItemByProduct.OriginalPrice = orderItemByProduct.Price;
                                                         orderItemByProduct.Price = Decimal.Zero;
-                                                        orderItemByProduct.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                        orderItemByProduct.Qty = maxPromoCount * freeProduct.Qty;
                                                         orderItemByProduct.Amount = orderItemByProduct.Qty * orderItemByProduct.Price;
                                                         orderItemByProduct.TotalWeight = orderItemByProduct.Qty * orderItemByProduct.Weight;
                                                         orderItemByProduct.Note = promo.Title;
@@ -854,7 +854,7 @@ namespace MelbeZa.Data
                                                 // rewards × 5000 gives 15000.
                                                 if (maxPromoCount == 0)
                                                     maxPromoCount = 1;
-                                                discountAmount = (Decimal)maxPromoCount * promo.DiscountAmount;
+                                                discountAmount = maxPromoCount * promo.DiscountAmount;
                                             }
                                             // A MaxDiscountAmount of 0 means there is no cap.
                                             if (discountPromo.MaxDiscountAmount > Decimal.Zero && discountAmount > discountPromo.MaxDiscountAmount)

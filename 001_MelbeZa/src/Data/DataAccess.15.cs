@@ -341,7 +341,7 @@ namespace MelbeZa.Data
                  salesOrder.Remark.Equals("SHOPEEFOOD") ||
                  salesOrder.Remark.Equals("TRAVELOKA-EATS")))
             {
-                decimal roundingValue = (decimal)1;
+                decimal roundingValue = 1;
 
                 // The casts to long truncate toward zero. For example, 12,345.60 becomes 12,345,
                 // and RoundedAmount keeps the 0.60.
@@ -356,7 +356,7 @@ namespace MelbeZa.Data
                 // RoundedAmount is 45.60.
                 if (store.CurrencyRounding > 0)
                 {
-                    decimal roundingValue = (decimal)1;
+                    decimal roundingValue = 1;
                     roundingValue = store.CurrencyRounding;
 
                     //Bulatkan dgn kelipatan x
@@ -366,7 +366,7 @@ namespace MelbeZa.Data
                 }
                 else if (store.CurrencyRounding < 0) // round up
                 {
-                    decimal roundUpValue = (decimal)1;
+                    decimal roundUpValue = 1;
                     roundUpValue = store.CurrencyRounding * (-1);
                     decimal roundedTotalAmount = Math.Ceiling(salesOrder.TotalAmount / roundUpValue) * roundUpValue;
 
@@ -665,7 +665,7 @@ namespace MelbeZa.Data
                  salesOrder.Remark.Equals("SHOPEEFOOD") ||
                  salesOrder.Remark.Equals("TRAVELOKA-EATS")))
             {
-                decimal roundingValue = (decimal)1;
+                decimal roundingValue = 1;
 
                 decimal roundedTotalAmount = roundingValue * (long)((long)salesOrder.TotalAmount / roundingValue);
                 salesOrder.RoundedAmount = salesOrder.TotalAmount - roundedTotalAmount; //Bisa negatif atau positif
@@ -675,7 +675,7 @@ namespace MelbeZa.Data
             {
                 if (store.CurrencyRounding > 0)
                 {
-                    decimal roundingValue = (decimal)1;
+                    decimal roundingValue = 1;
                     roundingValue = store.CurrencyRounding;
 
                     //Bulatkan dgn kelipatan x
@@ -685,7 +685,7 @@ namespace MelbeZa.Data
                 }
                 else if (store.CurrencyRounding < 0) // round up
                 {
-                    decimal roundUpValue = (decimal)1;
+                    decimal roundUpValue = 1;
                     roundUpValue = store.CurrencyRounding * (-1);
                     decimal roundedTotalAmount = Math.Ceiling(salesOrder.TotalAmount / roundUpValue) * roundUpValue;
 

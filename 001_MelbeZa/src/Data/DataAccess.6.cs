@@ -391,7 +391,7 @@ namespace MelbeZa.Data
         /// </summary>
         public SalesReturn GetSalesReturnById(string id, bool withReturnItems)
         {
-            var salesReturn = _dbConn.Query<SalesReturn>("SELECT * FROM SalesReturn WHERE Id = @Id", new { Id = id }).FirstOrDefault<SalesReturn>();
+            var salesReturn = _dbConn.Query<SalesReturn>("SELECT * FROM SalesReturn WHERE Id = @Id", new { Id = id }).FirstOrDefault();
             salesReturn.ReturnItems = new List<SalesReturnItem>();
             if (withReturnItems)
             {

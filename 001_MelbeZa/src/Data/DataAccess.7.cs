@@ -303,7 +303,7 @@ namespace MelbeZa.Data
             var talSo = from n in (isOnlineOrder is false ? so : so.Where(x => x.OrderFromOnline == true)) select (decimal?)n.PaymentAmount;
             var amountQuery = from n in talSo.DefaultIfEmpty() select n;
             // An empty selection yields 0 through DefaultIfEmpty and Sum.
-            var amount = (decimal?)amountQuery.Sum();
+            var amount = amountQuery.Sum();
 
             var total = 0m;
 

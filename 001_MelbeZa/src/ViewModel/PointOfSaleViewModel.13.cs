@@ -181,7 +181,7 @@ namespace MelbeZa.ViewModel
                                 // The remaining stock is shown in the chosen unit. For example,
                                 // stock 50 with 20 already ordered and a converter of 10 gives "3
                                 // box". The result can be negative.
-                                string sd = NumberFormat.ToString((decimal)(stockReady - itemQtyDisplay) / unit.DecimalConverter);
+                                string sd = NumberFormat.ToString((stockReady - itemQtyDisplay) / unit.DecimalConverter);
                                 string left = string.Format("{0} {1}", sd, unit.UomID);
 
                                 validateStock.Title = string.Format("{0}", Properties.Resources.stock_not_enough);

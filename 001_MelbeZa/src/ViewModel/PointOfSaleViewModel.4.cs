@@ -478,7 +478,7 @@ namespace MelbeZa.ViewModel
 				// unsplit. For Qty 2.5 the options are 0, 1 and 2, since fractional remainders are
 				// not offered.
 				IList<decimal> qtyOptions = new List<decimal>();
-				for (int i = 0; (decimal)i <= activeOrderItem.Qty; i++)
+				for (int i = 0; i <= activeOrderItem.Qty; i++)
 				{
 					qtyOptions.Add(i);
 				}
@@ -522,7 +522,7 @@ namespace MelbeZa.ViewModel
 			ListSplitQtyOptions.Clear();
 			// Starts at 1 so at least one unit is always split off. A Qty below 1 gives no
 			// options, and SplitQty then keeps its previous value.
-			for (int i = 1; (decimal)i <= SalesOrderItem.Qty; i++)
+			for (int i = 1; i <= SalesOrderItem.Qty; i++)
 			{
 				ListSplitQtyOptions.Add(i);
 			}

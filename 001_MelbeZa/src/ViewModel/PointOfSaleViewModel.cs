@@ -443,7 +443,7 @@ namespace MelbeZa.ViewModel
             var rounding = (int)salesorder_.RoundedAmount;
             if (rounding != 0)
             {
-                strBuilder.Append(string.Format("*{0} : Rp {1}*", Properties.Resources.wso_message_rounding, NumberFormat.ToString((decimal)rounding)));
+                strBuilder.Append(string.Format("*{0} : Rp {1}*", Properties.Resources.wso_message_rounding, NumberFormat.ToString(rounding)));
                 strBuilder.Append("\n");
             }
 

@@ -463,7 +463,7 @@ namespace MelbeZa.ViewModel
 
         private static DateTime? ToDate(string dateTime)
         {
-            return DateTime.TryParse(dateTime, out DateTime value) ? value.Date : (DateTime?)null;
+            return DateTime.TryParse(dateTime, out DateTime value) ? value.Date : null;
         }
 
         private TimeTextDTO ToTime(string dateTime)

@@ -335,7 +335,7 @@ namespace MelbeZa.Model.db
             // With an explicit integer Id, this is normally that same Id; it reflects the last
             // insert on this connection, not necessarily this one if another insert ran in
             // between.
-            return (long)connection.LastInsertRowId;
+            return connection.LastInsertRowId;
         }
 
         public static bool ExistsInDb(this DiscountVoucher discountVoucher, SQLiteConnection connection)

@@ -67,7 +67,7 @@ namespace MelbeZa.Model.db
                 INSERT INTO InExTransType (Id, StoreId, Name, Type, ViewOrder, Extra, Active)
                 VALUES (@Id, @StoreId, @Name, @Type, @ViewOrder, @Extra, @Active)", inExTransType);
 
-            return (long)connection.LastInsertRowId;
+            return connection.LastInsertRowId;
         }
 
         public static bool ExistsInDb(this InExTransType inExTransType, SQLiteConnection connection)

@@ -55,7 +55,7 @@ namespace MelbeZa.Model.db
                 INSERT INTO State (Id, CountryId, Name, ViewOrder, Active)
                 VALUES (@Id, @CountryId, @Name, @ViewOrder, @Active)", state);
 
-            return (long)connection.LastInsertRowId;
+            return connection.LastInsertRowId;
         }
 
         public static bool ExistsInDb(this State state, SQLiteConnection connection)

@@ -58,7 +58,7 @@ namespace MelbeZa.Model.db
                 INSERT INTO Subdistrict (Id, CityId, Name, ViewOrder, Active)
                 VALUES (@Id, @CityId, @Name, @ViewOrder, @Active)", subdistrict);
 
-            return (long)connection.LastInsertRowId;
+            return connection.LastInsertRowId;
         }
 
         public static bool ExistsInDb(this Subdistrict subdistrict, SQLiteConnection connection)
