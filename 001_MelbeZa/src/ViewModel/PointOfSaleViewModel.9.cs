@@ -52,30 +52,12 @@ namespace MelbeZa.ViewModel
                 // Without an order there is nothing to charge, so the method returns silently.
                 if (this.SalesOrder == null) return;
 
-                /*
-                 * 2022-05-22 - Check if On Hold Deposit less than $OnHoldDepositRate
-                 */
+                // A deposit order is checked against the store's minimum on-hold deposit
+                // (Store.OnHoldDepositRate) before payment goes on.
                 SalesOrderExtra soe = this.SalesOrder.Extra != null && this.SalesOrder.Extra.Length > 0 ?
                                     JsonConvert.DeserializeObject<SalesOrderExtra>(this.SalesOrder.Extra) : null;
                 if ((soe != null) && soe.IsDeposit && this.SelCustomerDetail != null)
                 {
-                    /*
-                     * PATCH v2.5.57
-                     * AMS2211.1023       SEC-502: There is an Exception when Do POS Regular Deposit Partial On Hold and Choose Payment by OVO.
-                     * -----------------------------------------------------------------------------------------------------
-                     * Category       :   POS Customer Service
-                     * Function       :   ProceedOVOPayment()
-                     * Priority       :   Medium>Med>Extra-low>Low
-                     * Status         :   Closed
-                     * Related        :   -
-                     * Labels         :   -       (Subscribe)
-                     * Files Changed  :   ProceedOVOPayment() 
-                     *                    ProceedTcashQRCodePayment()
-                     *                    ProceedPayment()
-                     * 
-                     * Description    :   On Hold Deposit is Equal The total nominal of regular deposit deducting voucher 
-                     * 
-                     */
                     SalesOrderItem regDepositItem = this.SalesOrder.OrderItems.Where(x => x.ProductId == 1).FirstOrDefault();    // 1 = regular deposit
                     // The minimum check applies only to deposit orders with a selected customer, a
                     // product 1 line, and non-empty extra data on that line. Otherwise it is
@@ -97,7 +79,6 @@ namespace MelbeZa.ViewModel
                         }
                     }
                 }
-                /* PATCH v2.5.57 - END */
 
                 MainViewModel.IsDialogOpen = false;
 
@@ -449,30 +430,12 @@ namespace MelbeZa.ViewModel
             {
                 if (this.SalesOrder == null) return;
 
-                /*
-                 * 2022-05-22 - Check if On Hold Deposit less than $OnHoldDepositRate
-                 */
+                // A deposit order is checked against the store's minimum on-hold deposit
+                // (Store.OnHoldDepositRate) before payment goes on.
                 SalesOrderExtra soe = this.SalesOrder.Extra != null && this.SalesOrder.Extra.Length > 0 ?
                                     JsonConvert.DeserializeObject<SalesOrderExtra>(this.SalesOrder.Extra) : null;
                 if ((soe != null) && soe.IsDeposit && this.SelCustomerDetail != null)
                 {
-                    /*
-                     * PATCH v2.5.57
-                     * AMS2211.1023       SEC-502: There is an Exception when Do POS Regular Deposit Partial On Hold and Choose Payment by OVO.
-                     * -----------------------------------------------------------------------------------------------------
-                     * Category       :   POS Customer Service
-                     * Function       :   ProceedOvoQrisPayment()
-                     * Priority       :   Medium>Med>Extra-low>Low
-                     * Status         :   Closed
-                     * Related        :   -
-                     * Labels         :   -       (Subscribe)
-                     * Files Changed  :   ProceedOVOPayment() 
-                     *                    ProceedTcashQRCodePayment()
-                     *                    ProceedPayment()
-                     * 
-                     * Description    :   On Hold Deposit is Equal The total nominal of regular deposit deducting voucher 
-                     * 
-                     */
                     SalesOrderItem regDepositItem = this.SalesOrder.OrderItems.Where(x => x.ProductId == 1).FirstOrDefault();    // 1 = regular deposit
                     if (regDepositItem != null)
                     {
@@ -486,7 +449,6 @@ namespace MelbeZa.ViewModel
                         }
                     }
                 }
-                /* PATCH v2.5.57 - END */
 
                 MainViewModel.IsDialogOpen = false;
 
