@@ -26,9 +26,8 @@ namespace PrinterSpool
         public static Program.LineStr[] PrintKitchenDataArr(SalesOrder salesOrder, bool isAdditional, bool isCancelled, bool isReprint)
         {
             List<LineStr> lines = new List<LineStr>();
-            // The name says nothing here: this is the alignment given to almost every row, and it
-            // is always Left.
-            HorizontalAlignment today = HorizontalAlignment.Left;
+            // The alignment given to almost every row; it is always Left.
+            HorizontalAlignment alignment = HorizontalAlignment.Left;
             int numberCols = salesOrder.NumberCols;
             Font normalFont = new Font("Consolas", 8f, FontStyle.Regular);
             try
@@ -36,50 +35,50 @@ namespace PrinterSpool
                 StringBuilder stringBuilder = new StringBuilder();
 
                 // Separator row as wide as the paper, one dash per column.
-                for (int num = 0; num < salesOrder.NumberCols; num++)
+                for (int col = 0; col < salesOrder.NumberCols; col++)
                 {
                     stringBuilder.Append("-");
                 }
 
                 if (isAdditional)
                 {
-                    lines.Add(new LineStr(CreateCenteredString(Resources.additionals, numberCols), today, normalFont));
+                    lines.Add(new LineStr(CreateCenteredString(Resources.additionals, numberCols), alignment, normalFont));
                 }
                 else if (isCancelled)
                 {
-                    lines.Add(new LineStr(CreateCenteredString(Resources.cancelled, numberCols), today, normalFont));
+                    lines.Add(new LineStr(CreateCenteredString(Resources.cancelled, numberCols), alignment, normalFont));
                 }
                 else if (isReprint)
                 {
                     // The reprint heading is dropped entirely rather than truncated when it does
                     // not fit within the column count.
-                    string str = string.Format("{0} (R)", Resources.new_order);
-                    if (str.Length < numberCols)
+                    string reprintHeading = string.Format("{0} (R)", Resources.new_order);
+                    if (reprintHeading.Length < numberCols)
                     {
-                        lines.Add(new LineStr(CreateCenteredString(str, numberCols), today, normalFont));
+                        lines.Add(new LineStr(CreateCenteredString(reprintHeading, numberCols), alignment, normalFont));
                     }
                 }
                 else if (Resources.new_order.Length < numberCols)
                 {
-                    lines.Add(new LineStr(CreateCenteredString(Resources.new_order, numberCols), today, normalFont));
+                    lines.Add(new LineStr(CreateCenteredString(Resources.new_order, numberCols), alignment, normalFont));
                 }
 
                 // A store name as long as the line or longer is omitted instead of being wrapped.
                 if (salesOrder.StoreName.Length < numberCols)
                 {
-                    lines.Add(new LineStr(CreateCenteredString(salesOrder.StoreName, numberCols), today, normalFont));
+                    lines.Add(new LineStr(CreateCenteredString(salesOrder.StoreName, numberCols), alignment, normalFont));
                 }
 
                 lines.Add(new LineStr(" ", HorizontalAlignment.Left, null));
                 // Each half is padded to NumberCols / 2. With 42 columns the label goes in the
                 // first 21 characters and the value in the last 21; an odd column count leaves the
                 // line one character short.
-                lines.Add(new LineStr(Resources.order_time.PadRight(numberCols / 2) + Resources.served_by.PadLeft(numberCols / 2), today, normalFont));
-                lines.Add(new LineStr(salesOrder.OrderTime.ToString("MMM dd, yyyy HH:mm").PadRight(numberCols / 2) + salesOrder.ServeByName.PadLeft(numberCols / 2).ToUpper(), today, normalFont));
+                lines.Add(new LineStr(Resources.order_time.PadRight(numberCols / 2) + Resources.served_by.PadLeft(numberCols / 2), alignment, normalFont));
+                lines.Add(new LineStr(salesOrder.OrderTime.ToString("MMM dd, yyyy HH:mm").PadRight(numberCols / 2) + salesOrder.ServeByName.PadLeft(numberCols / 2).ToUpper(), alignment, normalFont));
 
                 if (salesOrder.CustomerId > 0L && salesOrder.CustomerName != null && salesOrder.CustomerName.Length > 0)
                 {
-                    lines.Add(new LineStr(string.Format("{0} : {1}", Resources.customer, salesOrder.CustomerName), today, normalFont));
+                    lines.Add(new LineStr(string.Format("{0} : {1}", Resources.customer, salesOrder.CustomerName), alignment, normalFont));
                 }
 
                 if (salesOrder.TotalGuest > 0)
@@ -87,24 +86,24 @@ namespace PrinterSpool
                     // Guest count takes priority over the remark on the order number row; a remark
                     // naming a known order type is skipped because it is printed again as the bold
                     // heading below.
-                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2) + string.Format("{0} {1}", salesOrder.TotalGuest, Resources.guest).PadLeft(numberCols / 2), today, normalFont));
+                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2) + string.Format("{0} {1}", salesOrder.TotalGuest, Resources.guest).PadLeft(numberCols / 2), alignment, normalFont));
                 }
                 else if (salesOrder.Remark != null && salesOrder.Remark.Length > 0 && !(salesOrder.Remark.Contains("DINE-IN") || salesOrder.Remark.Contains("TAKE-AWAY") || salesOrder.Remark.Contains("DELIVERY") || salesOrder.Remark.Contains("GOFOOD") || salesOrder.Remark.Contains("GRABFOOD") || salesOrder.Remark.Contains("SHOPEEFOOD") || salesOrder.Remark.Contains("TRAVELOKA-EATS")))
                 {
-                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2) + salesOrder.Remark.PadLeft(numberCols / 2), today, normalFont));
+                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2) + salesOrder.Remark.PadLeft(numberCols / 2), alignment, normalFont));
                 }
                 else if (salesOrder.OrderNo != null && salesOrder.OrderNo.Length > 0 && !salesOrder.HideOrderNo)
                 {
                     // Only this branch respects HideOrderNo; the two branches above print the
                     // order number regardless.
-                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2), today, null));
+                    lines.Add(new LineStr(string.Format("#{0}", salesOrder.OrderNo).PadRight(numberCols / 2), alignment, null));
                 }
 
                 lines.Add(new LineStr(stringBuilder.ToString(), HorizontalAlignment.Left, null));
 
                 if (salesOrder.Status != null && salesOrder.Status.Equals("X"))
                 {
-                    lines.Add(new LineStr(CreateCenteredString(Resources.voided, numberCols), today, normalFont));
+                    lines.Add(new LineStr(CreateCenteredString(Resources.voided, numberCols), alignment, normalFont));
                 }
 
                 if (salesOrder.ActiveOrderItems != null)
@@ -112,7 +111,7 @@ namespace PrinterSpool
                     // The remark/table heading is the only bold row; the font is switched back
                     // right after so item rows stay regular.
                     normalFont = new Font("Consolas", 8f, FontStyle.Bold);
-                    lines.Add(new LineStr(CreateCenteredString(string.Format("{0} {1}", salesOrder.Remark, (salesOrder.TableNo == null || salesOrder.TableNo.Length <= 0) ? "" : string.Format("({0})", salesOrder.TableNo)), numberCols), today, normalFont));
+                    lines.Add(new LineStr(CreateCenteredString(string.Format("{0} {1}", salesOrder.Remark, (salesOrder.TableNo == null || salesOrder.TableNo.Length <= 0) ? "" : string.Format("({0})", salesOrder.TableNo)), numberCols), alignment, normalFont));
                     lines.Add(new LineStr("", HorizontalAlignment.Left, null));
                     normalFont = new Font("Consolas", 8f, FontStyle.Regular);
 
@@ -189,32 +188,32 @@ namespace PrinterSpool
                         }
                     }
 
-                    string[] array = null;
+                    string[] validGroupIds = null;
                     // ValidProductGroupIds is a comma-separated list of numeric ids. It is split
                     // once per ticket rather than once per item. When it is null or empty, every
                     // item is printed.
                     if (salesOrder.ValidProductGroupIds != null && salesOrder.ValidProductGroupIds.Length > 0)
                     {
-                        array = salesOrder.ValidProductGroupIds.Split(',');
+                        validGroupIds = salesOrder.ValidProductGroupIds.Split(',');
                     }
 
                     foreach (SalesOrderItem item in orderItems)
                     {
-                        bool flag = false;
+                        bool isValid = false;
 
                         if (salesOrder.ValidProductGroupIds != null && salesOrder.ValidProductGroupIds.Length > 0)
                         {
-                            if (array != null)
+                            if (validGroupIds != null)
                             {
-                                foreach (string arrayItem in array)
+                                foreach (string validGroupId in validGroupIds)
                                 {
                                     long productGroupId = item.ProductGroupId;
                                     // A non-numeric or blank entry, such as one left by a trailing
                                     // comma, throws here. The outer catch then stops the ticket at
                                     // this item.
-                                    if (Convert.ToInt64(arrayItem) == productGroupId)
+                                    if (Convert.ToInt64(validGroupId) == productGroupId)
                                     {
-                                        flag = true;
+                                        isValid = true;
                                         break;
                                     }
                                 }
@@ -222,10 +221,10 @@ namespace PrinterSpool
                         }
                         else
                         {
-                            flag = true;
+                            isValid = true;
                         }
 
-                        if (flag)
+                        if (isValid)
                         {
                             if (item.ItemVariantName != null && item.ItemVariantName.Length > 0)
                             {
@@ -240,17 +239,17 @@ namespace PrinterSpool
 
                                 if (tmpLine.Length > numberCols)
                                 {
-                                    lines.Add(new LineStr(line1, today, normalFont));
-                                    lines.Add(new LineStr(line2, today, normalFont));
+                                    lines.Add(new LineStr(line1, alignment, normalFont));
+                                    lines.Add(new LineStr(line2, alignment, normalFont));
                                 }
                                 else
                                 {
                                     // The single-line case passes a null font, unlike the wrapped
                                     // case. The drawing loops call GetHeight on every row's font.
-                                    lines.Add(new LineStr(line1, today, null));
+                                    lines.Add(new LineStr(line1, alignment, null));
                                 }
 
-                                lines.Add(new LineStr(string.Format("   - {0}", item.ItemVariantName), today, normalFont));
+                                lines.Add(new LineStr(string.Format("   - {0}", item.ItemVariantName), alignment, normalFont));
                             }
                             else
                             {
@@ -261,7 +260,7 @@ namespace PrinterSpool
                                 if (item.ProductComboId > 0)
                                 {
                                     // Combo items print only their name, with no quantity prefix.
-                                    lines.Add(new LineStr(item.ItemName, today, normalFont));
+                                    lines.Add(new LineStr(item.ItemName, alignment, normalFont));
                                 }
                                 else
                                 {
@@ -284,12 +283,12 @@ namespace PrinterSpool
                                         line1 = tmpLine.Substring(0, Math.Min(numberCols, tmpLine.Length - chineseCharsOnlyLen));
                                         line2 = new string(' ', 3) + (chineseCharsOnlyLen > 0 ? chineseCharsOnly : line2);
 
-                                        lines.Add(new LineStr(line1, today, normalFont));
-                                        lines.Add(new LineStr(line2, today, normalFont));
+                                        lines.Add(new LineStr(line1, alignment, normalFont));
+                                        lines.Add(new LineStr(line2, alignment, normalFont));
                                     }
                                     else
                                     {
-                                        lines.Add(new LineStr(line1, today, normalFont));
+                                        lines.Add(new LineStr(line1, alignment, normalFont));
                                     }
                                 }
 
@@ -297,7 +296,7 @@ namespace PrinterSpool
                                 // and a non-empty note. A null Note counts as having a note here.
                                 if (item.OrderItemProducts == null || item.OrderItemAddons == null || item.Note == "")
                                 {
-                                    lines.Add(new LineStr("", today, normalFont));
+                                    lines.Add(new LineStr("", alignment, normalFont));
                                 }
                             }
 
@@ -324,12 +323,12 @@ namespace PrinterSpool
                                         line1 = tmpLine.Substring(0, Math.Min(numberCols, tmpLine.Length - chineseCharsOnlyLen));
                                         line2 = chineseCharsOnlyLen > 0 ? new string(' ', 6) + chineseCharsOnly : line2;
 
-                                        lines.Add(new LineStr(line1, today, normalFont));
-                                        lines.Add(new LineStr(line2, today, normalFont));
+                                        lines.Add(new LineStr(line1, alignment, normalFont));
+                                        lines.Add(new LineStr(line2, alignment, normalFont));
                                     }
                                     else
                                     {
-                                        lines.Add(new LineStr(line1, today, normalFont));
+                                        lines.Add(new LineStr(line1, alignment, normalFont));
                                     }
                                 }
 
@@ -341,12 +340,12 @@ namespace PrinterSpool
                             
                             if (item.OrderItemAddons != null && item.OrderItemAddons.Count > 0)
                             {
-                                foreach (SalesOrderItemAddOn item2 in item.OrderItemAddons)
+                                foreach (SalesOrderItemAddOn addOn in item.OrderItemAddons)
                                 {
                                     // Add-on quantity is per unit, so it is multiplied by the item
                                     // quantity. Example: 2 of an add-on on 3 items prints "+6".
-                                    int total = item2.Qty * (int)item.Qty;
-                                    lines.Add(new LineStr(string.Format("{0}+{1} {2}", new string(' ', 3), total, item2.Name), today, normalFont));
+                                    int total = addOn.Qty * (int)item.Qty;
+                                    lines.Add(new LineStr(string.Format("{0}+{1} {2}", new string(' ', 3), total, addOn.Name), alignment, normalFont));
                                 }
 
                                 if (item.Note == "")
@@ -359,11 +358,11 @@ namespace PrinterSpool
                             {
                                 // Each line of a multi-line note becomes its own "**" row with a
                                 // spacer after it. Those rows also use a null font.
-                                string[] array3 = item.Note.Split('\n');
-                                foreach (string arg in array3)
+                                string[] noteLines = item.Note.Split('\n');
+                                foreach (string noteLine in noteLines)
                                 {
-                                    lines.Add(new LineStr(string.Format("{0}**{1}", new string(' ', 3), arg), today, null));
-                                    lines.Add(new LineStr("", today, normalFont));
+                                    lines.Add(new LineStr(string.Format("{0}**{1}", new string(' ', 3), noteLine), alignment, null));
+                                    lines.Add(new LineStr("", alignment, normalFont));
                                 }
                             }
                         }
@@ -372,7 +371,7 @@ namespace PrinterSpool
 
                 if (salesOrder.Notes != null && salesOrder.Notes.Length > 0)
                 {
-                    lines.Add(new LineStr(salesOrder.Notes, today, normalFont));
+                    lines.Add(new LineStr(salesOrder.Notes, alignment, normalFont));
                 }
 
                 return lines.ToArray();
@@ -381,7 +380,7 @@ namespace PrinterSpool
             {
                 return lines.ToArray();
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 return lines.ToArray();
             }
@@ -454,9 +453,9 @@ namespace PrinterSpool
                 }
 
                 winPrinter = new WinPrinter(salesOrder.PrinterDestination);
-                int num = salesOrder.PrintCopies;
+                int copies = salesOrder.PrintCopies;
                 // Each copy opens and starts its own print job.
-                for (int i = 1; i <= num; i++)
+                for (int i = 1; i <= copies; i++)
                 {
                     if (winPrinter.Open("Eldeza - Kitchen/Bar Receipt -> " + salesOrder.PrinterDestination))
                     {
@@ -576,8 +575,8 @@ namespace PrinterSpool
                 // Unlike WinPrintGroupReceipt, this path never closes the printer on failure, and
                 // the label format is never used.
                 WinPrinter winPrinter = new WinPrinter(salesOrder.PrinterDestination);
-                int num = salesOrder.PrintCopies;
-                for (int i = 1; i <= num; i++)
+                int copies = salesOrder.PrintCopies;
+                for (int i = 1; i <= copies; i++)
                 {
                     if (isAdditional)
                     {
@@ -610,9 +609,9 @@ namespace PrinterSpool
 
                 return true;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                throw ex2;
+                throw ex;
             }
         }
     }
