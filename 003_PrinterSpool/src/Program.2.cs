@@ -39,10 +39,10 @@ namespace PrinterSpool
                 c = 0;
             }
 
-            String s0 = "".PadLeft(c);
-            String s1 = "".PadRight(c);
+            String leftPadding = "".PadLeft(c);
+            String rightPadding = "".PadRight(c);
 
-            return String.Format("{0}{1}{2}", s0, l, s1);
+            return String.Format("{0}{1}{2}", leftPadding, l, rightPadding);
         }
 
         /// <summary>

@@ -588,14 +588,14 @@ namespace PrinterSpool
                     if (actualOrderItems.Count > 0)
                     {
 
-                        SalesOrder.SalesOrderExtra salesOrderExtra2 = null;
+                        SalesOrder.SalesOrderExtra courseExtra = null;
 
                         if (salesOrder.Extra != null && salesOrder.Extra.Length > 0)
                         {
-                            salesOrderExtra2 = JsonConvert.DeserializeObject<SalesOrder.SalesOrderExtra>(salesOrder.Extra);
+                            courseExtra = JsonConvert.DeserializeObject<SalesOrder.SalesOrderExtra>(salesOrder.Extra);
                         }
 
-                        if (salesOrderExtra2 != null && salesOrderExtra2.CourseLines != null && salesOrderExtra2.CourseLines.Count > 0)
+                        if (courseExtra != null && courseExtra.CourseLines != null && courseExtra.CourseLines.Count > 0)
                         {
                             // A centred heading is printed only when Remark names a known channel,
                             // or when there is a table number, or when the order uses queues.
@@ -726,7 +726,7 @@ namespace PrinterSpool
                             }
 
                             int courseLineCounter = 0;
-                            foreach (var courseLine in salesOrderExtra2.CourseLines)
+                            foreach (var courseLine in courseExtra.CourseLines)
                             {
                                 if (courseLine.Items != null && courseLine.Items.Count > 0)
                                 {
@@ -758,7 +758,7 @@ namespace PrinterSpool
                                 // Items not matched by any course are collected under an
                                 // "Uncategorized" heading after all the courses, so no ordered
                                 // item is dropped from the ticket.
-                                List<CourseLineOrderItem> nonCategorizedCourseLineOrderItems = getNonCategorizedCourseLineOrderItems(actualOrderItems, salesOrderExtra2.CourseLines);
+                                List<CourseLineOrderItem> nonCategorizedCourseLineOrderItems = getNonCategorizedCourseLineOrderItems(actualOrderItems, courseExtra.CourseLines);
 
                                 if (nonCategorizedCourseLineOrderItems.Count > 0)
                                 {

@@ -333,25 +333,25 @@ namespace PrinterSpool
             if (isMergeQty == false) {
                 return res;
             }
-            var res2 = new List<SalesOrderItem>();
+            var receiptItems = new List<SalesOrderItem>();
             foreach (var item in res) {
                 // A copy, so that adding quantities changes only the receipt lines.
-                var item2 = JsonConvert.DeserializeObject<SalesOrderItem>(JsonConvert.SerializeObject(item));
+                var copy = JsonConvert.DeserializeObject<SalesOrderItem>(JsonConvert.SerializeObject(item));
                 // Packages, items with add-ons, discounted items and ProductId 1 always get their
                 // own line.
-                var autoAdd = (item2.OrderItemProducts != null && item2.OrderItemProducts.Count > 0)
-                    || (item2.OrderItemAddons != null && item2.OrderItemAddons.Count > 0)
-                    || item2.DiscountAmount > 0 || item2.ProductId == 1;
-                var found = autoAdd ? null : res2.FirstOrDefault(item3 => item2.ProductId == item3.ProductId && item2.ProductVariantId == item3.ProductVariantId
-                    && item2.ProductComboId == item3.ProductComboId && item2.Price == item3.Price && item2.AddonPrice == item3.AddonPrice && item2.DiscountAmount == 0);
+                var autoAdd = (copy.OrderItemProducts != null && copy.OrderItemProducts.Count > 0)
+                    || (copy.OrderItemAddons != null && copy.OrderItemAddons.Count > 0)
+                    || copy.DiscountAmount > 0 || copy.ProductId == 1;
+                var found = autoAdd ? null : receiptItems.FirstOrDefault(line => copy.ProductId == line.ProductId && copy.ProductVariantId == line.ProductVariantId
+                    && copy.ProductComboId == line.ProductComboId && copy.Price == line.Price && copy.AddonPrice == line.AddonPrice && copy.DiscountAmount == 0);
                 if (found == null) {
-                    res2.Add(item2);
+                    receiptItems.Add(copy);
                 } else {
-                    found.Qty += item2.Qty;
+                    found.Qty += copy.Qty;
                     found.Amount = found.Qty * found.Price;
                 }
             }
-            return res2;
+            return receiptItems;
         }
 
         /// <summary>
