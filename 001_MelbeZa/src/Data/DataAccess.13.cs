@@ -42,9 +42,9 @@ namespace MelbeZa.Data
                         // catch below then ends the run for all remaining promos.
                         if (promo.ValidCustomerTypeIds != null && promo.ValidCustomerTypeIds.Length > 0)
                         {
-                            foreach (string str in promo.ValidCustomerTypeIds.Split(','))
+                            foreach (string validTypeId in promo.ValidCustomerTypeIds.Split(','))
                             {
-                                if (salesOrder.CustomerTypeId == Convert.ToInt64(str.Trim()))
+                                if (salesOrder.CustomerTypeId == Convert.ToInt64(validTypeId.Trim()))
                                 {
                                     isValid = true;
                                     break;
@@ -61,9 +61,9 @@ namespace MelbeZa.Data
                         // empty list accepts any customer, including CustomerId 0.
                         if (promo.ValidCustomerIds != null && promo.ValidCustomerIds.Length > 0)
                         {
-                            foreach (string str in promo.ValidCustomerIds.Split(','))
+                            foreach (string validCustomerId in promo.ValidCustomerIds.Split(','))
                             {
-                                if (salesOrder.CustomerId == Convert.ToInt64(str.Trim()))
+                                if (salesOrder.CustomerId == Convert.ToInt64(validCustomerId.Trim()))
                                 {
                                     isValid = true;
                                     break;
@@ -93,11 +93,11 @@ namespace MelbeZa.Data
                                 if (discountPromo.ValidDays != null && discountPromo.ValidDays.Length > 0)
                                 {
                                     isValid = false;
-                                    foreach (string str in discountPromo.ValidDays.Split(','))
+                                    foreach (string validDayEntry in discountPromo.ValidDays.Split(','))
                                     {
-                                        if (str.Length > 0)
+                                        if (validDayEntry.Length > 0)
                                         {
-                                            short validDay = Convert.ToInt16(str);
+                                            short validDay = Convert.ToInt16(validDayEntry);
                                             DateTime dateTime = salesOrder.OrderTime;
                                             int dayOfWeek = (int)dateTime.DayOfWeek;
                                             if (validDay == dayOfWeek)
