@@ -81,13 +81,13 @@ namespace MelbeZa.Data
                                 //check item promo redeem
                                 if (salesOrder.RedeemedPoints > 0)
                                 {
-                                    foreach (var soi2 in salesOrder.ActiveOrderItems)
-                                        if (soi2.ProductComboId < 0)
-                                            if (soi2.Note != null && soi2.Note.Equals("REDEEMED"))
+                                    foreach (var activeItem in salesOrder.ActiveOrderItems)
+                                        if (activeItem.ProductComboId < 0)
+                                            if (activeItem.Note != null && activeItem.Note.Equals("REDEEMED"))
                                             {
-                                                soi2.Deleted = true;
-                                                soi2.UpdatedAt = DateTime.Now;
-                                                soi2.SoftDelete(conn);
+                                                activeItem.Deleted = true;
+                                                activeItem.UpdatedAt = DateTime.Now;
+                                                activeItem.SoftDelete(conn);
                                             }
 
                                     salesOrder.RedeemedPoints = 0;
