@@ -230,10 +230,10 @@ namespace MelbeZa.Data
                         {
                             // Product.Extra is deserialized as is, so every product reached here
                             // must carry a JSON object in Extra; a null or empty value leaves
-                            // extra2 null and the next line throws.
-                            var extra2 = JsonConvert.DeserializeObject<ProductExtra>(product.Extra);
-                            uom = extra2.Uom;
-                            brandId = "" + extra2.BrandId;
+                            // productExtra null and the next line throws.
+                            var productExtra = JsonConvert.DeserializeObject<ProductExtra>(product.Extra);
+                            uom = productExtra.Uom;
+                            brandId = "" + productExtra.BrandId;
                         }
 
                         // Item extra is parsed only inside the ProductId check, so an item with
