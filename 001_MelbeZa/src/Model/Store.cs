@@ -981,34 +981,34 @@ namespace MelbeZa.Model
 
 		public PaymentValidation OfflineValidation(DateTime? serverdate_)
 		{
-			var obj = new PaymentValidation();
+			var validation = new PaymentValidation();
 
 			// When offline sales are allowed, no message is set whatever the server date is.
 			if (PosOfflineSales)
 			{
-				return obj;
+				return validation;
 			}
 
 			// A null server date is taken to mean the server could not be reached. With offline
 			// sales disabled, this sets the offline-blocked message.
 			if (serverdate_ == null)
 			{
-				obj.Message = "Offline mode blocked!";
-				return obj;
+				validation.Message = "Offline mode blocked!";
+				return validation;
 			}
 
-			return obj;
+			return validation;
 		}
 
 		public PaymentValidation BackdateValidation(DateTime? serverdate_)
 		{
-			var obj = new PaymentValidation();
+			var validation = new PaymentValidation();
 
 			// The date check runs only when the outlet disables backdating. Otherwise an empty
 			// result is returned.
 			if (!DisableBackdate)
 			{
-				return obj;
+				return validation;
 			}
 
 			if (serverdate_ == null)
@@ -1017,18 +1017,18 @@ namespace MelbeZa.Model
 				// comparison. Otherwise the message reports no connection.
 				if (PosOfflineSales)
 				{
-					return obj;
+					return validation;
 				}
 				else
 				{
-					obj.Message = "No Connection";
-					return obj;
+					validation.Message = "No Connection";
+					return validation;
 				}
 			}
 
 			// Compare Dates and Time Zone
-			var lbl_date = string.Format("{0} (Windows PC)", DateTime.Now.ToString("dd/MM/yy"));
-			var lbl_date2 = string.Format("{0} (Eldeza Server)", serverdate_.Value.ToString("dd/MM/yy"));
+			var pcDateLabel = string.Format("{0} (Windows PC)", DateTime.Now.ToString("dd/MM/yy"));
+			var serverDateLabel = string.Format("{0} (Eldeza Server)", serverdate_.Value.ToString("dd/MM/yy"));
 
 			// Only the calendar date is compared, the server date against the PC's local date. A
 			// clock that is off by hours but on the same day passes, while one that crosses
@@ -1037,12 +1037,12 @@ namespace MelbeZa.Model
 			{
 				// The resource format receives a line break followed by the PC date and the server
 				// date, both as dd/MM/yy. Popup marks this message to be shown as a dialog.
-				obj.Message = string.Format(MelbeZa.Properties.Resources.paymentblock_timezone, "\r\n", lbl_date, lbl_date2);
-				obj.Popup = true;
-				return obj;
+				validation.Message = string.Format(MelbeZa.Properties.Resources.paymentblock_timezone, "\r\n", pcDateLabel, serverDateLabel);
+				validation.Popup = true;
+				return validation;
 			}
 
-			return obj;
+			return validation;
 		}
 
 		public List<PaymentValidation> PaymentValidationList(DateTime? sdate_)
