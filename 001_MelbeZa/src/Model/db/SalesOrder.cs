@@ -515,59 +515,59 @@ namespace MelbeZa.Model.db {
                 return res;
             } else {
                 var activeItems = ActiveOrderItems;
-                var res2 = new List<SalesOrderItem>();
+                var receiptItems = new List<SalesOrderItem>();
                 foreach (var item in activeItems) {
                     // Items are copied before merging so that adding quantities changes only the
                     // receipt lines, never the stored order items.
-                    var item2 = DataAccess.Instance.CopyTransientOrderItem(Id, item, false);
+                    var copy = DataAccess.Instance.CopyTransientOrderItem(Id, item, false);
                     var autoAdd = false;
                     // Packages, items with add-ons, discounted items and ProductId 1 always get
                     // their own line. Folding them would lose their sub-items or their discount.
-                    if (item2.OrderItemProducts != null && item2.OrderItemProducts.Count > 0) { // Package Items
+                    if (copy.OrderItemProducts != null && copy.OrderItemProducts.Count > 0) { // Package Items
                         autoAdd = true;
                     }
-                    if (item2.OrderItemAddons != null && item2.OrderItemAddons.Count > 0) { // Addon
+                    if (copy.OrderItemAddons != null && copy.OrderItemAddons.Count > 0) { // Addon
                         autoAdd = true;
                     }
-                    if (item2.DiscountAmount > 0) { // Discount
+                    if (copy.DiscountAmount > 0) { // Discount
                         autoAdd = true;
                     }
-                    if (item2.ProductId == 1) {
+                    if (copy.ProductId == 1) {
                         autoAdd = true;
                     }
                     if (autoAdd) {
-                        res2.Add(item2);
+                        receiptItems.Add(copy);
                     } else {
                         var isFound = false;
-                        foreach (var item3 in res2) {
+                        foreach (var line in receiptItems) {
                             // Two lines merge only when product, variant, combo, price and add-on
                             // price all match. The comparison runs in list order, so the first
                             // matching line collects the quantity.
-                            if (item2.ProductId == item3.ProductId && item2.ProductVariantId == item3.ProductVariantId && item2.ProductComboId == item3.ProductComboId && item2.Price == item3.Price &&
-                                item2.AddonPrice == item3.AddonPrice && item2.DiscountAmount == 0) {
-                                var extra1 = item2.ExtraDeserialize;
-                                var extra2 = item3.ExtraDeserialize;
+                            if (copy.ProductId == line.ProductId && copy.ProductVariantId == line.ProductVariantId && copy.ProductComboId == line.ProductComboId && copy.Price == line.Price &&
+                                copy.AddonPrice == line.AddonPrice && copy.DiscountAmount == 0) {
+                                var copyExtra = copy.ExtraDeserialize;
+                                var lineExtra = line.ExtraDeserialize;
                                 // When both lines carry a unit of measure, a different unit name
                                 // keeps them apart even if everything else matches.
-                                if (extra1.Uom != null && extra2.Uom != null) {
-                                    if (extra1.ProductUomName != extra2.ProductUomName) {
+                                if (copyExtra.Uom != null && lineExtra.Uom != null) {
+                                    if (copyExtra.ProductUomName != lineExtra.ProductUomName) {
                                         continue;
                                     }
                                 }
                                 isFound = true;
-                                item3.Qty += item2.Qty;
+                                line.Qty += copy.Qty;
                                 // The amount is recomputed as quantity times price only. This
                                 // holds because items with add-ons never reach this branch.
-                                item3.Amount = item3.Qty * item3.Price;
+                                line.Amount = line.Qty * line.Price;
                                 break;
                             }
                         }
                         if (!isFound) {
-                            res2.Add(item2);
+                            receiptItems.Add(copy);
                         }
                     }
                 }
-                return res2;
+                return receiptItems;
             }
         }
 
@@ -715,8 +715,8 @@ namespace MelbeZa.Model.db {
                     // Without a table only the part of Remark before the first '-' is kept. For
                     // example, "DELIVERY-123" shows as "DELIVERY".
                     string[] split = Remark.Split('-');
-                    var r2 = split[0];
-                    return string.Format("{0} | {1}", res, r2);
+                    var remarkPrefix = split[0];
+                    return string.Format("{0} | {1}", res, remarkPrefix);
                 }
             }
         }
