@@ -2702,18 +2702,18 @@ namespace MelbeZa.ViewModel
             }
 
             string locale = GlobalVars.GetLocale();
-            string Url = GlobalVars.GetAttendanceUrl(Store.Id, User.Id, Store.SKey, locale, MacAddress.GetPCUniqueNo());
+            string url = GlobalVars.GetAttendanceUrl(Store.Id, User.Id, Store.SKey, locale, MacAddress.GetPCUniqueNo());
             
 
             // Any parameter other than these two values opens nothing.
             switch ((string)parameter)
             {
                 case "BUILT_IN":
-                    WvWindow window1 = new WvWindow(Url);
-                    window1.Show();
+                    WvWindow window = new WvWindow(url);
+                    window.Show();
                     break;
                 case "BROWSER":
-                    Utility.openit(Url);
+                    Utility.openit(url);
                     break;
             }
         }
