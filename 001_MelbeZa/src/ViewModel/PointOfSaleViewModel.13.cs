@@ -54,32 +54,32 @@ namespace MelbeZa.ViewModel
                         if (item.ProductId == product.Id)
                         {
                             decimal itemUomQty = Store.IsUomEnabled ? item.Converter : 1;
-                            decimal itemQty2 = item.Qty * itemUomQty;
-                            itemQty += itemQty2;
-                            itemQtyDisplay += itemQty2;
+                            decimal lineQty = item.Qty * itemUomQty;
+                            itemQty += lineQty;
+                            itemQtyDisplay += lineQty;
                         }
                         // Sub-products of a combo line use the parent qty times the component qty.
                         // For example, 2 combos holding 3 units each at converter 1 add 6.
                         if (item.OrderItemProducts.Any())
                         {
-                            foreach (var item2 in item.OrderItemProducts)
+                            foreach (var subItem in item.OrderItemProducts)
                             {
                                 if (productVariant != null)
                                 {
-                                    if (item2.ProductVariantId == productVariant.Id)
+                                    if (subItem.ProductVariantId == productVariant.Id)
                                     {
-                                        decimal itemUomQty = Store.IsUomEnabled ? item2.Converter : 1;
-                                        decimal itemQty2 = item.Qty * item2.Qty * itemUomQty;
-                                        itemQty += itemQty2;
-                                        itemQtyDisplay += itemQty2;
+                                        decimal itemUomQty = Store.IsUomEnabled ? subItem.Converter : 1;
+                                        decimal lineQty = item.Qty * subItem.Qty * itemUomQty;
+                                        itemQty += lineQty;
+                                        itemQtyDisplay += lineQty;
                                     }
                                 }
-                                else if (item2.ProductId == product.Id)
+                                else if (subItem.ProductId == product.Id)
                                 {
-                                    decimal itemUomQty = Store.IsUomEnabled ? item2.Converter : 1;
-                                    decimal itemQty2 = item.Qty * item2.Qty * itemUomQty;
-                                    itemQty += itemQty2;
-                                    itemQtyDisplay += itemQty2;
+                                    decimal itemUomQty = Store.IsUomEnabled ? subItem.Converter : 1;
+                                    decimal lineQty = item.Qty * subItem.Qty * itemUomQty;
+                                    itemQty += lineQty;
+                                    itemQtyDisplay += lineQty;
                                 }
                             }
                         }
@@ -125,18 +125,18 @@ namespace MelbeZa.ViewModel
                                 // Any() on OrderItemProducts directly.
                                 if (item.OrderItemProducts != null)
                                 {
-                                    foreach (var item2 in item.OrderItemProducts)
+                                    foreach (var subItem in item.OrderItemProducts)
                                     {
                                         if (productVariant != null)
                                         {
-                                            if (item2.ProductVariantId == productVariant.Id)
+                                            if (subItem.ProductVariantId == productVariant.Id)
                                             {
-                                                itemQty += item.Qty * item2.Qty * item2.Converter;
+                                                itemQty += item.Qty * subItem.Qty * subItem.Converter;
                                             }
                                         }
-                                        else if (item2.ProductId == product.Id)
+                                        else if (subItem.ProductId == product.Id)
                                         {
-                                            itemQty += item.Qty * item2.Qty * item2.Converter;
+                                            itemQty += item.Qty * subItem.Qty * subItem.Converter;
                                         }
                                     }
                                 }
