@@ -397,9 +397,9 @@ namespace MelbeZa.ViewModel
                 // The body is parsed again by hand, and that copy decides the branch. The error
                 // text and TransactionSn are still read from response.Data, so both parses must
                 // agree on the field names.
-                var data2 = JsonConvert.DeserializeObject<DanaPaymentResult>(response.Content);
+                var danaResult = JsonConvert.DeserializeObject<DanaPaymentResult>(response.Content);
 
-                if (data2 == null)
+                if (danaResult == null)
                 {
                     if (response.ErrorException != null)
                     {
@@ -412,11 +412,11 @@ namespace MelbeZa.ViewModel
                 }
                 else
                 {
-                    if (data2.Error != null && data2.Error.Length > 0)
+                    if (danaResult.Error != null && danaResult.Error.Length > 0)
                     {
                         showError(response.Data.Error);
                     }
-                    else if (data2.PaymentStatus == 1)
+                    else if (danaResult.PaymentStatus == 1)
                     {
                         SalesOrder = DataAccess.Instance.UpdatePayment(
                             Store,
@@ -438,7 +438,7 @@ namespace MelbeZa.ViewModel
                     }
                     else
                     {
-                        if (data2.QRContent == null || data2.QRContent.Length == 0)
+                        if (danaResult.QRContent == null || danaResult.QRContent.Length == 0)
                         {
                             showError(Resources.error_unknown_error);
                         }
@@ -462,8 +462,8 @@ namespace MelbeZa.ViewModel
                                 // The bitmap is shown on this screen. The saved image file feeds
                                 // the customer display, which PostingToCustomerDisplaySocket
                                 // refreshes right after.
-                                NewPaymentQRCode = Utility.GetQRCodeBitmap(data2.QRContent, QRDANA_WIDTH);
-                                NewPaymentQRCodeUrl = Utility.GetQRCodeBitmapUrl(data2.QRContent, QRDANA_WIDTH, string.Format("tmp_qrimg.png"));
+                                NewPaymentQRCode = Utility.GetQRCodeBitmap(danaResult.QRContent, QRDANA_WIDTH);
+                                NewPaymentQRCodeUrl = Utility.GetQRCodeBitmapUrl(danaResult.QRContent, QRDANA_WIDTH, string.Format("tmp_qrimg.png"));
                                 PaymentModeDanaPayVisible = false;
                                 PaymentModeDanaQRCodeVisible = true;
                                 PostingToCustomerDisplaySocket();
