@@ -85,15 +85,15 @@ namespace MelbeZa.ViewModel
                     startP = 0;
                     // A reprint is marked as the new-order title followed by " (R)", and is
                     // centred on the combined length.
-                    string str = String.Format("{0} (R)", Properties.Resources.new_order);
+                    string reprintHeading = String.Format("{0} (R)", Properties.Resources.new_order);
 
 
-                    if (str.Length < printerSetting.NumberCols)
+                    if (reprintHeading.Length < printerSetting.NumberCols)
                     {
-                        startP = (printerSetting.NumberCols - str.Length) / 2;
+                        startP = (printerSetting.NumberCols - reprintHeading.Length) / 2;
                     }
 
-                    e.Graphics.DrawString(str, drawFont, System.Drawing.Brushes.Black, startP * 6, y);
+                    e.Graphics.DrawString(reprintHeading, drawFont, System.Drawing.Brushes.Black, startP * 6, y);
                 }
                 else
                 {
@@ -157,7 +157,7 @@ namespace MelbeZa.ViewModel
                 if (salesOrder.OrderItems != null)
                 {
                     List<SalesOrderItem> currentOIs;
-                    List<SalesOrderItem> currentOIs2 = null;
+                    List<SalesOrderItem> takeAwayItems = null;
 
 
                     // Only a Remark exactly equal to "DINE-IN" splits the items into a dine-in
@@ -168,7 +168,7 @@ namespace MelbeZa.ViewModel
                         if (salesOrder.Remark != null && salesOrder.Remark == "DINE-IN")
                         {
                             currentOIs = salesOrder.AdditionalOrderItemsDineIn;
-                            currentOIs2 = salesOrder.AdditionalOrderItemsTakeAway;
+                            takeAwayItems = salesOrder.AdditionalOrderItemsTakeAway;
                         }
                         else
                         {
@@ -180,7 +180,7 @@ namespace MelbeZa.ViewModel
                         if (salesOrder.Remark != null && salesOrder.Remark == "DINE-IN")
                         {
                             currentOIs = salesOrder.CancelledOrderItemsDineIn;
-                            currentOIs2 = salesOrder.CancelledOrderItemsTakeAway;
+                            takeAwayItems = salesOrder.CancelledOrderItemsTakeAway;
                         }
                         else
                         {
@@ -192,7 +192,7 @@ namespace MelbeZa.ViewModel
                         if (salesOrder.Remark != null && salesOrder.Remark == "DINE-IN")
                         {
                             currentOIs = salesOrder.ActiveOrderItemsDineIn;
-                            currentOIs2 = salesOrder.ActiveOrderItemsTakeAway;
+                            takeAwayItems = salesOrder.ActiveOrderItemsTakeAway;
                         }
                         else
                         {
@@ -271,7 +271,7 @@ namespace MelbeZa.ViewModel
 
                     // Take-away items get their own separator and a centred "TAKE-AWAY" label. The
                     // label is placed at 5 units per column, while the rest of this ticket uses 6.
-                    if (currentOIs2 != null && currentOIs2.Count > 0)
+                    if (takeAwayItems != null && takeAwayItems.Count > 0)
                     {
                         y += lineHeight;
                         e.Graphics.DrawString(lineSeparator.ToString(), drawFont, System.Drawing.Brushes.Black, 0, y);
@@ -287,7 +287,7 @@ namespace MelbeZa.ViewModel
 
                         e.Graphics.DrawString(lblTakeAway, drawFont, System.Drawing.Brushes.Black, startP * 5, y);
 
-                        foreach (SalesOrderItem soi in currentOIs2)
+                        foreach (SalesOrderItem soi in takeAwayItems)
                         {
                             y += lineHeight;
                             y = PopulateDrawingOrderItemReceiptGroup(printerSetting, soi, drawFont, y, lineHeight, e);
@@ -338,13 +338,13 @@ namespace MelbeZa.ViewModel
                     String[] headerLines = Store.ReceiptHeader.Split(new char[] { '\n' });
                     for (int i = 0; i < headerLines.Length; i++)
                     {
-                        string str = headerLines[i];
+                        string headerLine = headerLines[i];
                         int startP = 0;
-                        if (str.Length < printerSetting.NumberCols)
+                        if (headerLine.Length < printerSetting.NumberCols)
                         {
-                            startP = (printerSetting.NumberCols - str.Length) / 2;
+                            startP = (printerSetting.NumberCols - headerLine.Length) / 2;
                         }
-                        e.Graphics.DrawString(str, drawStoreFont, System.Drawing.Brushes.Black, startP * 5, y);
+                        e.Graphics.DrawString(headerLine, drawStoreFont, System.Drawing.Brushes.Black, startP * 5, y);
                         y += lineHeight;
                     }
                     // One blank row separates the store header from the sale details.
@@ -478,13 +478,13 @@ namespace MelbeZa.ViewModel
                             String[] headerLines = Store.ReceiptHeader.Split(new char[] { '\n' });
                             for (int t = 0; t < headerLines.Length; t++)
                             {
-                                string str = headerLines[t];
+                                string headerLine = headerLines[t];
                                 int startP = 0;
-                                if (str.Length < printerSetting.NumberCols)
+                                if (headerLine.Length < printerSetting.NumberCols)
                                 {
-                                    startP = (printerSetting.NumberCols - str.Length) / 2;
+                                    startP = (printerSetting.NumberCols - headerLine.Length) / 2;
                                 }
-                                e.Graphics.DrawString(str, drawStoreFont, System.Drawing.Brushes.Black, startP * 5, y);
+                                e.Graphics.DrawString(headerLine, drawStoreFont, System.Drawing.Brushes.Black, startP * 5, y);
                                 y += lineHeight;
                             }
                             y += lineHeight;
@@ -557,13 +557,13 @@ namespace MelbeZa.ViewModel
                                     String[] noteLines = sri.Note.Split(new char[] { '\n' });
                                     for (int t = 0; t < noteLines.Length; t++)
                                     {
-                                        string str = noteLines[t];
+                                        string noteLine = noteLines[t];
                                         int startP = 0;
-                                        if (str.Length < printerSetting.NumberCols)
+                                        if (noteLine.Length < printerSetting.NumberCols)
                                         {
-                                            startP = (printerSetting.NumberCols - str.Length) / 2;
+                                            startP = (printerSetting.NumberCols - noteLine.Length) / 2;
                                         }
-                                        e.Graphics.DrawString(str, drawStoreFont, System.Drawing.Brushes.Black, startP * 5, y);
+                                        e.Graphics.DrawString(noteLine, drawStoreFont, System.Drawing.Brushes.Black, startP * 5, y);
                                         y += lineHeight;
                                     }
                                 }
