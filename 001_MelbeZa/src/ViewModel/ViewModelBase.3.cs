@@ -1019,12 +1019,12 @@ namespace MelbeZa.ViewModel
                     bool isPriceIncludeTax = false;
                     if (!printerSetting.Name.Contains("[HTX]"))
                     {
-                        bool fn1 = !salesOrder.IsDepositTransaction;
-                        var sum1 = salesOrderExtra?.SummaryTax;
+                        bool isNotDeposit = !salesOrder.IsDepositTransaction;
+                        var summaryTax = salesOrderExtra?.SummaryTax;
                         // The tax summary stored on the order takes priority over the store rate,
                         // and deposit transactions skip it. [HT] prints only an "inclusive tax"
                         // caption with no amounts.
-                        if (sum1 != null && sum1.IsTax11_12 && fn1)
+                        if (summaryTax != null && summaryTax.IsTax11_12 && isNotDeposit)
                         {
                             sb.Append("\n");
 
@@ -1035,21 +1035,21 @@ namespace MelbeZa.ViewModel
                             } else
                             {
                                 // Rates are stored as fractions, so 0.11 prints as 11.
-                                var TaxRate = NumberFormat.ToString(sum1.TaxRate * 100);
+                                var taxRate = NumberFormat.ToString(summaryTax.TaxRate * 100);
 
-                                var tax12 = NumberFormat.ToString(salesOrder.GetDPP(Store, printerSetting.Name.Contains("[NOD]"), sum1.IsTax11_12));
+                                var dppText = NumberFormat.ToString(salesOrder.GetDPP(Store, printerSetting.Name.Contains("[NOD]"), summaryTax.IsTax11_12));
 
                                 if (!printerSetting.Name.Contains("[HTD]"))
                                 {
-                                    sb.Append(string.Format("DPP", Properties.Resources.inclusive, Store.TaxName, TaxRate).PadRight(printerSetting.GetReceiptSummaryLabelCols()));
-                                    sb.Append(string.Format("{0} {1}", salesOrder.CurrencySymbol, tax12).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
+                                    sb.Append(string.Format("DPP", Properties.Resources.inclusive, Store.TaxName, taxRate).PadRight(printerSetting.GetReceiptSummaryLabelCols()));
+                                    sb.Append(string.Format("{0} {1}", salesOrder.CurrencySymbol, dppText).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
                                     sb.Append("\n");
                                 }
 
                                 
-                                sb.Append(string.Format("{0} {1}{2}", Properties.Resources.inclusive, Store.TaxName, printerSetting.Name.Contains("[HTS%]") ? "" : string.Format(" {0}%", TaxRate)).PadRight(printerSetting.GetReceiptSummaryLabelCols()));   
+                                sb.Append(string.Format("{0} {1}{2}", Properties.Resources.inclusive, Store.TaxName, printerSetting.Name.Contains("[HTS%]") ? "" : string.Format(" {0}%", taxRate)).PadRight(printerSetting.GetReceiptSummaryLabelCols()));   
                                 // The (int) cast drops the fraction: 1,234.9 prints as 1,234.
-                                sb.Append(string.Format("{0} {1}", salesOrder.CurrencySymbol, NumberFormat.ToString((int)sum1.TaxIncludedAmount)).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
+                                sb.Append(string.Format("{0} {1}", salesOrder.CurrencySymbol, NumberFormat.ToString((int)summaryTax.TaxIncludedAmount)).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
                                 sb.Append("\n");
                             }
                             
