@@ -18,9 +18,9 @@ namespace MelbeZa.ViewModel
             // Text longer than the width yields a negative count; clamp so PadLeft gets no
             // negative argument and the text is returned unpadded.
             if (leftSpaces < 0) leftSpaces = 0;
-            string s1 = "".PadLeft(leftSpaces);
-            string s2 = "".PadRight(leftSpaces);
-            return string.Format("{0}{1}{2}", s1, l, s2);
+            string leftPadding = "".PadLeft(leftSpaces);
+            string rightPadding = "".PadRight(leftSpaces);
+            return string.Format("{0}{1}{2}", leftPadding, l, rightPadding);
         }
     }
 }
