@@ -259,13 +259,13 @@ namespace MelbeZa.ViewModel
                             // This leaves 10 columns free for the quantity and price part of the
                             // line.
                             var halfIttemQtyPrice = (maxCharPerLine - 10);
-                            var i1 = $"{NumberFormat.ToString3(soItem.Qty)}x {soItem.ItemName}"; ;
-                            var printline1 = i1.Substring(0, Math.Min(halfIttemQtyPrice, i1.Length));
+                            var itemText = $"{NumberFormat.ToString3(soItem.Qty)}x {soItem.ItemName}"; ;
+                            var printline1 = itemText.Substring(0, Math.Min(halfIttemQtyPrice, itemText.Length));
 
-                            var printline2 = i1.Length > halfIttemQtyPrice ?
-                                i1.Substring(halfIttemQtyPrice, Math.Min(halfIttemQtyPrice, i1.Length - halfIttemQtyPrice)) : "";
+                            var printline2 = itemText.Length > halfIttemQtyPrice ?
+                                itemText.Substring(halfIttemQtyPrice, Math.Min(halfIttemQtyPrice, itemText.Length - halfIttemQtyPrice)) : "";
 
-                            if (i1.Length > maxCharPerLine)
+                            if (itemText.Length > maxCharPerLine)
                             {
                                 receipt.Add(new LineStr(printline1, left, receiptFontSetting));
                                 receipt.Add(new LineStr($"{NumberFormat.ToString(soItem.Qty)}x{soItem.ItemName}".PadLeft(halfMaxCharPerLine), left, receiptFontSetting));
