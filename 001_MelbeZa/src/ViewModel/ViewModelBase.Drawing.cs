@@ -227,12 +227,12 @@ namespace MelbeZa.ViewModel
         {
             if (orderItemName.Length > NumberCols)
             {
-                string string1 = orderItemName.Substring(0, NumberCols);
-                string string2 = orderItemName.Substring(NumberCols);
+                string firstRow = orderItemName.Substring(0, NumberCols);
+                string secondRow = orderItemName.Substring(NumberCols);
 
-                e.Graphics.DrawString(string1, fBold, Brushes.Black, new PointF(0, height));
+                e.Graphics.DrawString(firstRow, fBold, Brushes.Black, new PointF(0, height));
                 height += fHeight;
-                e.Graphics.DrawString(string2, fBold, Brushes.Black, new PointF(0, height));
+                e.Graphics.DrawString(secondRow, fBold, Brushes.Black, new PointF(0, height));
             }
             else
             {
