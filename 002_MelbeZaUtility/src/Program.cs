@@ -39,7 +39,7 @@ namespace MelbeZa.Utility {
                         // 7.Close the Device.
                         cashDrawer.Close();
 
-                    } catch (PosControlException Ex) {
+                    } catch (PosControlException ex) {
                         // Claim, Open or OpenDrawer can throw partway, so the drawer may still be
                         // open or claimed here. Closing from any state other than Closed releases
                         // it too, so the device isn't left held by this process.
