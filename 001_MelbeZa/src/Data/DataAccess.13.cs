@@ -42,9 +42,9 @@ namespace MelbeZa.Data
                         // catch below then ends the run for all remaining promos.
                         if (promo.ValidCustomerTypeIds != null && promo.ValidCustomerTypeIds.Length > 0)
                         {
-                            foreach (string str in promo.ValidCustomerTypeIds.Split(','))
+                            foreach (string validTypeId in promo.ValidCustomerTypeIds.Split(','))
                             {
-                                if (salesOrder.CustomerTypeId == Convert.ToInt64(str.Trim()))
+                                if (salesOrder.CustomerTypeId == Convert.ToInt64(validTypeId.Trim()))
                                 {
                                     isValid = true;
                                     break;
@@ -61,9 +61,9 @@ namespace MelbeZa.Data
                         // empty list accepts any customer, including CustomerId 0.
                         if (promo.ValidCustomerIds != null && promo.ValidCustomerIds.Length > 0)
                         {
-                            foreach (string str in promo.ValidCustomerIds.Split(','))
+                            foreach (string validCustomerId in promo.ValidCustomerIds.Split(','))
                             {
-                                if (salesOrder.CustomerId == Convert.ToInt64(str.Trim()))
+                                if (salesOrder.CustomerId == Convert.ToInt64(validCustomerId.Trim()))
                                 {
                                     isValid = true;
                                     break;
@@ -93,11 +93,11 @@ namespace MelbeZa.Data
                                 if (discountPromo.ValidDays != null && discountPromo.ValidDays.Length > 0)
                                 {
                                     isValid = false;
-                                    foreach (string str in discountPromo.ValidDays.Split(','))
+                                    foreach (string validDayEntry in discountPromo.ValidDays.Split(','))
                                     {
-                                        if (str.Length > 0)
+                                        if (validDayEntry.Length > 0)
                                         {
-                                            short validDay = Convert.ToInt16(str);
+                                            short validDay = Convert.ToInt16(validDayEntry);
                                             DateTime dateTime = salesOrder.OrderTime;
                                             int dayOfWeek = (int)dateTime.DayOfWeek;
                                             if (validDay == dayOfWeek)
@@ -673,7 +673,7 @@ namespace MelbeZa.Data
                                             {
                                                 found = true;
                                                 activeOrderItem.Price = Decimal.Zero;
-                                                activeOrderItem.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                activeOrderItem.Qty = maxPromoCount * freeProduct.Qty;
                                                 // Price is zeroed, so Amount is left with only the
                                                 // add-on cost. For example, 2 units with a 3000
                                                 // add-on give 6000.
@@ -725,7 +725,7 @@ namespace MelbeZa.Data
                                                 // what it was worth.
                                                 salesOrderItem.OriginalPrice = salesOrderItem.Price;
                                                 salesOrderItem.Price = Decimal.Zero;
-                                                salesOrderItem.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                salesOrderItem.Qty = maxPromoCount * freeProduct.Qty;
                                                 salesOrderItem.Amount = salesOrderItem.Qty * salesOrderItem.Price;
                                                 salesOrderItem.TotalWeight = salesOrderItem.Qty * salesOrderItem.Weight;
                                                 salesOrderItem.Note = promo.Title;
@@ -792,7 +792,7 @@ namespace MelbeZa.Data
                                                     {
                                                         found = true;
                                                         activeOrderItem.Price = Decimal.Zero;
-                                                        activeOrderItem.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                        activeOrderItem.Qty = maxPromoCount * freeProduct.Qty;
                                                         activeOrderItem.Amount = activeOrderItem.Qty * (activeOrderItem.Price + activeOrderItem.AddonPrice);
                                                         activeOrderItem.TotalWeight = activeOrderItem.Qty * activeOrderItem.Weight;
                                                         activeOrderItem.UpdatedAt = DateTime.Now;
@@ -821,7 +821,7 @@ namespace MelbeZa.Data
                                                         orderItemByProduct.ProductComboId = -1L * promo.Id;
                                                         orderItemByProduct.OriginalPrice = orderItemByProduct.Price;
                                                         orderItemByProduct.Price = Decimal.Zero;
-                                                        orderItemByProduct.Qty = (Decimal)maxPromoCount * freeProduct.Qty;
+                                                        orderItemByProduct.Qty = maxPromoCount * freeProduct.Qty;
                                                         orderItemByProduct.Amount = orderItemByProduct.Qty * orderItemByProduct.Price;
                                                         orderItemByProduct.TotalWeight = orderItemByProduct.Qty * orderItemByProduct.Weight;
                                                         orderItemByProduct.Note = promo.Title;
@@ -854,7 +854,7 @@ namespace MelbeZa.Data
                                                 // rewards × 5000 gives 15000.
                                                 if (maxPromoCount == 0)
                                                     maxPromoCount = 1;
-                                                discountAmount = (Decimal)maxPromoCount * promo.DiscountAmount;
+                                                discountAmount = maxPromoCount * promo.DiscountAmount;
                                             }
                                             // A MaxDiscountAmount of 0 means there is no cap.
                                             if (discountPromo.MaxDiscountAmount > Decimal.Zero && discountAmount > discountPromo.MaxDiscountAmount)

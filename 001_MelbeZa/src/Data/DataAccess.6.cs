@@ -230,10 +230,10 @@ namespace MelbeZa.Data
                         {
                             // Product.Extra is deserialized as is, so every product reached here
                             // must carry a JSON object in Extra; a null or empty value leaves
-                            // extra2 null and the next line throws.
-                            var extra2 = JsonConvert.DeserializeObject<ProductExtra>(product.Extra);
-                            uom = extra2.Uom;
-                            brandId = "" + extra2.BrandId;
+                            // productExtra null and the next line throws.
+                            var productExtra = JsonConvert.DeserializeObject<ProductExtra>(product.Extra);
+                            uom = productExtra.Uom;
+                            brandId = "" + productExtra.BrandId;
                         }
 
                         // Item extra is parsed only inside the ProductId check, so an item with
@@ -391,7 +391,7 @@ namespace MelbeZa.Data
         /// </summary>
         public SalesReturn GetSalesReturnById(string id, bool withReturnItems)
         {
-            var salesReturn = _dbConn.Query<SalesReturn>("SELECT * FROM SalesReturn WHERE Id = @Id", new { Id = id }).FirstOrDefault<SalesReturn>();
+            var salesReturn = _dbConn.Query<SalesReturn>("SELECT * FROM SalesReturn WHERE Id = @Id", new { Id = id }).FirstOrDefault();
             salesReturn.ReturnItems = new List<SalesReturnItem>();
             if (withReturnItems)
             {
