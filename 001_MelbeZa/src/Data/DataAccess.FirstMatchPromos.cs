@@ -16,7 +16,7 @@ namespace MelbeZa.Data
         /// that order matters: the first order-level discount that applies ends the whole run, so
         /// later promos are never looked at.
         /// </summary>
-        private SalesOrder RecalculatePromos23(SQLiteConnection conn, Store store, string deviceId, SalesOrder salesOrder)
+        private SalesOrder RecalculateFirstMatchPromos(SQLiteConnection conn, Store store, string deviceId, SalesOrder salesOrder)
         {
             List<DiscountVoucher> promos = this.GetActiveDiscountVoucherPromos(store.Id);
             try
