@@ -43,6 +43,12 @@ namespace MelbeZa.Tests
                 Assert.True(credit.IsPaid);
                 Assert.Equal(15000, credit.CreditPaymentAmount);
                 Assert.Equal(2, credit.CreditPayments.Count);
+
+                // Paying a numbered order again takes the 3% card charge once, on the order's own total.
+                var card = db.UpdatePayment(till.Store, till.User, Till.DeviceId, till.Order(till.Coffee), 2, "CARD", 0.03m, 0, 20600, "EDC-2", "");
+                card = db.UpdatePayment(till.Store, till.User, Till.DeviceId, card, 2, "CARD", 0.03m, 0, 20600, "EDC-2", "");
+                Assert.Equal(600, card.PaymentChargeAmount);
+                Assert.Equal(20600, card.TotalAmount);
             }
         }
     }

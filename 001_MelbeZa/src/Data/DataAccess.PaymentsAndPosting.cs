@@ -96,8 +96,9 @@ namespace MelbeZa.Data
                         if (paymentChargeRate > 0)
                         {
                             // Example: rate 0.03 on a total of 200 gives a charge of 6 and a new
-                            // total of 206. A repeated call with a positive rate would apply the
-                            // rate to the already raised total.
+                            // total of 206. A charge from an earlier payment is taken off first, so
+                            // a repeated call applies the rate to the same 200 again.
+                            salesOrder.TotalAmount -= salesOrder.PaymentChargeAmount;
                             salesOrder.PaymentChargeAmount = paymentChargeRate * salesOrder.TotalAmount;
                         }
                         else
@@ -198,16 +199,12 @@ namespace MelbeZa.Data
                         }
                     }
 
-                    // Commit comes before the reload and the stock update, so stock is changed
-                    // outside the transaction, and a failure there throws after the payment is
-                    // already saved; the Rollback in the catch then runs on a committed
-                    // transaction.
-                    transaction.Commit();
-
                     // The order is reloaded so the caller gets the stored state rather than the
-                    // in-memory copy.
+                    // in-memory copy. The stock update runs inside the transaction, so a failure
+                    // there rolls the payment back with it.
                     salesOrder = GetSalesOrderById(salesOrder.Id, true, false);
                     UpdateStockBySalesOrder(_dbConn, salesOrder, false);
+                    transaction.Commit();
 
                     return salesOrder;
                 }
@@ -324,10 +321,9 @@ namespace MelbeZa.Data
                         }
                     }
 
-                    transaction.Commit();
-
                     salesOrder = GetSalesOrderById(salesOrder.Id, true, false);
                     UpdateStockBySalesOrder(_dbConn, salesOrder, false);
+                    transaction.Commit();
 
                     return salesOrder;
                 }
@@ -796,10 +792,9 @@ namespace MelbeZa.Data
                         }
                     }
 
-                    transaction.Commit();
-
                     salesOrder = GetSalesOrderById(salesOrder.Id, true, true);
                     UpdateStockBySalesOrder(_dbConn, salesOrder, false);
+                    transaction.Commit();
 
                     return salesOrder;
                 }
