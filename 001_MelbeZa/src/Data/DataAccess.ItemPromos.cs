@@ -18,7 +18,7 @@ namespace MelbeZa.Data
         /// Recalculates the automatic line-item promotion on every active item of the order and
         /// writes each changed line back through conn. The same salesOrder instance is returned
         /// with its items changed in place. Any exception thrown during the run is caught and
-        /// swallowed, so lines updated before the failure keep their new values and later lines are
+        /// logged, so lines updated before the failure keep their new values and later lines are
         /// left untouched.
         /// </summary>
         private SalesOrder RecalculateItemPromoPrice(SQLiteConnection conn, Store store, SalesOrder salesOrder)
@@ -1712,10 +1712,10 @@ namespace MelbeZa.Data
             }
             catch(Exception ex)
             {
-                
+                Helper.MyTextLog.WriteError(ex);
             }
-            // The order is returned even after a swallowed exception, with whatever lines were
-            // updated and saved before it.
+            // The order is returned even after a logged exception, with whatever lines were
+            // updated and saved before it, as RecalculatePromos does.
             return salesOrder;
         }
     }

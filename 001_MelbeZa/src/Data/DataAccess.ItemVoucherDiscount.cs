@@ -66,8 +66,8 @@ namespace MelbeZa.Data
                 // product up again anyway.
                 var product = GetProductById(orderItem.ProductId);
 
-                // Only a voucher whose Code is exactly "DQ" passes this step. For any other code,
-                // isValid can only come back through the customer-id check further down.
+                // Only a voucher whose Code is exactly "DQ" passes this step. Any other code stays
+                // rejected through the customer checks further down.
                 if (discountVoucher.Code != "DQ")
                 {
                     isValid = false;
