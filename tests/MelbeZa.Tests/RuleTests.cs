@@ -160,6 +160,12 @@ namespace MelbeZa.Tests
 
                 db.UpdateStockBySalesReturn(paid);
                 Assert.Equal(100, till.Stock(20));
+
+                // The inventory page shows a sold-out product red, not low-stock orange, when it has an alert level.
+                var milk = till.AddProduct(21, "Milk", 8000, 0);
+                milk.LowStockAlert = 5;
+                milk.Update(till.Conn);
+                Assert.Equal("#D32F2F", db.GetInventories(1, "", 20, 0).Single(i => i.ProductName == "Milk").StockQtyColor);
             }
         }
     }

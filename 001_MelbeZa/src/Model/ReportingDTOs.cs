@@ -142,10 +142,7 @@ namespace MelbeZa.Model
                     return "#212121";
                 if (VariantId > 0 && HasVariant)
                 {
-                    // This check runs first, so when LowStockAlert is above zero a zero or
-                    // negative stock shows orange, not red; red appears only when the alert is
-                    // zero or less.
-                    if (VariantStockQty < LowStockAlert)
+                    if (VariantStockQty > 0 && VariantStockQty < LowStockAlert)
                         return "#F57C00";
                     if (VariantStockQty <= 0)
                         return "#D32F2F";
@@ -154,7 +151,7 @@ namespace MelbeZa.Model
                 }
                 else
                 {
-                    if (ProductStockQty < LowStockAlert)
+                    if (ProductStockQty > 0 && ProductStockQty < LowStockAlert)
                         return "#F57C00";
                     if (ProductStockQty <= 0)
                         return "#D32F2F";
