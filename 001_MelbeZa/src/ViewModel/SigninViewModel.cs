@@ -376,6 +376,7 @@ namespace MelbeZa.ViewModel
             }
             catch (Exception ex)
             {
+                IsProcessing = false;
                 ShowError(ex.Message);
             }
         }
