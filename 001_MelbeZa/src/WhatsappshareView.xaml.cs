@@ -161,10 +161,8 @@ namespace MelbeZa
             PhoneTextbox.Text = Utility.RemoveLetters(PhoneTextbox.Text);
 
             PhoneTextblock.Visibility = PhoneTextbox.Text.Length > 0 ? Visibility.Hidden : Visibility.Visible;
-            // This check reads PhoneWSO before it is recomputed on the next line, so it reflects
-            // the previous keystroke.
-            ButtonSend.IsEnabled = CTX.PhoneWSO.Length > 4 && CTX.MessageValid;
             CTX.PhoneWSO = PhoneValidation(CodeTextbox.Text, PhoneTextbox.Text);
+            ButtonSend.IsEnabled = CTX.PhoneWSO.Length > 4 && CTX.MessageValid;
         }
 
 
