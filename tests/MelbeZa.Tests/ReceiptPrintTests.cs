@@ -16,9 +16,10 @@ namespace MelbeZa.Tests
         /// <summary>
         /// The printer drivers that every page inherits; they need no page of their own.
         /// </summary>
-        class Printer : ViewModelBase
+        internal class Printer : ViewModelBase
         {
             public static bool SendsChanges(SalesOrder order) => SendsKitchenChanges(order);
+            public string ReturnText(PrinterSetting printerSetting, SalesReturn salesReturn) => PrintReturnData(printerSetting, salesReturn, false, false, false);
         }
 
         [Fact]

@@ -53,6 +53,13 @@ namespace MelbeZa.Tests
                 Assert.Equal(15000, part.TotalAmount);
                 Assert.Equal(1, db.GetSalesOrderById(other.Id).ActiveOrderItems.Single(i => i.ProductId == 11).RefundedQty);
                 Assert.Contains(db.GetTransLogsByObjectId(1, other.Id), log => log.ActionType == "PARTIAL_REFUND");
+
+                // A refund with a 2,000 charge prints its items as the subtotal and adds the charge to the grand total.
+                var coffee = other.ActiveOrderItems.Single(i => i.ProductId == 10);
+                var charged = db.GeneratePartialReturn(till.Store, till.User, Till.DeviceId, other, new List<Model.db.SalesOrderItem> { coffee }, "cold", 1, "CASH", 2000);
+                var text = new ReceiptPrintTests.Printer().ReturnText(new Model.db.PrinterSetting { Name = "Counter", NumberCols = 32 }, charged);
+                Assert.Matches(@"Subtotal\s+20,000\n", text);
+                Assert.Matches(@"Grand total\s+Rp 22,000", text);
             }
         }
     }

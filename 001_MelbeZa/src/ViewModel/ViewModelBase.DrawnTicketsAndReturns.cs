@@ -621,26 +621,26 @@ namespace MelbeZa.ViewModel
                     e.Graphics.DrawString(lineSeparator.ToString(), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
                     y += lineHeight;
 
-                    e.Graphics.DrawString(Properties.Resources.subtotal.PadRight(printerSetting.GetReceiptSummaryLabelCols()) + salesReturn.FTotalAmount.PadLeft(printerSetting.GetReceiptSummaryAmountCols()), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
+                    e.Graphics.DrawString(Properties.Resources.subtotal.PadRight(printerSetting.GetReceiptSummaryLabelCols()) + NumberFormat.ToString(salesReturn.SubtotalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
                     y += lineHeight;
 
-                    // Additional charges are shown as a deduction. A missing description falls
+                    // Additional charges are added to the refund. A missing description falls
                     // back to "Others".
                     if (salesReturn.AdditionalAmount > 0)
                     {
                         if (salesReturn.AdditionalDescription != null && salesReturn.AdditionalDescription.Length > 0)
                         {
-                            e.Graphics.DrawString(salesReturn.AdditionalDescription.PadRight(printerSetting.GetReceiptSummaryLabelCols()) + String.Format("-{0}", salesReturn.AdditionalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
+                            e.Graphics.DrawString(salesReturn.AdditionalDescription.PadRight(printerSetting.GetReceiptSummaryLabelCols()) + String.Format("{0}", salesReturn.AdditionalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
                         }
                         else
                         {
-                            e.Graphics.DrawString("Others ".PadRight(printerSetting.GetReceiptSummaryLabelCols()) + String.Format("-{0}", salesReturn.AdditionalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
+                            e.Graphics.DrawString("Others ".PadRight(printerSetting.GetReceiptSummaryLabelCols()) + String.Format("{0}", salesReturn.AdditionalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
                         }
                         y += lineHeight;
                     }
 
-                    // The grand total reuses FTotalAmount, the same value as the subtotal, with
-                    // the currency symbol added in front.
+                    // The grand total is the subtotal plus the additional charges, with the
+                    // currency symbol added in front.
                     e.Graphics.DrawString(Properties.Resources.grand_total.PadRight(printerSetting.GetReceiptSummaryLabelCols()) + String.Format("{0} {1}", salesReturn.CurrencySymbol, salesReturn.FTotalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()), drawStoreFont, System.Drawing.Brushes.Black, 0, y);
                     y += lineHeight;
 

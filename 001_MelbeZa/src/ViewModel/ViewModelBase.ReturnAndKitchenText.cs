@@ -310,7 +310,7 @@ namespace MelbeZa.ViewModel
           printString.Append("-");
         printString.Append("\n");
         printString.Append(MelbeZa.Properties.Resources.subtotal.PadRight(printerSetting.GetReceiptSummaryLabelCols()));
-        printString.Append(salesReturn.FTotalAmount.PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
+        printString.Append(NumberFormat.ToString(salesReturn.SubtotalAmount).PadLeft(printerSetting.GetReceiptSummaryAmountCols()));
         printString.Append("\n");
         // This row is printed only when AdditionalAmount is positive.
         if (salesReturn.AdditionalAmount > 0M)
