@@ -250,11 +250,11 @@ namespace MelbeZa.ViewModel
                         receiptFontSetting = new System.Drawing.Font("Consolas", 8, System.Drawing.FontStyle.Regular);
 
                         soItem.NoDecimal = printerSetting.Name.Contains("[NOD]");
-                        // lastModified is never updated inside the loop, so this header prints
-                        // before every item while grouping is on, not only when the modifier
+                        // While grouping is on, this header prints only when the modifier
                         // changes.
                         if (grouped && lastModified != soItem.ModifiedBy)
                         {
+                            lastModified = soItem.ModifiedBy;
                             receipt.Add(new LineStr(PrintLine(printerSetting.NumberCols), HorizontalAlignment.Left, null));
                             // This leaves 10 columns free for the quantity and price part of the
                             // line.
