@@ -821,6 +821,14 @@ namespace MelbeZa.ViewModel
             catch (Exception ex)
             {
                 showError(ex);
+                if (withDialog)
+                {
+                    RetrySyncDialog();
+                }
+                else
+                {
+                    StartSyncTimer();
+                }
             }
         }
 
@@ -894,6 +902,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -970,6 +988,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1063,6 +1091,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1156,6 +1194,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1238,6 +1286,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1314,6 +1372,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1406,6 +1474,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1507,6 +1585,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1608,6 +1696,16 @@ namespace MelbeZa.ViewModel
                 else if (syncResult.Error != null)
                 {
                     showError(syncResult.Error);
+
+                    if (withDialog)
+                    {
+                        RetrySyncDialog();
+                    }
+                    else
+                    {
+                        StartSyncTimer();
+                    }
+
                     return;
                 }
 
@@ -1843,11 +1941,23 @@ namespace MelbeZa.ViewModel
 
                 var response = await client.ExecuteTaskAsync(request);
                 
-                // A response body containing a "class" key ends the stock chain here with no
-                // further step, so the stock timer stays stopped and any open sync dialog stays as
-                // it is; the check runs before deserialization.
+                // A response body containing a "class" key ends the stock chain here: the stock
+                // timer restarts and any dialog opened by the sync is closed; the check runs
+                // before deserialization.
                 if (response.Content.Contains("\"class\":"))
                 {
+                    if (callFromUI) IsDialogOpen = false;
+                    if (callFromProduct)
+                    {
+                        if (((MenuItem)SelectedMenuItem).Content is PointOfSale)
+                        {
+                            ((PointOfSaleViewModel)((PointOfSale)((MenuItem)SelectedMenuItem).Content).DataContext).OnResume();
+                        }
+
+                        CloseSyncDialog(null);
+                    }
+
+                    StartSyncStockTimer();
                     return;
                 }
 
@@ -2290,6 +2400,7 @@ namespace MelbeZa.ViewModel
                 }
                 else if (response.Content.Contains("\"class\":"))
                 {
+                    StartPostingTimer();
                     return;
                 }
 
