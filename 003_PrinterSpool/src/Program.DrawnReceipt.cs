@@ -18,8 +18,8 @@ namespace PrinterSpool
         /// <summary>
         /// Draws one sales receipt onto the page in e and returns the vertical position reached
         /// after the last copy. Every copy is drawn on the same page, one below the other, because
-        /// ypos is never reset between copies. Any exception is swallowed and 0 is returned, so a
-        /// caller cannot tell an empty page from a failed one.
+        /// ypos is never reset between copies. Any exception is rethrown, so it leaves pd.Print()
+        /// and the caller answers the client with its message.
         /// </summary>
         public static int PrintDrawingReceipt(SalesOrder salesOrder, bool isCheckOrder, int printCopies, bool isReprint, PrintPageEventArgs e)
         {
@@ -42,8 +42,8 @@ namespace PrinterSpool
                 var NumberColsStr = ConfigurationManager.AppSettings["NumberCols"];
                 if (NumberColsStr != null && NumberColsStr.Length > 0)
                 {
-                    // Int32.Parse throws on a non-numeric setting, and that ends up in the catch
-                    // below, so nothing is printed and 0 is returned.
+                    // Int32.Parse throws on a non-numeric setting, and the catch below rethrows
+                    // it, so the job fails with that error.
                     NumberCols = Int32.Parse(NumberColsStr);
                 }
                 Console.WriteLine("NumberCols:"+ NumberCols + ">" + NumberColsStr + ">" + salesOrder.NumberCols);
@@ -772,6 +772,7 @@ namespace PrinterSpool
             }
             catch (Exception)
             {
+                throw;
             }
             return 0;
         }

@@ -73,5 +73,17 @@ namespace PrinterSpool.Tests {
             Assert.DoesNotContain("Tea", text);
             Assert.DoesNotContain("Rice", text);
         }
+
+        [Theory]
+        [InlineData(true, true, "cashier_name")]
+        public void DrawingThatFailsIsAnsweredWithTheError(bool isReceipt, bool isOpos, string nullField) {
+            var order = SpoolServer.Order("PDF");
+            order["printer_name"] = "PDF [CHN]";
+            order["is_opos"] = isOpos;
+            order["is_receipt"] = isReceipt;
+            order[nullField] = null;
+
+            Assert.NotEqual("", server.Post(order));
+        }
     }
 }
