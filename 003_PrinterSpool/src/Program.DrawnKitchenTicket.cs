@@ -23,8 +23,8 @@ namespace PrinterSpool
 		/// <summary>
 		/// Draws one kitchen ticket page for the given mode and returns the total height used in
 		/// pixels. isAdditional wins over isCancelled, which wins over isReprint; with none set it
-		/// draws a new order. Any exception yields 0, so a caller cannot tell an empty page from a
-		/// failed one.
+		/// draws a new order. Any exception is rethrown, so it leaves pd.Print() and the caller
+		/// answers the client with its message.
 		/// </summary>
 		public static int PrintDrawingReceiptGroup(SalesOrder salesOrder, bool isAdditional, bool isCancelled, bool isReprint, PrintPageEventArgs e)
 		{
@@ -55,7 +55,7 @@ namespace PrinterSpool
 				if (numberCols != null && numberCols.Length > 0)
 				{
 					// Int32.Parse throws on a non-numeric setting, which sends the whole ticket to
-					// the catch and returns 0.
+					// the catch, and that rethrows it.
 					numberCol = Int32.Parse(numberCols);
 				}
 				// The column count is written back onto the order, so the item helpers and the
@@ -259,7 +259,7 @@ namespace PrinterSpool
 						}
 					}
 
-					// If the chosen list is null this throws, and the catch then returns 0.
+					// If the chosen list is null this throws, and the catch then rethrows it.
 					if (lPrintItems.Count > 0)
 					{
 						// A heading is printed before the items when resto mode has a channel
@@ -358,7 +358,7 @@ namespace PrinterSpool
 			}
 			catch (Exception)
 			{
-				return 0;
+				throw;
 			}
 		}
 
@@ -396,8 +396,8 @@ namespace PrinterSpool
 								{
 									// Each id is parsed with Convert.ToInt64. A blank or
 									// non-numeric entry, for example from a trailing comma,
-									// throws, and the catch in the caller turns the whole ticket
-									// into 0.
+									// throws, and the catch in the caller rethrows it, failing the
+									// whole ticket.
 									if (Convert.ToInt64(l1validGroupId) == lOrderItemProduct.ProductGroupId)
 									{
 										if (!lFirst)
