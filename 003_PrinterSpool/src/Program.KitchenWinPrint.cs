@@ -20,8 +20,8 @@ namespace PrinterSpool
         /// <summary>
         /// Builds the ticket as a list of LineStr rows for drawn (non-raw) printing. Exactly one
         /// heading is chosen, with additional taking precedence over cancelled and cancelled over
-        /// reprint. Any exception is swallowed and the rows built so far are returned, so a failure
-        /// yields a truncated ticket rather than an error.
+        /// reprint. Any exception is rethrown, so a failure reaches the caller as an error rather
+        /// than a truncated ticket.
         /// </summary>
         public static Program.LineStr[] PrintKitchenDataArr(SalesOrder salesOrder, bool isAdditional, bool isCancelled, bool isReprint)
         {
@@ -209,8 +209,8 @@ namespace PrinterSpool
                                 {
                                     long productGroupId = item.ProductGroupId;
                                     // A non-numeric or blank entry, such as one left by a trailing
-                                    // comma, throws here. The outer catch then stops the ticket at
-                                    // this item.
+                                    // comma, throws here. The outer catch then rethrows it, and the
+                                    // ticket is not printed.
                                     if (Convert.ToInt64(validGroupId) == productGroupId)
                                     {
                                         isValid = true;
@@ -378,11 +378,11 @@ namespace PrinterSpool
             }
             catch (PosControlException ex)
             {
-                return lines.ToArray();
+                throw;
             }
             catch (Exception ex)
             {
-                return lines.ToArray();
+                throw;
             }
         }
 

@@ -77,6 +77,7 @@ namespace PrinterSpool.Tests {
         [Theory]
         [InlineData(true, true, "cashier_name")]
         [InlineData(false, true, "serve_by_name")]
+        [InlineData(false, false, "serve_by_name")]
         public void DrawingThatFailsIsAnsweredWithTheError(bool isReceipt, bool isOpos, string nullField) {
             var order = SpoolServer.Order("PDF");
             order["printer_name"] = "PDF [CHN]";
