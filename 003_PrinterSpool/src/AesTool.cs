@@ -11,7 +11,7 @@ namespace PrinterSpool
         public static string Encrypt(string toEncrypt)
         {
 
-            var key = Encoding.UTF8.GetBytes("KEY_PLACEHOLDER1");
+            var key = Encoding.UTF8.GetBytes(System.Configuration.ConfigurationManager.AppSettings["AesKey"]);
             var toEncryptArray = Encoding.UTF8.GetBytes(toEncrypt);
 
             var rDel = Aes.Create("AES");
@@ -24,7 +24,7 @@ namespace PrinterSpool
         public static string EncryptLocal(string toEncrypt)
         {
 
-            var key = Encoding.UTF8.GetBytes("LOCALKEY_PLCHLDR");
+            var key = Encoding.UTF8.GetBytes(System.Configuration.ConfigurationManager.AppSettings["AesLocalKey"]);
             var toEncryptArray = Encoding.UTF8.GetBytes(toEncrypt);
 
             var rDel = Aes.Create("AES");

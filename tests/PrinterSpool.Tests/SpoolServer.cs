@@ -34,7 +34,7 @@ namespace PrinterSpool.Tests {
             free.Stop();
             File.WriteAllText(Path.Combine(Folder, "PrinterSpool.exe.config"),
                 "<configuration><appSettings><add key=\"BindAddress\" value=\"127.0.0.1\" /><add key=\"Port\" value=\"" + port +
-                "\" /><add key=\"CultureCode\" value=\"en-US\" /></appSettings></configuration>");
+                "\" /><add key=\"CultureCode\" value=\"en-US\" /><add key=\"AesLocalKey\" value=\"LOCALKEY_PLCHLDR\" /></appSettings></configuration>");
             url = "http://127.0.0.1:" + port + "/melbeza/printerspool/";
 
             var start = new ProcessStartInfo("mono", "PrinterSpool.exe") {
