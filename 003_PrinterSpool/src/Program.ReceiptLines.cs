@@ -54,8 +54,8 @@ namespace PrinterSpool
         }
 
         /// <summary>
-        /// Builds the receipt as a list of LineStr rows, top to bottom. If anything throws, the
-        /// rows built so far are returned, so the printout can be cut short instead of failing.
+        /// Builds the receipt as a list of LineStr rows, top to bottom. If anything throws, it is
+        /// rethrown, so the receipt fails with that error instead of being cut short.
         /// </summary>
         public static LineStr[] PrintReceiptDataArr(SalesOrder salesOrder, bool isCheckOrder, bool isReprint)
         {
@@ -129,7 +129,7 @@ namespace PrinterSpool
                 {
                     lineArr.Add(new LineStr(Resources.order_time.PadRight(numberCols/2) + Resources.served_by.PadLeft(numberCols/2), TextAlignHeader, font_print_size));
                     // ServeByName and CashierName must not be null, or PadLeft throws and the
-                    // receipt stops here.
+                    // receipt fails.
                     lineArr.Add(new LineStr(salesOrder.OrderTime.ToString("MMM dd, yyyy HH:mm").PadRight(numberCols/2) + salesOrder.ServeByName.PadLeft(numberCols/2).ToUpper(), TextAlignHeader, font_print_size));
                 }
                 else
@@ -604,11 +604,11 @@ namespace PrinterSpool
             }
             catch (Microsoft.PointOfService.PosControlException pe)
             {
-                return lineArr.ToArray();
+                throw;
             }
             catch (Exception ex)
             {
-                return lineArr.ToArray();
+                throw;
             }
         }
 

@@ -20,9 +20,8 @@ namespace PrinterSpool
         /// </summary>
         private static string PrintReceiptData(SalesOrder salesOrder, bool isOPOS, bool isNoFormat)
         {
-            // Any exception while building, including a PosControlException, returns an empty
-            // string, so a caller cannot tell a failed receipt from an empty one by the return
-            // value alone.
+            // Any exception while building, including a PosControlException, is rethrown, so the
+            // caller fails with that error instead of printing an empty receipt.
             try
             {
                 // The tax label comes from the TaxName app setting. A missing or blank setting
@@ -138,7 +137,7 @@ namespace PrinterSpool
                         esc.Append(salesOrder.OrderTime.ToString("MMM dd, yyyy HH:mm"));
                         esc.Append("\n");
                         // ServeByName and CashierName are upper-cased with no null check. A null
-                        // name throws here, and the whole receipt comes back as an empty string.
+                        // name throws here, and the whole receipt fails with that error.
                         esc.Append(salesOrder.ServeByName.ToUpper());
                     }
                     else
@@ -1181,11 +1180,11 @@ namespace PrinterSpool
             }
             catch (PosControlException)
             {
-                return "";
+                throw;
             }
             catch (Exception)
             {
-                return "";
+                throw;
             }
         }
     }

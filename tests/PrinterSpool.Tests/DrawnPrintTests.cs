@@ -76,6 +76,7 @@ namespace PrinterSpool.Tests {
 
         [Theory]
         [InlineData(true, true, "cashier_name")]
+        [InlineData(true, false, "cashier_name")]
         [InlineData(false, true, "serve_by_name")]
         [InlineData(false, false, "serve_by_name")]
         public void DrawingThatFailsIsAnsweredWithTheError(bool isReceipt, bool isOpos, string nullField) {

@@ -37,6 +37,14 @@ namespace PrinterSpool.Tests {
         }
 
         [Fact]
+        public void ReceiptOnAQueueThatFailsIsAnsweredWithTheError() {
+            var order = With(SpoolServer.Order("Receipt3"), new { is_receipt = true });
+            order["cashier_name"] = null;
+
+            Assert.NotEqual("", server.Post(order));
+        }
+
+        [Fact]
         public void ReceiptOnAnOposPrinterHasItemsTotalsAndPayment() {
             var order = With(SpoolServer.Order("OposRcpt"), new { is_receipt = true, is_opos = true });
 
