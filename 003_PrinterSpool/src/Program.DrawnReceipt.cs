@@ -774,7 +774,6 @@ namespace PrinterSpool
             {
                 throw;
             }
-            return 0;
         }
         #endregion
     }
